@@ -1,0 +1,138 @@
+using cdn_api;
+using Comarch.OCR.Model;
+using System;
+using System.IO;
+using System.Net;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using Microsoft.Win32;
+using Newtonsoft.Json;
+using System.Net.Http;
+using System.Net.Http.Headers;
+
+namespace OCRXL
+{
+    public partial class OCRXL : IOCRXL
+    {
+        [ComVisible(false)]
+        private static string GetInfo()
+        {
+            WebRequest webRequest = (HttpWebRequest)WebRequest.Create(fwqS4cWacJ + Util.GetNotificationsDetailsMethodName);
+            webRequest.Method = "POST";
+            // Timeout is in milliseconds, so 3600000 lets the call block for up to one hour.
+            webRequest.Timeout = 3600000;
+            using (WebResponse webResponse = webRequest.GetResponse())
+            using (StreamReader streamReader = new StreamReader(webResponse.GetResponseStream(), jE8Sfwv68x))
+            {
+                string result = streamReader.ReadToEnd();
+                // The service returns a JSON-encoded string, so the body is deserialized to unwrap
+                // the quotes and escapes rather than returned raw.
+                return JsonConvert.DeserializeObject<string>(result);
+            }
+        }
+
+        [ComVisible(false)]
+        private int CheckLicense(bool writeResults = false)
+        {
+            var webRequestHandler = new WebRequestHandler();
+            using (HttpClient client = new HttpClient(webRequestHandler))
+            {
+
+                client.BaseAddress = new Uri(fwqS4cWacJ);
+                PackageResponse response = PostRequest(QDwS9j5g5r(grFSW6wiHn), client);
+                if (string.IsNullOrWhiteSpace((response.ErrorMessage)))
+                {
+                    if (writeResults)
+                    {
+                        ePKqefNjZx(2, string.Format((string)q9tqGNu0Ln(Util.SuccesfullLicenseVerification), response.ToString()), String.Empty);
+                    }
+                    else
+                    {
+                        // Without writeResults, the log states whether the package is active
+                        // alongside the package details.
+                        ePKqefNjZx(2, string.Format((string)q9tqGNu0Ln(Util.LicenseStatusInfo), response.IsActivePackage ? Util.ActivePackage : Util.InactivePackage, response.ToString()), String.Empty);
+                    }
+                    return 0;
+                }
+                else
+                {
+                    // A non-empty ErrorMessage means verification failed; it is logged with level
+                    // 4 and the method returns 1, while success logs level 2 and returns 0.
+                    ePKqefNjZx(4, String.Format((string)q9tqGNu0Ln(Util.SuccesfullLicenseVerification), response.ErrorMessage), String.Empty);
+                    return 1;
+                }
+            }
+        }
+
+        private static PackageResponse PostRequest(Object request, HttpClient client)
+        {
+            using (HttpRequestMessage message = new HttpRequestMessage(HttpMethod.Post, Util.Foodar))
+            {
+
+                PackageRequest lr = new PackageRequest();
+                lr.Request = request;
+                lr.Source = 3;
+                string req = JsonConvert.SerializeObject(lr);
+                message.Content = new StringContent(req, jE8Sfwv68x, "application/json");
+
+                // Blocking on Result waits synchronously for the response; a non-success status is
+                // not checked, so an error body goes straight to deserialization.
+                HttpResponseMessage reponseMessage = client.SendAsync(message).Result;
+                string response = reponseMessage.Content.ReadAsStringAsync().Result;
+                PackageResponse c = JsonConvert.DeserializeObject<PackageResponse>(response);
+                return c;
+
+            }
+
+        }
+
+        public int? AddUnrecognizedProduct
+        {
+            get
+            {
+                // The setting is read from the database once and cached; a null result is not
+                // cached, so an empty setting is re-queried on every access.
+                if (!LZ0ScGsCG9.HasValue)
+                {
+                    LZ0ScGsCG9 = SprawdzNumerKonfiguracji(KonfigNumer.DodawajKartyTowarow);
+                }
+                return LZ0ScGsCG9;
+            }
+        }
+
+        public int? NumberGrpWhichToAddUnrecognizedProduct
+        {
+            get
+            {
+                if (!bTjSOKLxCn.HasValue)
+                {
+                    bTjSOKLxCn = SprawdzNumerKonfiguracji(KonfigNumer.NumerGrupyTowarow);
+                }
+                return bTjSOKLxCn;
+            }
+        }
+
+        private static string ReadConfig(KonfigNumer num)
+        {
+            string configNumber;
+            // The query text is built from the enum's integer value, so only KonfigNumer members
+            // reach it.
+            UWUqH8qxch("SELECT Z_Wartosc FROM Konfiguracja WHERE Z_Numer=" + (int)num, out configNumber, (byte)0);
+            return configNumber;
+        }
+
+        private static int? SprawdzNumerKonfiguracji(KonfigNumer num)
+        {
+            string configNumber = ReadConfig(num);
+            if (string.IsNullOrWhiteSpace(configNumber))
+            {
+                return null;
+            }
+            int reseult;
+            int.TryParse(configNumber, out reseult);
+            // A non-numeric value yields 0 rather than null, so callers cannot tell "0" from
+            // unparsable text; only an empty or whitespace value yields null.
+            return reseult;
+        }
+    }
+}

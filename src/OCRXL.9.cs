@@ -1,0 +1,402 @@
+using Comarch.OCR.Model;
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+namespace OCRXL
+{
+    public partial class OCRXL : IOCRXL
+    {
+        private void WstawTowarZPozycji(cdn_api.XLTowarInfo_20220 towarInfo, ProductItem product)
+        {
+            // Without a recognized rate, the product's tax fields are left as they are.
+            if (product.VatRate is null)
+                return;
+
+            // A positive rate is taxed. A zero rate falls back to the bFAS84Lwi0 status.
+            VATStatus VatStatus = product.VatRate > 0 ? VATStatus.Opodatkowana : bFAS84Lwi0;
+
+            string? GrupaPod;
+            // When no dictionary entry matches the rate and status, nothing is changed, so the
+            // product never gets a partial tax setup.
+            if (string.IsNullOrWhiteSpace(GrupaPod = KodStawki(product.VatRate ?? 0, VatStatus)))
+                return;
+
+            towarInfo.GrupaPod = GrupaPod;
+            towarInfo.FlagaVat = OGnSMWSvRF[VatStatus];
+            towarInfo.StawkaPod = (product.VatRate ?? 0).ToString(ssYS23843w);
+            towarInfo.Zrodlowa = Zrodlowa(product.VatRate ?? 0, VatStatus);
+            // The sale-side fields copy the purchase-side ones, so both sides carry the same
+            // group, flag, rate and source.
+            towarInfo.GrupaPodSpr = towarInfo.GrupaPod;
+            towarInfo.FlagaVatSpr = towarInfo.FlagaVat;
+            towarInfo.StawkaPodSpr = towarInfo.StawkaPod;
+            towarInfo.ZrodlowaSpr = towarInfo.Zrodlowa;
+        }
+
+        private bool WczytajSesjeAktywna(string n)
+        {
+            string s;
+            // Single quotes are doubled so the name cannot end the SQL string literal early.
+            UWUqH8qxch(string.Format(
+                MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(12188),
+                144, n?.Replace("'", "''"),
+                sYnSarikQu
+                    ? MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(9496)
+                    : MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(9490)), out s, 1);
+            // True only when the query output equals one specific expected value. An empty or
+            // failed result gives false.
+            return s == MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(5298);
+        }
+
+        private void UtworzWpisVat(List<VatPosition> pozycje, int NumerWpisuVAT, int IdDokumentu, cdn_api.XLDokumentNagInfo_20220 dokumentnag)
+        {
+            foreach (VatPosition VatPosition in pozycje)
+            {
+                // A position is written only under vNBSLbgSru without Dv4SP81WAx, or when the
+                // document currency equals zmtSyxoyXI. Any other position is skipped silently.
+                if ((vNBSLbgSru && !Dv4SP81WAx) || dokumentnag.Waluta == zmtSyxoyXI)
+                {
+                    cdn_api.XLVatInfo_20220 xLVat = new()
+                    {
+                        Wersja = cdn_api.cdn_api.XL_APIVER
+                    };
+
+                    if (vNBSLbgSru)
+                    {
+                        WyznaczKwotyXlVat(dokumentnag, xLVat, VatPosition);
+
+                        // A positive rate always means a taxed line. Only zero-rate positions take
+                        // their flag from the recognized status, and an unlisted status leaves the
+                        // flag at its default.
+                        if (VatPosition.VatRate > 0)
+                            xLVat.FlagaVat = 1;
+                        else
+                        {
+                            switch (VatPosition.VatStatus)
+                            {
+                                case VATStatus.Opodatkowana: xLVat.FlagaVat = 1; break;
+                                case VATStatus.NieOpodatkowana: xLVat.FlagaVat = 0; break;
+                                case VATStatus.ZW: xLVat.FlagaVat = 2; break;
+                                default: break;
+                            }
+                        }
+                    }
+                    else
+                    {
+                        if (dokumentnag.NB == "PLN")
+                            xLVat.Wartosc = VatPosition.Subtotal.ToString();
+                        else
+                            xLVat.Wartosc = VatPosition.total.ToString();
+                        xLVat.WartoscVat = VatPosition?.Vat.ToString();
+
+                        // Mirrors the status choice in WstawTowarZPozycji, so product and register
+                        // line get the same flag for a given rate.
+                        VATStatus VatStatus = VatPosition.VatRate > 0 ? VATStatus.Opodatkowana : bFAS84Lwi0;
+                        xLVat.FlagaVat = OGnSMWSvRF[VatStatus];
+                    }
+                    // The rate goes to the API in hundredths, so 23 becomes 2300, and the lookup
+                    // below divides by the same 100 to match VAT_Stawka. The int cast drops any
+                    // fraction beyond two decimal places.
+                    const int p = 100;
+                    xLVat.StawkaPod = (int)(VatPosition?.VatRate * p);
+                    xLVat.DeklMiesiac = -1;
+                    xLVat.DeklRok = -1;
+                    xLVat.RozliczacP = -1;
+                    xLVat.Rozliczac = -1;
+
+                    int i;
+                    // A non-zero return from the query means no matching line was read. The output
+                    // is then cleared, so the code falls through to adding a new line, or skips
+                    // the position when vNBSLbgSru is false.
+                    if (UWUqH8qxch(string.Format(
+                          @"SELECT TOP 1 VaT_Zrodlowa, VAT_Wartosc, VAT_WartoscWal, VAT_KwotaVat, VAT_KwotaVatWal
+                        FROM CDN.Vat
+                        WHERE VaT_NrID = {0} AND VAT_Stawka = {1} AND VAT_FlagaVat = {2}
+                            AND VaT_Excel2K {3}= 0
+                            AND Vat_ZrodloKurs <> -2",
+                          IdDokumentu, xLVat.StawkaPod / p, xLVat.FlagaVat, sYnSarikQu ? "!" : "="
+                          ), out string s, 0)
+                      != 0)
+
+                        s = string.Empty;
+
+                    // An existing register line for the same document, rate and flag is always
+                    // modified, never duplicated. A new line is added only when vNBSLbgSru is set.
+                    if (vNBSLbgSru || !string.IsNullOrEmpty(s))
+                    {
+                        if (!string.IsNullOrEmpty(s))
+                        {
+                            cdn_api.XLVatInfo_20220 malyVatInfo = new()
+                            {
+                                Wersja = cdn_api.cdn_api.XL_APIVER
+                            };
+                            string[] tab = s.Split(';');
+                            int.TryParse(tab[0], out malyVatInfo.Zrodlowa);
+                            malyVatInfo.Wartosc = tab[1];
+                            malyVatInfo.WartoscVat = tab[2];
+
+                            bool check = false;
+                            // The existing line is changed only when its VAT amount is within 0.01
+                            // of the recognized one. Otherwise ModifyVat is not called and no
+                            // error is reported.
+                            if (!string.IsNullOrEmpty(malyVatInfo.WartoscVat) &&
+                                Math.Abs(Convert.ToDecimal(malyVatInfo.WartoscVat, ssYS23843w) - VatPosition.Vat) <= 0.01M)
+                            {
+                                if (dokumentnag.NB == MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(5544))
+                                    malyVatInfo.Wartosc = VatPosition.total.ToString();
+                                check = true;
+                            }
+
+                            malyVatInfo.StawkaPod = xLVat.StawkaPod;
+                            malyVatInfo.FlagaVat = xLVat.FlagaVat;
+                            malyVatInfo.DeklMiesiac = -1;
+                            malyVatInfo.DeklRok = -1;
+                            malyVatInfo.RozliczacP = -1;
+                            malyVatInfo.Rozliczac = -1;
+
+                            // Both structures are marshalled into unmanaged buffers for the call,
+                            // copied back after it, and then freed. Each buffer is allocated
+                            // exactly once per position.
+                            IntPtr BufVatInfo = Marshal.AllocHGlobal(Marshal.SizeOf(xLVat));
+                            IntPtr malyBufVatInfo = Marshal.AllocHGlobal(Marshal.SizeOf(malyVatInfo));
+                            Marshal.StructureToPtr(xLVat, BufVatInfo, false);
+                            Marshal.StructureToPtr(malyVatInfo, malyBufVatInfo, false);
+                            // -1 stays as the result when no API delegate is available, so that
+                            // case is still reported as a failure.
+                            i = -1;
+                            if (!(nsQSXH3uMu is null) && check)
+                                i = nsQSXH3uMu(f4lSADIMEm, FunkcjeAPI.ModyfikujVat, BufVatInfo, malyBufVatInfo,
+                                    ref NumerWpisuVAT);
+                            Marshal.PtrToStructure(BufVatInfo, xLVat);
+                            Marshal.PtrToStructure(malyBufVatInfo, malyVatInfo);
+                            Marshal.FreeHGlobal(BufVatInfo);
+                            Marshal.FreeHGlobal(malyBufVatInfo);
+                            if (i != 0 && check)
+                                ObsluzBladAPI(3, i, FunkcjeAPI.ModyfikujVat);
+                        }
+                        else if (vNBSLbgSru)
+                        {
+                            IntPtr BufVatInfo = Marshal.AllocHGlobal(Marshal.SizeOf(xLVat));
+                            IntPtr VatOut = Marshal.AllocHGlobal(0);
+                            Marshal.StructureToPtr(xLVat, BufVatInfo, false);
+                            i = -1;
+                            if (!(nsQSXH3uMu is null))
+                                i = nsQSXH3uMu(f4lSADIMEm, FunkcjeAPI.DodajVat, BufVatInfo, VatOut, ref NumerWpisuVAT);
+                            Marshal.PtrToStructure(BufVatInfo, xLVat);
+                            Marshal.FreeHGlobal(BufVatInfo);
+                            Marshal.FreeHGlobal(VatOut);
+
+                            if (i != 0)
+                                ObsluzBladAPI(3, i, FunkcjeAPI.DodajVat);
+                        }
+                    }
+                }
+            }
+        }
+
+        private void WyznaczKwotyXlVat(cdn_api.XLDokumentNagInfo_20220 dokumentVAT, cdn_api.XLVatInfo_20220 xlvat, VatPosition vatGroup)
+        {
+            decimal amount, amountvat;
+
+            // When the field differs from the document currency, no conversion is done and the
+            // recognized amounts are written as they are.
+            if (zmtSyxoyXI != dokumentVAT.Waluta)
+            {
+                if (dokumentVAT.NB == "PLN")
+                    xlvat.Wartosc = vatGroup.Subtotal.ToString();
+                else
+                    xlvat.Wartosc = vatGroup.total.ToString();
+                xlvat.WartoscVat = vatGroup.Vat.ToString();
+                return;
+            }
+
+            if (dokumentVAT.NB == "PLN")
+            {
+                // Example: Subtotal 1000, KursL 425, KursM 1 gives 1000*425/1/100 = 4250.00. At
+                // 23% the VAT is 4250*23/100 = 977.50.
+                amount = Math.Round(((vatGroup.Subtotal * dokumentVAT.KursL) / dokumentVAT.KursM) / 100, 2);
+                xlvat.Wartosc = amount.ToString();
+                amountvat = Math.Round((amount * vatGroup.VatRate) / 100, 2);
+            }
+            else
+            {
+                // Here the amount is gross, so the VAT is extracted from it. For example, total
+                // 1230 at KursL 425 and KursM 1 gives 5227.50, and 5227.50*23/123 = 977.50.
+                amount = decimal.Round(((vatGroup.total * dokumentVAT.KursL) / dokumentVAT.KursM) / 100, 2);
+                xlvat.Wartosc = amount.ToString();
+                amountvat = Math.Round((amount * vatGroup.VatRate) / (100 + vatGroup.VatRate), 2);
+            }
+
+            xlvat.WartoscVat = amountvat.ToString();
+        }
+
+        private void UtworzListePoleceniaZaplaty(RecognizedElements recognizedDocument, int NumerKartoteki, cdn_api.XLDokumentNagInfo_20220 dokumentnag)
+        {
+            cdn_api.XLPlatnoscInfo_20220 platnoscInfo = new();
+            DateTime t = DateTime.Now;
+
+            IntPtr BufPlatnoscInfo, X;
+            int i;
+
+            platnoscInfo.Wersja = cdn_api.cdn_api.XL_APIVER;
+
+            // If the lookup result is not a number, Forma stays 0.
+            int.TryParse(UstalFormePlatnosci(recognizedDocument?.PaymentForm), out platnoscInfo.Forma);
+
+            // Typ
+            platnoscInfo.Typ = 1;
+
+            // Data
+            if (!DateTime.TryParse(recognizedDocument?.DueDate, out t))
+                t = DateTime.UtcNow;
+            platnoscInfo.Data = DataXL(t);
+
+            BufPlatnoscInfo = Marshal.AllocHGlobal(Marshal.SizeOf(platnoscInfo));
+            X = Marshal.AllocHGlobal(0);
+            Marshal.StructureToPtr(platnoscInfo, BufPlatnoscInfo, false);
+
+            i = -1;
+            // -1 stays as the result when no API delegate is set, so the missing call is reported
+            // as an error.
+            if (!(nsQSXH3uMu is null)) i = nsQSXH3uMu(f4lSADIMEm, FunkcjeAPI.DodajPlatnosc, BufPlatnoscInfo, X, ref NumerKartoteki);
+
+            Marshal.PtrToStructure(BufPlatnoscInfo, platnoscInfo);
+
+            Marshal.FreeHGlobal(BufPlatnoscInfo);
+            Marshal.FreeHGlobal(X);
+            if (i != 0)
+                ObsluzBladAPI(3, i, FunkcjeAPI.DodajPlatnosc);
+        }
+
+        private string UstalFormePlatnosci(string forma)
+        {
+            string s;
+            if (UWUqH8qxch(string.Format(
+                    MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(13852),
+                    forma?.Replace("'", "''"),
+                    sYnSarikQu
+                        ? MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(9496)
+                        : MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14074)), out s, 0) != 0)
+                s = MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(1776);
+            return s;
+        }
+
+        private static int DataXL(DateTime data)
+        {
+            TimeSpan roznica = data - DateTime.Parse(MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14086));
+            // Convert.ToInt32 rounds the fractional days to the nearest whole day, with halves
+            // going to the even number. A time of day past noon can therefore move the date
+            // forward by one.
+            return Convert.ToInt32(roznica.TotalDays);
+        }
+
+        private bool ModyfikujKursWaluty(string nazwaWaluty, int KursID)
+        {
+            string s;
+            UWUqH8qxch(string.Format(
+                MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(12418),
+                KursID, nazwaWaluty?.Replace("'", "''"),
+                sYnSarikQu
+                    ? MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(9496)
+                    : MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(9490)), out s, 1);
+            return s == MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(5298);
+        }
+
+        private bool ModyfikujKursNBP(string tabela, int KursID)
+        {
+            string s;
+            UWUqH8qxch(string.Format(
+                MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(12648),
+                KursID, tabela?.Replace("'", "''"),
+                sYnSarikQu
+                    ? MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(9496)
+                    : MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(9490)), out s, 1);
+            return s == MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(5298);
+        }
+
+        private string ZglosIDWielkoscDokumentu(int idDokumentu)
+        {
+            string s;
+            UWUqH8qxch(string.Format(
+                MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(12858),
+                idDokumentu), out s, 1);
+            return s;
+        }
+
+        private string KodStawki(decimal num, VATStatus VatStatus)
+        {
+            return WyznaczSkroconaCechePozycji(num, VatStatus, VATElement.KodStawki);
+        }
+
+        private string Zrodlowa(decimal num, VATStatus VatStatus)
+        {
+            return WyznaczSkroconaCechePozycji(num, VatStatus, VATElement.Zrodlowa);
+        }
+
+        private string WyznaczSkroconaCechePozycji(decimal num, VATStatus VatStatus, VATElement E)
+        {
+            string s;
+            // The rate is formatted with ssYS23843w so its decimal separator matches the
+            // dictionary text. S2 is searched for a rate code and K2 for a source value.
+            UWUqH8qxch(string.Format(
+              @"SELECT SL_ID FROM CDN.Slowniki WHERE SL_TypID = {0} AND SL_{1} = '{2}' AND SL_Wartosc{4}=0 AND SL_FlVAT = {3}{5}{6}",
+              624,
+              E.Equals(VATElement.KodStawki) ? "S2" : "K2",
+              num.ToString(ssYS23843w),
+              OGnSMWSvRF[VatStatus],
+              sYnSarikQu ? "" : "<",
+              sYnSarikQu ? "" : "",
+              sYnSarikQu
+                  ? MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(9496)
+                  : MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(9490)
+              ), out s, 1);
+            return s;
+        }
+
+        private int WczytajAktywnaFirme()
+        {
+            // Logs in with a fixed program identifier. The session number is written into
+            // A0GSEWgWXy.
+            cdn_api.XLLoginInfo_20220 LoginInfo = new cdn_api.XLLoginInfo_20220
+            {
+                Wersja = cdn_api.cdn_api.XL_APIVER,
+
+                ProgramID = "OptimaOCR",
+
+                Winieta = -1
+            };
+            return cdn_api.cdn_api.XLLogin(LoginInfo, ref A0GSEWgWXy);
+        }
+
+        private void ObsluzBlad(int sesja, string mess, string param)
+        {
+            // The handler is copied to a local, so the null check and the call use the same
+            // delegate even if the field changes in between.
+            XLCallbackKomunikaty msgHandler = PfVSBWwbQL;
+            if (msgHandler is null)
+                return;
+            msgHandler(f4lSADIMEm, sesja, mess, param);
+        }
+
+        private void ObsluzZalaczniki(string mode, string id, string param)
+        {
+            // Same local copy as in ObsluzBlad, for the same reason.
+            XLCallbackZalaczniki attachmentHandler = XhtSb8O2Ch;
+            if (attachmentHandler is null)
+                return;
+            attachmentHandler(f4lSADIMEm, mode, id, param);
+        }
+
+        private void ObsluzBladAPI(int sesja, int powrot, FunkcjeAPI funkcja, string param = "")
+        {
+            cdn_api.XLKomunikatInfo_20220 komunikat = new() { Wersja = cdn_api.cdn_api.XL_APIVER, Funkcja = (int)funkcja, Blad = powrot };
+            // For Inna the API description lookup is skipped and the caller's param is shown. If
+            // the lookup fails, the message falls back to the return code and the function name.
+            if (funkcja != FunkcjeAPI.Inna && cdn_api.cdn_api.XLOpisBledu(komunikat) == 0)
+                ObsluzBlad(sesja, komunikat.OpisBledu, "");
+            else
+                ObsluzBlad(sesja, string.Format(" ... ({0}) .OK ({1}).", powrot,
+                    funkcja.Equals(FunkcjeAPI.Inna) ? param : Enum.GetName(typeof(FunkcjeAPI), funkcja)), "");
+        }
+    }
+}
