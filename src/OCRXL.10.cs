@@ -24,22 +24,22 @@ namespace OCRXL
         {
             // All three callback setters write the same _SelfAddr field, so the value from the
             // last setter called is the one used.
-            f4lSADIMEm = _SelfAddr;
-            PfVSBWwbQL = (XLCallbackKomunikaty)Marshal.GetDelegateForFunctionPointer(new IntPtr(_ProcAddr), typeof(XLCallbackKomunikaty));
+            _idSesji = _SelfAddr;
+            _wnetrzeKomunikatow = (XLCallbackKomunikaty)Marshal.GetDelegateForFunctionPointer(new IntPtr(_ProcAddr), typeof(XLCallbackKomunikaty));
             Wynik = 0;
         }
 
         public void UstawCallbackDlaZalacznikow(int _SelfAddr, int _ProcAddr, out int Wynik)
         {
-            f4lSADIMEm = _SelfAddr;
-            XhtSb8O2Ch = (XLCallbackZalaczniki)Marshal.GetDelegateForFunctionPointer(new IntPtr(_ProcAddr), typeof(XLCallbackZalaczniki));
+            _idSesji = _SelfAddr;
+            _wnetrzeZalacznikow = (XLCallbackZalaczniki)Marshal.GetDelegateForFunctionPointer(new IntPtr(_ProcAddr), typeof(XLCallbackZalaczniki));
             Wynik = 0;
         }
 
         public void UstawCallbackDlaAPI(int _SelfAddr, int _ProcAddr, out int Wynik)
         {
-            f4lSADIMEm = _SelfAddr;
-            nsQSXH3uMu = (XLCallbackAPI)Marshal.GetDelegateForFunctionPointer(new IntPtr(_ProcAddr), typeof(XLCallbackAPI));
+            _idSesji = _SelfAddr;
+            _wnetrzeAPI = (XLCallbackAPI)Marshal.GetDelegateForFunctionPointer(new IntPtr(_ProcAddr), typeof(XLCallbackAPI));
             Wynik = 0;
         }
 
@@ -49,14 +49,14 @@ namespace OCRXL
         /// </summary>
         private static string Tlumacz(object text)
         {
-            return Marshal.PtrToStringAuto(ULLqjHEDPP(ENLowHRjVSRGkj5k3Iy(text)));
+            return Marshal.PtrToStringAuto(TlumaczPrzezXL(ENLowHRjVSRGkj5k3Iy(text)));
         }
 
         [ComVisible(false)]
         private int GetInvoices(ref List<Invoice> invoices)
         {
-            byte[] array = (byte[])btn55yRiyynLDOxCoMd(inwS06toQF);
-            string inputString = (string)KICaMIRILku6BNKOBM7(grFSW6wiHn);
+            byte[] array = (byte[])btn55yRiyynLDOxCoMd(_sciezkaDoPlikuDokumentu);
+            string inputString = (string)Encrypt(_nrKlienta);
             using (WebRequestHandler webRequestHandler = new WebRequestHandler())
             {
                 // Accepts the server certificate only when chain and name validation report no
@@ -75,15 +75,15 @@ namespace OCRXL
                     // A fresh GUID per call, so two requests for the same file carry different
                     // invoice identifiers.
                     ocrRequest.InvoiceGuid = Guid.NewGuid().ToString();
-                    IEfYFARQLyOBo94yVcA(ocrRequest, qKItQSldplwS9Rfv5iO(inwS06toQF));
+                    IEfYFARQLyOBo94yVcA(ocrRequest, qKItQSldplwS9Rfv5iO(_sciezkaDoPlikuDokumentu));
                     fnXFlgRVSltRKH51B6b(ocrRequest, 3);
                     Ol4i6DRejPE1hfsAeGP(ocrRequest, 2);
                     ocrRequest.ReturnData = 1;
                     ocrRequest.BarCodeRecognition = 0;
                     CWQmmBRrq3bJpSBMg01(ocrRequest, 0);
-                    ePKqefNjZx(2, (string)O6ktu3lfMdyt5x9G3Bh(dXNLpnl2gBrTIJtNujd(MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14212)), qKItQSldplwS9Rfv5iO(inwS06toQF)), "");
+                    ObsluzBlad(2, (string)O6ktu3lfMdyt5x9G3Bh(Tlumacz(MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14212)), qKItQSldplwS9Rfv5iO(_sciezkaDoPlikuDokumentu)), "");
                     string json = (string)ycDWpqR5nwJm7pTZWOn(ocrRequest);
-                    requestMessage.Content = new StringContent(json, jE8Sfwv68x, (string)eSS9sql1VlfmiwKWZ7S(14294));
+                    requestMessage.Content = new StringContent(json, _kodowaniePolskie, (string)MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14294));
                     // The client timeout is 60 seconds. GetXml waits up to 3,600,000 ms, which is
                     // one hour, on the same service.
                     t89BplRLNdd5fSh7FdF(httpClient, IblpCqRSvwy1dUrj3WK(60d));
@@ -114,41 +114,41 @@ namespace OCRXL
             {
                 // The bracketed part is added only when the extra response field is non-empty.
                 // Otherwise an empty string is passed in its place.
-                ePKqefNjZx(2, (string)AE5uhpR31N3cgcII47B(dXNLpnl2gBrTIJtNujd(eSS9sql1VlfmiwKWZ7S(14330)), JuBLQvbaqu6TaHgyKZp(response), Bm1f0IblZ1T8Pa3RKjO(response), DjyUB4lrH5DM0jcqw50(f1BH81bRlox27XwrIZg(response)) ? "" : WWFmIlloPXPJe3KhVuk(eSS9sql1VlfmiwKWZ7S(3384), f1BH81bRlox27XwrIZg(response), MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(3390))), "");
+                ObsluzBlad(2, (string)AE5uhpR31N3cgcII47B(Tlumacz(MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14330)), JuBLQvbaqu6TaHgyKZp(response), Bm1f0IblZ1T8Pa3RKjO(response), DjyUB4lrH5DM0jcqw50(f1BH81bRlox27XwrIZg(response)) ? "" : WWFmIlloPXPJe3KhVuk(MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(3384), f1BH81bRlox27XwrIZg(response), MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(3390))), "");
                 return true;
             }
             if (status == 2)
             {
-                ePKqefNjZx(4, string.Format((string)dXNLpnl2gBrTIJtNujd(eSS9sql1VlfmiwKWZ7S(14354)), (object)response.Message, Bm1f0IblZ1T8Pa3RKjO(response), (object)(DjyUB4lrH5DM0jcqw50(f1BH81bRlox27XwrIZg(response)) ? "" : string.Concat((string)eSS9sql1VlfmiwKWZ7S(3384), (string)f1BH81bRlox27XwrIZg(response), (string)eSS9sql1VlfmiwKWZ7S(3390)))), "");
+                ObsluzBlad(4, string.Format((string)Tlumacz(MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14354)), (object)response.Message, Bm1f0IblZ1T8Pa3RKjO(response), (object)(DjyUB4lrH5DM0jcqw50(f1BH81bRlox27XwrIZg(response)) ? "" : string.Concat((string)MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(3384), (string)f1BH81bRlox27XwrIZg(response), (string)MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(3390)))), "");
                 return true;
             }
-            ePKqefNjZx(4, (string)AE5uhpR31N3cgcII47B(dXNLpnl2gBrTIJtNujd(MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14464)), JuBLQvbaqu6TaHgyKZp(response), Bm1f0IblZ1T8Pa3RKjO(response), DjyUB4lrH5DM0jcqw50(f1BH81bRlox27XwrIZg(response)) ? "" : WWFmIlloPXPJe3KhVuk(eSS9sql1VlfmiwKWZ7S(3384), f1BH81bRlox27XwrIZg(response), MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(3390))), "");
+            ObsluzBlad(4, (string)AE5uhpR31N3cgcII47B(Tlumacz(MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14464)), JuBLQvbaqu6TaHgyKZp(response), Bm1f0IblZ1T8Pa3RKjO(response), DjyUB4lrH5DM0jcqw50(f1BH81bRlox27XwrIZg(response)) ? "" : WWFmIlloPXPJe3KhVuk(MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(3384), f1BH81bRlox27XwrIZg(response), MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(3390))), "");
             return false;
         }
 
         [ComVisible(false)]
         private int GetXml(out string xml)
         {
-            byte[] array = (byte[])btn55yRiyynLDOxCoMd(inwS06toQF);
-            string inputString = (string)KICaMIRILku6BNKOBM7(grFSW6wiHn);
+            byte[] array = (byte[])btn55yRiyynLDOxCoMd(_sciezkaDoPlikuDokumentu);
+            string inputString = (string)Encrypt(_nrKlienta);
             OcrRequest ocrRequest = new OcrRequest();
-            c7selURyLlANbolYFaG(ocrRequest, eSS9sql1VlfmiwKWZ7S(14204));
+            c7selURyLlANbolYFaG(ocrRequest, MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14204));
             GTP6XybbCwSgHlvdeFu(ocrRequest, array);
             H7oA2obJLcdqhnw9DdS(ocrRequest, inputString);
             wvt3eLRGk2RdeDTdIB6(ocrRequest, 1);
             QIX8VIb8X5RAF1CoGo8(ocrRequest, ajYAp9bEf1qZBUZysUZ().ToString());
-            IEfYFARQLyOBo94yVcA(ocrRequest, System.IO.Path.GetFileName(inwS06toQF));
+            IEfYFARQLyOBo94yVcA(ocrRequest, System.IO.Path.GetFileName(_sciezkaDoPlikuDokumentu));
             fnXFlgRVSltRKH51B6b(ocrRequest, 3);
-            ePKqefNjZx(2, (string)O6ktu3lfMdyt5x9G3Bh(dXNLpnl2gBrTIJtNujd(eSS9sql1VlfmiwKWZ7S(14212)), (string)qKItQSldplwS9Rfv5iO(inwS06toQF)), "");
+            ObsluzBlad(2, (string)O6ktu3lfMdyt5x9G3Bh(Tlumacz(MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14212)), (string)qKItQSldplwS9Rfv5iO(_sciezkaDoPlikuDokumentu)), "");
             string json = (string)ycDWpqR5nwJm7pTZWOn(ocrRequest);
-            HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create((string)pkJvOolwwbZmxf21Jd1(fwqS4cWacJ, eSS9sql1VlfmiwKWZ7S(14176)));
+            HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create((string)pkJvOolwwbZmxf21Jd1(fwqS4cWacJ, MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14176)));
             httpWebRequest.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
-            a3WkAsbANxDmDeRmkeG(httpWebRequest, eSS9sql1VlfmiwKWZ7S(14558));
-            Bn7KdNb1L7bAmQdN4KD(httpWebRequest, (string)eSS9sql1VlfmiwKWZ7S(14294));
+            a3WkAsbANxDmDeRmkeG(httpWebRequest, MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14558));
+            Bn7KdNb1L7bAmQdN4KD(httpWebRequest, (string)MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14294));
             f8MUDcbu1SNpLupDruv(httpWebRequest, 3600000);
             // The request body is written synchronously through the awaited stream. Disposing the
             // writer closes the stream before GetResponse is called.
-            using (StreamWriter streamWriter = new StreamWriter(httpWebRequest.GetRequestStreamAsync().GetAwaiter().GetResult(), jE8Sfwv68x))
+            using (StreamWriter streamWriter = new StreamWriter(httpWebRequest.GetRequestStreamAsync().GetAwaiter().GetResult(), _kodowaniePolskie))
             {
                 UAwntfbMntQcxqWyC2w(streamWriter, json);
                 zgpbmUbwWLIevpHlbsu(streamWriter);
@@ -157,7 +157,7 @@ namespace OCRXL
             // responses that arrived with a success status.
             HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
             string result;
-            using (StreamReader streamReader = new StreamReader((Stream)R4tk0qb940xQl9jgmjP(httpWebResponse), jE8Sfwv68x))
+            using (StreamReader streamReader = new StreamReader((Stream)R4tk0qb940xQl9jgmjP(httpWebResponse), _kodowaniePolskie))
             {
                 result = (string)TKmTrbbWAOxHX5aKulk(streamReader);
             }
@@ -172,20 +172,20 @@ namespace OCRXL
             string text;
             // A PDF is embedded as its raw bytes in Base64. Any other file is loaded as an image
             // and rotated according to its EXIF orientation before encoding.
-            if (Comarch.OCR.Model.DataProcessor.IsPdf(inwS06toQF))
+            if (Comarch.OCR.Model.DataProcessor.IsPdf(_sciezkaDoPlikuDokumentu))
             {
-                text = System.Convert.ToBase64String(File.ReadAllBytes(inwS06toQF));
+                text = System.Convert.ToBase64String(File.ReadAllBytes(_sciezkaDoPlikuDokumentu));
             }
             else
             {
                 // Image.FromFile keeps the file locked until the image is disposed, and this image
                 // is never disposed here.
-                text = (string)ucYq2pbPwmDTlyDQX4s(Comarch.OCR.Model.ImageManager.ExifRotate(System.Drawing.Image.FromFile(inwS06toQF)));
+                text = (string)ucYq2pbPwmDTlyDQX4s(Comarch.OCR.Model.ImageManager.ExifRotate(System.Drawing.Image.FromFile(_sciezkaDoPlikuDokumentu)));
             }
             ROOT rOOT = XMLEditor.AddBinaryData((string)lBIoalRF8Re33fGPCnY(ocrResponse), ocrRequest, text);
             xml = (string)CjGXIWbpj0L43QjipgB(rOOT, typeof(ROOT));
             // Writes the resulting XML out to a location built from two fields.
-            xGtq3QbCpJ6DD8SfUHE(xml, E5UiUVl90TDLLU4FXDn(p3fS5EfDSM, jZoSoklMPZ));
+            xGtq3QbCpJ6DD8SfUHE(xml, E5UiUVl90TDLLU4FXDn(_katalogWynikowy, _plikWynikowy));
             return 0;
         }
 
@@ -211,7 +211,7 @@ namespace OCRXL
                     // 0 with the ASCII text. The text must fit in 53 bytes or the copy throws, and
                     // any bytes after the text stay random.
                     byte[] array = new byte[53];
-                    byte[] bytes = Encoding.ASCII.GetBytes((string)O6ktu3lfMdyt5x9G3Bh(eSS9sql1VlfmiwKWZ7S(14570), text));
+                    byte[] bytes = Encoding.ASCII.GetBytes((string)O6ktu3lfMdyt5x9G3Bh(MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14570), text));
                     wsExF9bTl8mxWNaBGcd(rNGCryptoServiceProvider, array);
                     x8FonjbxZy1qH0V67AC(bytes, array, 0);
                     rSACryptoServiceProvider.FromXmlString(keyXml);

@@ -22,7 +22,7 @@ namespace OCRXL
             // Timeout is in milliseconds, so 3600000 lets the call block for up to one hour.
             webRequest.Timeout = 3600000;
             using (WebResponse webResponse = webRequest.GetResponse())
-            using (StreamReader streamReader = new StreamReader(webResponse.GetResponseStream(), jE8Sfwv68x))
+            using (StreamReader streamReader = new StreamReader(webResponse.GetResponseStream(), _kodowaniePolskie))
             {
                 string result = streamReader.ReadToEnd();
                 // The service returns a JSON-encoded string, so the body is deserialized to unwrap
@@ -39,18 +39,18 @@ namespace OCRXL
             {
 
                 client.BaseAddress = new Uri(fwqS4cWacJ);
-                PackageResponse response = PostRequest(QDwS9j5g5r(grFSW6wiHn), client);
+                PackageResponse response = PostRequest(Encrypt(_nrKlienta), client);
                 if (string.IsNullOrWhiteSpace((response.ErrorMessage)))
                 {
                     if (writeResults)
                     {
-                        ePKqefNjZx(2, string.Format((string)q9tqGNu0Ln(Util.SuccesfullLicenseVerification), response.ToString()), String.Empty);
+                        ObsluzBlad(2, string.Format((string)Tlumacz(Util.SuccesfullLicenseVerification), response.ToString()), String.Empty);
                     }
                     else
                     {
                         // Without writeResults, the log states whether the package is active
                         // alongside the package details.
-                        ePKqefNjZx(2, string.Format((string)q9tqGNu0Ln(Util.LicenseStatusInfo), response.IsActivePackage ? Util.ActivePackage : Util.InactivePackage, response.ToString()), String.Empty);
+                        ObsluzBlad(2, string.Format((string)Tlumacz(Util.LicenseStatusInfo), response.IsActivePackage ? Util.ActivePackage : Util.InactivePackage, response.ToString()), String.Empty);
                     }
                     return 0;
                 }
@@ -58,7 +58,7 @@ namespace OCRXL
                 {
                     // A non-empty ErrorMessage means verification failed; it is logged with level
                     // 4 and the method returns 1, while success logs level 2 and returns 0.
-                    ePKqefNjZx(4, String.Format((string)q9tqGNu0Ln(Util.SuccesfullLicenseVerification), response.ErrorMessage), String.Empty);
+                    ObsluzBlad(4, String.Format((string)Tlumacz(Util.SuccesfullLicenseVerification), response.ErrorMessage), String.Empty);
                     return 1;
                 }
             }
@@ -70,10 +70,10 @@ namespace OCRXL
             {
 
                 PackageRequest lr = new PackageRequest();
-                lr.Request = request;
+                lr.ClientNumber = (string)request;
                 lr.Source = 3;
                 string req = JsonConvert.SerializeObject(lr);
-                message.Content = new StringContent(req, jE8Sfwv68x, "application/json");
+                message.Content = new StringContent(req, _kodowaniePolskie, "application/json");
 
                 // Blocking on Result waits synchronously for the response; a non-success status is
                 // not checked, so an error body goes straight to deserialization.
@@ -92,11 +92,11 @@ namespace OCRXL
             {
                 // The setting is read from the database once and cached; a null result is not
                 // cached, so an empty setting is re-queried on every access.
-                if (!LZ0ScGsCG9.HasValue)
+                if (!_vremencaXLGTowaryUsugiId.HasValue)
                 {
-                    LZ0ScGsCG9 = SprawdzNumerKonfiguracji(KonfigNumer.DodawajKartyTowarow);
+                    _vremencaXLGTowaryUsugiId = SprawdzNumerKonfiguracji(KonfigNumer.DodawajKartyTowarow);
                 }
-                return LZ0ScGsCG9;
+                return _vremencaXLGTowaryUsugiId;
             }
         }
 
@@ -104,11 +104,11 @@ namespace OCRXL
         {
             get
             {
-                if (!bTjSOKLxCn.HasValue)
+                if (!_vremencaXLPTowaryUsugiId.HasValue)
                 {
-                    bTjSOKLxCn = SprawdzNumerKonfiguracji(KonfigNumer.NumerGrupyTowarow);
+                    _vremencaXLPTowaryUsugiId = SprawdzNumerKonfiguracji(KonfigNumer.NumerGrupyTowarow);
                 }
-                return bTjSOKLxCn;
+                return _vremencaXLPTowaryUsugiId;
             }
         }
 
@@ -117,7 +117,7 @@ namespace OCRXL
             string configNumber;
             // The query text is built from the enum's integer value, so only KonfigNumer members
             // reach it.
-            UWUqH8qxch("SELECT Z_Wartosc FROM Konfiguracja WHERE Z_Numer=" + (int)num, out configNumber, (byte)0);
+            ExecSQL_String("SELECT Z_Wartosc FROM Konfiguracja WHERE Z_Numer=" + (int)num, out configNumber, (byte)0);
             return configNumber;
         }
 

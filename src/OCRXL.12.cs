@@ -1,9 +1,7 @@
 using cdn_api;
-using Dalnerix.OCR.Model;
-using Dalnerix.OCR.Model.XML;
-using Dalnerix.OCR.Model.XML.TwinS2;
-using Dalnerix.OCR.Model.XML.ZK;
-using cRpcConst;
+using Comarch.OCR.Model;
+using Comarch.OCR.Model.XML;
+using Comarch.OCR.Model.XML.ZK;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;
@@ -18,11 +16,6 @@ using System.Web;
 
 namespace OCRXL
 {
-  [ProgId("OCRXL.2022.0")]
-  [ComDefaultInterface(typeof (IOCRXL))]
-  [Guid("9c9b66ce-85ad-4668-913c-e1d4cd972ad9")]
-  [ComVisible(true)]
-  [ClassInterface(ClassInterfaceType.None)]
   public partial class OCRXL : IOCRXL
   {
     /// <summary>

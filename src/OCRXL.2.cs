@@ -198,7 +198,7 @@ public partial class OCRXL : IOCRXL
 			_czyZPozycjami = _CzyZPozycjami;
 			List<Invoice> list = new List<Invoice>();
 			// A non-zero result from recognition stops processing before any login to the ERP.
-			Wynik = PrzetworzDokument(ref list);
+			Wynik = GetInvoices(ref list);
 			if (Wynik != 0)
 			{
 				return;
@@ -207,7 +207,7 @@ public partial class OCRXL : IOCRXL
 		}
 		catch (Exception ex)
 		{
-			ZLoguj(4, ZTlumacz("BladOCRXL") + ex.ToString(), "");
+			ObsluzBlad(4, Tlumacz("BladOCRXL") + ex.ToString(), "");
 			Wynik = 1;
 		}
 	}
@@ -215,15 +215,15 @@ public partial class OCRXL : IOCRXL
 	public void SprawdzIloscStron(string _NrKlucza, bool _CzyTylkoInfoOIlosci, out int Wynik)
 	{
 		_nrKlienta = _NrKlucza;
-		Wynik = ZIloscStron(_CzyTylkoInfoOIlosci);
+		Wynik = CheckLicense(_CzyTylkoInfoOIlosci);
 	}
 
 	private void ObrobDane(List<Invoice> listaFaktur, bool czy_pozycje)
 	{
-		int wynikXL = OCRLogin();
+		int wynikXL = WczytajAktywnaFirme();
 		if (wynikXL != 0)
 		{
-			ZUstawBledXLAPI(4, wynikXL, FunkcjeAPI.Inna, "Logowanie");
+			ObsluzBladAPI(4, wynikXL, FunkcjeAPI.Inna, "Logowanie");
 			return;
 		}
 		foreach (Invoice item in listaFaktur)
@@ -236,7 +236,7 @@ public partial class OCRXL : IOCRXL
 			// skipped.
 			if (czy_pozycje && item.RecognizedElements.IsCorrection)
 			{
-				ZLoguj(3, string.Format(ZTlumacz("Korekta dla {0} z pozycjami nie obsługiwana przez OCR"), item.RecognizedElements?.DocumentNumber), "");
+				ObsluzBlad(3, string.Format(Tlumacz("Korekta dla {0} z pozycjami nie obsługiwana przez OCR"), item.RecognizedElements?.DocumentNumber), "");
 				continue;
 			}
 			if (!string.IsNullOrEmpty(item?.RecognizedElements?.Currency))
@@ -248,28 +248,28 @@ public partial class OCRXL : IOCRXL
 			// initial 0) skips the invoice.
 			if (_walutaId <= 0)
 			{
-				ZLoguj(3, string.Format(ZTlumacz("Waluta {0} dla {1} nie istnieje w systemie"), item.RecognizedElements?.Currency, item.RecognizedElements?.DocumentNumber), "");
+				ObsluzBlad(3, string.Format(Tlumacz("Waluta {0} dla {1} nie istnieje w systemie"), item.RecognizedElements?.Currency, item.RecognizedElements?.DocumentNumber), "");
 				continue;
 			}
 			_ = ExecSQL_String("select XLG_Id from CDN.XLGary where XLG_Symbol like '#IMP_OCR%'", out _odpowiedz, 0);
 			int gidKontrahenta = ZDodajNowyKontrahent(item?.SellerContractor, item?.RecognizedElements?.PaymentForm);
 			if (gidKontrahenta != 0)
 			{
-				ZKlasyfikujKontrahenta(item?.SellerContractor, gidKontrahenta);
+				DodajKontrahenta(item?.SellerContractor, gidKontrahenta);
 			}
 			int numerNaglowkaBankowego = 0;
 			if (!string.IsNullOrEmpty(item?.RecognizedElements?.BankAccountNumber))
 			{
-				numerNaglowkaBankowego = ZDodajBankowyNaglowek(item?.RecognizedElements, gidKontrahenta);
+				numerNaglowkaBankowego = O0U6vTKvj2(item?.RecognizedElements, gidKontrahenta);
 			}
 			// The last argument passes whether the batch holds more than one invoice.
-			ZDodajDokument(item, numerNaglowkaBankowego, listaFaktur.Count > 1, czy_pozycje);
+			NowyDokument(item, numerNaglowkaBankowego, listaFaktur.Count > 1, czy_pozycje);
 		}
 		// Logout runs once after the loop, even when single invoices were skipped.
 		wynikXL = cdn_api.cdn_api.XLLogout(_idSesjiXL);
 		if (wynikXL != 0)
 		{
-			ZUstawBledXLAPI(4, wynikXL, FunkcjeAPI.Inna, "Wylogowanie");
+			ObsluzBladAPI(4, wynikXL, FunkcjeAPI.Inna, "Wylogowanie");
 		}
 	}
 
@@ -293,17 +293,17 @@ public partial class OCRXL : IOCRXL
 		}
 		// Looks for an existing party by postcode under type 864 first, then 896. Any match is
 		// returned as is and nothing new is created.
-		result = ZZnajdzGIDPodmiotu(kontrahent.PostCode, 864);
+		result = SprawdzKTag(kontrahent.PostCode, 864);
 		if (result == 0)
 		{
-			result = ZZnajdzGIDPodmiotu(kontrahent.PostCode, 896);
+			result = SprawdzKTag(kontrahent.PostCode, 896);
 		}
 		if (result != 0)
 		{
 			return result;
 		}
 		// A supplier with no name is never created; the caller gets 0 and skips classification.
-		if (string.IsNullOrWhiteSpace(kontrahent.Name))
+		if (string.IsNullOrWhiteSpace(kontrahent.CompanyName))
 		{
 			return result;
 		}
@@ -326,24 +326,24 @@ public partial class OCRXL : IOCRXL
 		{
 			text2 = ", " + kontrahent.City;
 		}
-		string adres = kontrahent.FullAddress?.ToString();
+		string adres = string.Concat(kontrahent.Street, " ", kontrahent.StreetNumber);
 		// When a postcode is known, ", postcode" in the full address is swapped for ", city"
 		// before the street and house number are split out. Example: "Street 5, 00-001" becomes
 		// "Street 5, Warsaw".
 		SplitUlica(string.IsNullOrEmpty(text) ? adres : adres.Replace(text, text2), out var Ulica, out var Nr_Domu);
 		xLKontrahentInfo_.Ulica = Ulica;
 		xLKontrahentInfo_.Adres = Nr_Domu;
-		SplitNazwa(kontrahent.Name, out var Nazwa, out var Nazwa_1, out var Nazwa_2);
+		SplitNazwa(kontrahent.CompanyName, out var Nazwa, out var Nazwa_1, out var Nazwa_2);
 		xLKontrahentInfo_.Nazwa1 = Nazwa;
 		xLKontrahentInfo_.Nazwa2 = Nazwa_1;
 		xLKontrahentInfo_.Nazwa3 = Nazwa_2;
-		xLKontrahentInfo_.Wojewodztwo = kontrahent.Region?.ToLower();
+		xLKontrahentInfo_.Wojewodztwo = kontrahent.Voivodeship?.ToLower();
 		xLKontrahentInfo_.Rodzaj = 8;
 		xLKontrahentInfo_.ExpoKraj = 1;
 		xLKontrahentInfo_.Tryb = 2;
 		xLKontrahentInfo_.Typ = 8;
 		// A payment form code that doesn't parse leaves FormaPlZak at 0.
-		int.TryParse(ZKodFormyPlatnosci(formaPlatnosci), out xLKontrahentInfo_.FormaPlZak);
+		int.TryParse(UstalFormePlatnosci(formaPlatnosci), out xLKontrahentInfo_.FormaPlZak);
 		xLKontrahentInfo_.PlatnikVat = ((kontrahent != null && kontrahent.ActiveVatTaxpayer) ? 1 : 0);
 		IntPtr intPtr = Marshal.AllocHGlobal(Marshal.SizeOf(xLKontrahentInfo_));
 		IntPtr intPtr2 = Marshal.AllocHGlobal(0);
@@ -360,7 +360,7 @@ public partial class OCRXL : IOCRXL
 		Marshal.FreeHGlobal(intPtr2);
 		if (num2 != 0)
 		{
-			ZUstawBledXLAPI(3, num2, FunkcjeAPI.NowyKontrahent, "");
+			ObsluzBladAPI(3, num2, FunkcjeAPI.NowyKontrahent, "");
 			return result;
 		}
 		result = xLKontrahentInfo_.GIDNumer;
@@ -384,10 +384,10 @@ public partial class OCRXL : IOCRXL
 		if (num2 == 0)
 		{
 			string nip = xLKontrahentInfo_.NipE?.Replace("-", "");
-			ZLoguj(3, ZTlumacz("Dodano kontrahenta ") + nip, "");
+			ObsluzBlad(3, Tlumacz("Dodano kontrahenta ") + nip, "");
 			return result;
 		}
-		ZUstawBledXLAPI(3, num2, FunkcjeAPI.ZamknijKontrahent, "");
+		ObsluzBladAPI(3, num2, FunkcjeAPI.ZamknijKontrahent, "");
 		return result;
 	}
 }

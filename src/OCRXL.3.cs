@@ -18,20 +18,20 @@ namespace OCRXL
 
         String strsql = String.Format("[ZAPYTANIE_OPCJI] {0} {1} {2} {3}",
             EscapujSqlTekst(o),
-            sYnSarikQu ? "" : "[FRAGMENT_A]",
-            sYnSarikQu ? "[FRAGMENT_B]" : "",
+            _czyPSQL ? "" : "[FRAGMENT_A]",
+            _czyPSQL ? "[FRAGMENT_B]" : "",
             s);
 
         // When the query fails, the error marker does not parse, so TryParse leaves 0 and the
         // method returns 0, the same as no match.
-        if (UWUqH8qxch(strsql, out strres, 0) != 0)
+        if (ExecSQL_String(strsql, out strres, 0) != 0)
             strres = "[WYNIK_BLEDU]";
         Int32.TryParse(strres, out res);
         return res;
     }
 
     #region Kontrahenci
-    int DodajKontrahenta(Comarch.OCR.Model.Contractor o, int num)
+    int DodajKontrahenta(Contractor o, int num)
     {
       String NazwaKontrahenta, KontrahentNazwa1, KontrahentNazwa2, KontrahentNazwa3, KontrahentUlica;
       String UlicaPodzielona1, UlicaPodzielona2;
@@ -92,8 +92,8 @@ namespace OCRXL
 		Bufor = Marshal.AllocHGlobal(0);
 		Marshal.StructureToPtr(Adres, KluczADR, false);
 		_wywolajAPI = -1;
-		if (nsQSXH3uMu != null)
-		   _wywolajAPI = nsQSXH3uMu(f4lSADIMEm, FunkcjeAPI.NowyAdres, KluczADR, Bufor, ref hInsERT);
+		if (_wnetrzeAPI != null)
+		   _wywolajAPI = _wnetrzeAPI(_idSesji, FunkcjeAPI.NowyAdres, KluczADR, Bufor, ref hInsERT);
 
 		// The API writes its result back into the unmanaged copy, so it must be read back before
 		// the memory is freed, or GIDNumer stays unset.
@@ -103,12 +103,12 @@ namespace OCRXL
 
 		if (_wywolajAPI != 0)
 		{
-		   OperacjaNaFormatkachXL(3, _wywolajAPI, FunkcjeAPI.NowyAdres, "");
+		   ObsluzBladAPI(3, _wywolajAPI, FunkcjeAPI.NowyAdres, "");
 		}
 		else
 		{
 		   // The new address is closed only after NowyAdres succeeds. On failure sprzedawca stays
-		   // 0 and the error goes to OperacjaNaFormatkachXL.
+		   // 0 and the error goes to ObsluzBladAPI.
 		   sprzedawca = Adres.GIDNumer;
 
 		   XLZamkniecieAdresuInfo_20220 ZamknijAdres;
@@ -121,25 +121,25 @@ namespace OCRXL
 		   Bufor = Marshal.AllocHGlobal(0);
 		   Marshal.StructureToPtr(ZamknijAdres, KlAdresu, false);
 		   _wywolajAPI = -1;
-		   if (nsQSXH3uMu != null)
-		      _wywolajAPI = nsQSXH3uMu(f4lSADIMEm, FunkcjeAPI.ZamknijAdres, KlAdresu, Bufor, ref hInsERT);
+		   if (_wnetrzeAPI != null)
+		      _wywolajAPI = _wnetrzeAPI(_idSesji, FunkcjeAPI.ZamknijAdres, KlAdresu, Bufor, ref hInsERT);
 
 		   Marshal.PtrToStructure(KlAdresu, ZamknijAdres);
 		   Marshal.FreeHGlobal(KlAdresu);
 		   Marshal.FreeHGlobal(Bufor);
 
 		   if (_wywolajAPI != 0)
-		      OperacjaNaFormatkachXL(3, _wywolajAPI, FunkcjeAPI.ZamknijAdres, "");
+		      ObsluzBladAPI(3, _wywolajAPI, FunkcjeAPI.ZamknijAdres, "");
 		}
       }
 
       // This runs even when no address was found or created, so it may get 0.
       if (o.ActiveVatTaxpayer)
-        OznaczCzynnegoPodatnikaVat(sprzedawca, o?.Tin);
+        o896k2p8mp(sprzedawca, o?.Tin);
 		return sprzedawca;
 	}
 
-    int ZnajdzAdresKontrahenta(Comarch.OCR.Model.Contractor o, int typAdresu, int num, string nazwa, string adres)
+    int ZnajdzAdresKontrahenta(Contractor o, int typAdresu, int num, string nazwa, string adres)
     {
       String strres, strsql;
       int res;
@@ -148,10 +148,10 @@ namespace OCRXL
       {
         strsql = String.Format("[ZAPYTANIE_ADRESU_PO_NIP] {0} {1} {2} {3} {4}",
           EscapujSqlTekst(o?.Tin),
-          sYnSarikQu ? "" : "[FRAGMENT_C]",
+          _czyPSQL ? "" : "[FRAGMENT_C]",
           typAdresu,
-          sYnSarikQu ? "" : "[FRAGMENT_A]",
-          sYnSarikQu ? "[FRAGMENT_B]" : "");
+          _czyPSQL ? "" : "[FRAGMENT_A]",
+          _czyPSQL ? "[FRAGMENT_B]" : "");
       }
       else
       {
@@ -161,15 +161,15 @@ namespace OCRXL
           EscapujSqlTekst(adres),
           EscapujSqlTekst(o?.City),
           EscapujSqlTekst(o?.PostCode),
-          sYnSarikQu ? "" : "[FRAGMENT_C]",
+          _czyPSQL ? "" : "[FRAGMENT_C]",
           num,
           typAdresu,
-          sYnSarikQu ? "[FRAGMENT_E]" : "[FRAGMENT_D]",
-          sYnSarikQu ? "" : "[FRAGMENT_A]",
-          sYnSarikQu ? "[FRAGMENT_B]" : "");
+          _czyPSQL ? "[FRAGMENT_E]" : "[FRAGMENT_D]",
+          _czyPSQL ? "" : "[FRAGMENT_A]",
+          _czyPSQL ? "[FRAGMENT_B]" : "");
       }
 
-      if (UWUqH8qxch(strsql, out strres, 0) != 0)
+      if (ExecSQL_String(strsql, out strres, 0) != 0)
         strres = "[WYNIK_BLEDU]";
       Int32.TryParse(strres, out res);
       return res;

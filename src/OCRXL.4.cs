@@ -10,16 +10,16 @@ namespace OCRXL
 		private void o896k2p8mp(int objectNumber, string text)
 		{
 			int processId = NcfkUJlikZCZCxnWsPU(HdB3NUljvGqfucx0ANH());
-			UWUqH8qxch(string.Format("{888D19A2-2D0E-4011-8F1E-0DFE0D1FE264}", objectNumber, processId), out string countText, 0);
+			ExecSQL_String(string.Format("{888D19A2-2D0E-4011-8F1E-0DFE0D1FE264}", objectNumber, processId), out string countText, 0);
 			int.TryParse(countText, out int count);
 			if (count == 0)
 			{
-				UWUqH8qxch(string.Format("{0F1D7FF9-D8D7-46C0-960E-97A6E325C9C6}", objectNumber, sYnSarikQu ? "Â" : "¿"), out string value, 0);
+				ExecSQL_String(string.Format("{0F1D7FF9-D8D7-46C0-960E-97A6E325C9C6}", objectNumber, _czyPSQL ? "Â" : "¿"), out string value, 0);
 				string[] parts = value.Split(';');
 				int.TryParse(parts[0], out int first);
 				int.TryParse(parts[1], out int second);
 				int.TryParse(parts[2], out int third);
-				UWUqH8qxch(string.Format("{5357208F-9AFA-4A7E-8E47-395068490636}", new object[13]
+				ExecSQL_String(string.Format("{5357208F-9AFA-4A7E-8E47-395068490636}", new object[13]
 				{
 					first,
 					second,
@@ -28,12 +28,12 @@ namespace OCRXL
 					text?.Replace("'", "''"),
 					processId,
 					1,
-					sYnSarikQu ? "Â" : "¿",
-					sYnSarikQu ? "Â" : "",
-					sYnSarikQu ? "Â" : "",
-					sYnSarikQu ? "Â" : "",
-					sYnSarikQu ? "Â" : "",
-					sYnSarikQu ? "Â" : ""
+					_czyPSQL ? "Â" : "¿",
+					_czyPSQL ? "Â" : "",
+					_czyPSQL ? "Â" : "",
+					_czyPSQL ? "Â" : "",
+					_czyPSQL ? "Â" : "",
+					_czyPSQL ? "Â" : ""
 				}), out value, 0);
 			}
 		}
@@ -50,7 +50,7 @@ namespace OCRXL
 			accountInfo.Domyslny = 0;
 			if (string.IsNullOrEmpty((string)oj6DqKlhkJVUsh8fft9(elements)))
 			{
-				accountInfo.Waluta = zmtSyxoyXI;
+				accountInfo.Waluta = DomyslnaWaluta;
 			}
 			else
 			{
@@ -60,25 +60,25 @@ namespace OCRXL
 			IntPtr cookie = MNnPVHlvU1QSFx5EfsO(0);
 			Marshal.StructureToPtr(accountInfo, infoPtr, fDeleteOld: false);
 			int status = -1;
-			if (nsQSXH3uMu != null)
+			if (_wnetrzeAPI != null)
 			{
-				status = nsQSXH3uMu(f4lSADIMEm, FunkcjeAPI.NowyRachunek, infoPtr, cookie, ref reference);
+				status = _wnetrzeAPI(_idSesji, FunkcjeAPI.NowyRachunek, infoPtr, cookie, ref reference);
 			}
 			Marshal.PtrToStructure(infoPtr, accountInfo);
 			Marshal.FreeHGlobal(infoPtr);
 			Marshal.FreeHGlobal(cookie);
 			if (status == 0)
 			{
-				ePKqefNjZx(2, (string)dXNLpnl2gBrTIJtNujd("{54DAA4C6-CD3B-489F-9864-B8E3DCFA001F}"), "");
+				ObsluzBlad(2, (string)Tlumacz("{54DAA4C6-CD3B-489F-9864-B8E3DCFA001F}"), "");
 				return accountInfo.Id;
 			}
 			if (status == 9)
 			{
-				UWUqH8qxch(string.Format("{F990C137-16D0-4AE1-80EB-370B59ABD571}", accountInfo.NrRachunku?.Replace("'", "''"), accountInfo.ObiNumer, accountInfo.ObiTyp, sYnSarikQu ? "" : "¿", sYnSarikQu ? "Â" : ""), out string idText, 0);
+				ExecSQL_String(string.Format("{F990C137-16D0-4AE1-80EB-370B59ABD571}", accountInfo.NrRachunku?.Replace("'", "''"), accountInfo.ObiNumer, accountInfo.ObiTyp, _czyPSQL ? "" : "¿", _czyPSQL ? "Â" : ""), out string idText, 0);
 				int.TryParse(idText, out accountInfo.Id);
 				return accountInfo.Id;
 			}
-			OlSqFKRdeX(3, status, FunkcjeAPI.NowyRachunek, "");
+			ObsluzBladAPI(3, status, FunkcjeAPI.NowyRachunek, "");
 			return accountInfo.Id;
 		}
 	}

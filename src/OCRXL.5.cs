@@ -15,10 +15,10 @@ namespace OCRXL
         /// <returns>Zwraca ID faktury w XL</returns>
         private int NowyDokument(Invoice invoice, int katalogBazy, bool bez_potwierdzenia, bool wer)
         {
-            // Stays -1 unless the API call runs, so a missing Funkcje delegate is reported below
+            // Stays -1 unless the API call runs, so a missing _wnetrzeAPI delegate is reported below
             // as an API error rather than taken as success.
             int wynik = -1;
-            statusVat = VATStatus.Opodatkowana;
+            _stawkaUproszczoneRozAvista = VATStatus.Opodatkowana;
             int hLibMessage = 0;
             cdn_api.XLDokumentNagInfo_20220 dokInfo = new cdn_api.XLDokumentNagInfo_20220();
 
@@ -27,7 +27,7 @@ namespace OCRXL
                 dokInfo.Wersja = 20220;
                 dokInfo.Tryb = 2;
                 dokInfo.Typ = 1521;
-                if (avista)
+                if (_czyAvista)
                 {
                     dokInfo.Avista = 1;
                 }
@@ -40,43 +40,43 @@ namespace OCRXL
                 {
                     dataFV = DateTime.Today;
                 }
-                dokInfo.Data = Api.FormatujDateLt(dataFV);
+                dokInfo.Data = DataXL(dataFV);
 
                 // Both dates are checked, but a bad date is only logged; the document is still
                 // created with it.
-                bool dataPoprawna = CzyDataPoprawna(dataFV);
+                bool dataPoprawna = IsCurrentOrPreviousMonth(dataFV);
                 if (!DateTime.TryParse(invoice?.RecognizedElements?.DateOfSale, out dataFV))
                 {
                     dataFV = DateTime.Today;
                 }
-                dokInfo.DataSpr = Api.FormatujDateLt(dataFV);
-                // Uses the non-short-circuit &, so CzyDataPoprawna runs for the sale date even
+                dokInfo.DataSpr = DataXL(dataFV);
+                // Uses the non-short-circuit &, so IsCurrentOrPreviousMonth runs for the sale date even
                 // when the issue date already failed.
-                if (!(dataPoprawna & CzyDataPoprawna(dataFV)))
+                if (!(dataPoprawna & IsCurrentOrPreviousMonth(dataFV)))
                 {
-                    Loguj(3, Tlumacz("Nieprawidłowa data dokumentu"), "");
+                    ObsluzBlad(3, Tlumacz("Nieprawidłowa data dokumentu"), "");
                 }
 
                 DateTime termin;
                 // With no readable due date, Termin is left as it is.
                 if (DateTime.TryParse(invoice?.RecognizedElements?.DueDate, out termin))
                 {
-                    dokInfo.Termin = Api.FormatujDateLt(termin);
+                    dokInfo.Termin = DataXL(termin);
                 }
 
                 // If the payment form cannot be parsed, TryParse leaves Forma at 0.
-                int.TryParse(FormaPlatnosci(invoice?.RecognizedElements?.PaymentForm), out dokInfo.Forma);
+                int.TryParse(UstalFormePlatnosci(invoice?.RecognizedElements?.PaymentForm), out dokInfo.Forma);
 
                 // Looks up the seller by TIN under type 864 first and then 896; 0 means no match
                 // in either.
-                int kntNumer = ZnajdzKontrahenta(invoice?.SellerContractor?.Tin, 864);
+                int kntNumer = SprawdzKTag(invoice?.SellerContractor?.Tin, 864);
                 if (kntNumer == 0)
                 {
-                    kntNumer = ZnajdzKontrahenta(invoice?.SellerContractor?.Tin, 896);
+                    kntNumer = SprawdzKTag(invoice?.SellerContractor?.Tin, 896);
                 }
                 dokInfo.KntNumer = kntNumer;
                 dokInfo.KntTyp = 32;
-                dokInfo.Rejestr = CodeInvoiceRegister;
+                dokInfo.Rejestr = _rejestr;
                 dokInfo.OCR = 1;
 
                 string nazwaSprzedawcy = invoice?.SellerContractor?.CompanyName?.ToString().Replace(";", "");
@@ -90,22 +90,22 @@ namespace OCRXL
                                                        lokal).Replace(";", "");
 
                 //Adres sprzedawcy w postaci "numer;typ"
-                string sQuery = ZnajdzAdres(invoice, 864, dokInfo.KntNumer, nazwaSprzedawcy, adresSprzedawcy);
+                string sQuery = FindBufferDocument(invoice, 864, dokInfo.KntNumer, nazwaSprzedawcy, adresSprzedawcy);
                 // "0;0" means no address was found for type 864, so the search is repeated with
                 // type 896, the same fallback used for the contractor.
                 if (sQuery == "0;0")
                 {
-                    sQuery = ZnajdzAdres(invoice, 896, dokInfo.KntNumer, nazwaSprzedawcy, adresSprzedawcy);
+                    sQuery = FindBufferDocument(invoice, 896, dokInfo.KntNumer, nazwaSprzedawcy, adresSprzedawcy);
                 }
-                // ZnajdzAdres returns "numer;typ"; the ";" characters are stripped from the name
+                // FindBufferDocument returns "numer;typ"; the ";" characters are stripped from the name
                 // and street so they cannot add extra fields to this split.
                 string[] adres = sQuery.Split(new char[] { ';' });
                 int.TryParse(adres[0], out dokInfo.AdrNumer);
                 int.TryParse(adres[1], out dokInfo.AdrTyp);
 
-                // SellQuery returns a single number; a non-zero result becomes AdPNumer, while
+                // GetOriginalDocumentNumber returns a single number; a non-zero result becomes AdPNumer, while
                 // zero or unparsable text makes the seller and its address the payer.
-                sQuery = SellQuery(invoice, 864, dokInfo.KntNumer, dokInfo.AdrNumer);
+                sQuery = GetOriginalDocumentNumber(invoice, 864, dokInfo.KntNumer, dokInfo.AdrNumer);
                 int.TryParse(sQuery, out int invoiceGid);
                 if (invoiceGid != 0)
                 {
@@ -118,10 +118,10 @@ namespace OCRXL
                     dokInfo.KnPTyp = dokInfo.KntTyp;
                 }
 
-                SprawdzNabywce(numerFirmy, invoice?.BuyerContractor?.Tin, invoice?.RecognizedElements?.DocumentNumber);
-                UzupelnijNaglowek(dokInfo);
+                CheckVersionId(_centrumOperatora, invoice?.BuyerContractor?.Tin, invoice?.RecognizedElements?.DocumentNumber);
+                CheckDocumentAlreadyImported(dokInfo);
 
-                // Uses the default currency when none was recognised; otherwise UstawWalute sets
+                // Uses the default currency when none was recognised; otherwise SetCurrency sets
                 // it from the recognised elements.
                 if (string.IsNullOrEmpty(invoice.RecognizedElements?.Currency))
                 {
@@ -129,14 +129,14 @@ namespace OCRXL
                 }
                 else
                 {
-                    UstawWalute(dokInfo, invoice.RecognizedElements);
+                    SetCurrency(dokInfo, invoice.RecognizedElements);
                 }
 
                 // Classifiers and product items are added only in item mode; VAT lines and
                 // payments are always added.
                 if (wer)
                 {
-                    UzupelnijKlasyfikatory(dokInfo, invoice.ProductItems);
+                    SummarizeCorrectionImport(dokInfo, invoice.ProductItems);
                 }
 
                 IntPtr lpData = Marshal.AllocHGlobal(Marshal.SizeOf(dokInfo));
@@ -144,9 +144,9 @@ namespace OCRXL
                 Marshal.StructureToPtr(dokInfo, lpData, false);
 
                 wynik = -1;
-                if (Funkcje != null)
+                if (_wnetrzeAPI != null)
                 {
-                    wynik = Funkcje.Invoke(sesjaApi, FunkcjeAPI.NowyDokument, lpData, lpWynik, ref hLibMessage);
+                    wynik = _wnetrzeAPI.Invoke(_idSesji, FunkcjeAPI.NowyDokument, lpData, lpWynik, ref hLibMessage);
                 }
 
                 // Copies the structure back from unmanaged memory, because the API fills in the
@@ -157,7 +157,7 @@ namespace OCRXL
             }
             catch (Exception ex)
             {
-                Loguj(4, Tlumacz("OCRXL@NowyDokument: ") + ex.ToString(), "");
+                ObsluzBlad(4, Tlumacz("OCRXL@NowyDokument: ") + ex.ToString(), "");
                 return 0;
             }
 
@@ -165,7 +165,7 @@ namespace OCRXL
             // above returns 0.
             if (wynik != 0)
             {
-                BladApi(4, wynik, FunkcjeAPI.NowyDokument, "");
+                ObsluzBladAPI(4, wynik, FunkcjeAPI.NowyDokument, "");
                 return dokInfo.GIDNumer;
             }
 
@@ -177,23 +177,23 @@ namespace OCRXL
                     VatPosition znajdz = invoice.VatPositions.FirstOrDefault(x => x.VatStatus == x.VatStatus);
                     if (znajdz != null)
                     {
-                        statusVat = (VATStatus)znajdz.VatStatus;
+                        _stawkaUproszczoneRozAvista = (VATStatus)znajdz.VatStatus;
                     }
-                    ProductItemsToList(dokInfo, invoice.ProductItems, hLibMessage);
+                    AddItems(dokInfo, invoice.ProductItems, hLibMessage);
                 }
-                DodajPozycjeVat(invoice.VatPositions, hLibMessage, dokInfo.GIDNumer, dokInfo);
-                UzupelnijPlatnosci(invoice?.RecognizedElements, hLibMessage, dokInfo);
+                UtworzWpisVat(invoice.VatPositions, hLibMessage, dokInfo.GIDNumer, dokInfo);
+                UtworzListePoleceniaZaplaty(invoice?.RecognizedElements, hLibMessage, dokInfo);
             }
             catch (Exception ex)
             {
-                Loguj(4, Tlumacz("Tworzenie nowej i numeracja ") + ex.ToString(), "");
+                ObsluzBlad(4, Tlumacz("Tworzenie nowej i numeracja ") + ex.ToString(), "");
             }
 
             try
             {
                 // Closing with mode 1 saves the document; its number is read only after a
                 // successful close.
-                ZamknijDokument(ref hLibMessage, 1, dokInfo, katalogBazy, out wynik);
+                CloseDocument(ref hLibMessage, 1, dokInfo, katalogBazy, out wynik);
                 if (wynik == 0)
                 {
                     cdn_api.XLNumerDokumentuInfo_20220 numDok = new cdn_api.XLNumerDokumentuInfo_20220();
@@ -206,7 +206,7 @@ namespace OCRXL
 
                     // In the logged GID, the company part is negated for type 1526. The attachment
                     // GID below keeps it unsigned.
-                    Loguj(2,
+                    ObsluzBlad(2,
                           string.Format(Tlumacz("Utworzono dokument {0}"), numDok.NumerDokumentu),
                           string.Format("{0}-{1}-{2}-{3}", dokInfo.GIDTyp, (dokInfo.GIDTyp == 1526 ? -1 : 1) * dokInfo.GIDFirma, dokInfo.GIDNumer, dokInfo.GIDLp));
 
@@ -218,36 +218,36 @@ namespace OCRXL
                         // written first, e.g. scan.pdf becomes scan_123.pdf.
                         if (invoice?.Attachment == null || !bez_potwierdzenia)
                         {
-                            DodajZalacznik(plikSkanu, Path.GetFileName(plikSkanu), gid);
+                            ObsluzZalaczniki(_sciezkaDoPlikuDokumentu, Path.GetFileName(_sciezkaDoPlikuDokumentu), gid);
                         }
                         else
                         {
-                            string plik = string.Concat(Path.GetDirectoryName(plikSkanu), "\\", Path.GetFileNameWithoutExtension(plikSkanu), "_", dokInfo.GIDNumer, Path.GetExtension(plikSkanu));
+                            string plik = string.Concat(Path.GetDirectoryName(_sciezkaDoPlikuDokumentu), "\\", Path.GetFileNameWithoutExtension(_sciezkaDoPlikuDokumentu), "_", dokInfo.GIDNumer, Path.GetExtension(_sciezkaDoPlikuDokumentu));
                             File.WriteAllBytes(plik, Convert.FromBase64String(""));
-                            DodajZalacznik(plik, Path.GetFileName(plik), gid);
+                            ObsluzZalaczniki(plik, Path.GetFileName(plik), gid);
                         }
                     }
                     catch (Exception ex)
                     {
-                        Loguj(4, Tlumacz("Nowy dokument ") + ex.ToString(), "");
+                        ObsluzBlad(4, Tlumacz("Nowy dokument ") + ex.ToString(), "");
                     }
                 }
                 else
                 {
-                    BladApi(3, wynik, FunkcjeAPI.ZamknijDokument, "");
-                    Loguj(4, Tlumacz("Nie udało się zamknąć dokumentu"), "");
+                    ObsluzBladAPI(3, wynik, FunkcjeAPI.ZamknijDokument, "");
+                    ObsluzBlad(4, Tlumacz("Nie udało się zamknąć dokumentu"), "");
                     // After a failed save, the document is closed again with mode -1, and any
                     // error from that call is reported as well.
-                    ZamknijDokument(ref hLibMessage, -1, dokInfo, katalogBazy, out wynik);
+                    CloseDocument(ref hLibMessage, -1, dokInfo, katalogBazy, out wynik);
                     if (wynik != 0)
                     {
-                        BladApi(3, wynik, FunkcjeAPI.ZamknijDokument, "");
+                        ObsluzBladAPI(3, wynik, FunkcjeAPI.ZamknijDokument, "");
                     }
                 }
             }
             catch (Exception ex)
             {
-                Loguj(4, String.Format(Tlumacz("NowyDokument.NowyBuforDokumentu: {0}"), ex.ToString()), "");
+                ObsluzBlad(4, String.Format(Tlumacz("NowyDokument.NowyBuforDokumentu: {0}"), ex.ToString()), "");
             }
             return dokInfo.GIDNumer;
         }

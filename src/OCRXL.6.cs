@@ -20,9 +20,9 @@ namespace OCRXL
             IntPtr ptr = Marshal.AllocHGlobal(0);
             Marshal.StructureToPtr(closeInfo, ptrSzamkuj, false);
             result = -1;
-            if (nsQSXH3uMu != null)
+            if (_wnetrzeAPI != null)
             {
-                result = nsQSXH3uMu.Invoke(f4lSADIMEm, FunkcjeAPI.ZamknijDokument, ptrSzamkuj, ptr, ref documentId);
+                result = _wnetrzeAPI.Invoke(_idSesji, FunkcjeAPI.ZamknijDokument, ptrSzamkuj, ptr, ref documentId);
             }
 
             Marshal.PtrToStructure(ptrSzamkuj, closeInfo);
@@ -53,11 +53,11 @@ namespace OCRXL
                 return;
             }
             string text;
-            UWUqH8qxch($"SELECT BUF_ID FROM [CDN].[DokumentyBufor] WHERE BUF_DokumentMigracja = 1 AND BUF_NumerOryginalny='{header.DokumentObcy.Replace("'", "''")}' AND BUF_KNTNumer={header.KntNumer} AND BUF_KNTTyp=1521 AND BUF_Typ=6", out text, 1);
+            ExecSQL_String($"SELECT BUF_ID FROM [CDN].[DokumentyBufor] WHERE BUF_DokumentMigracja = 1 AND BUF_NumerOryginalny='{header.DokumentObcy.Replace("'", "''")}' AND BUF_KNTNumer={header.KntNumer} AND BUF_KNTTyp=1521 AND BUF_Typ=6", out text, 1);
             bool flag = text == "";
             if (flag)
             {
-                this.ePKqefNjZx(3, q9tqGNu0Ln("Wybrany dokument {Document} został już wcześniej zaimportowany."), "");
+                this.ObsluzBlad(3, Tlumacz("Wybrany dokument {Document} został już wcześniej zaimportowany."), "");
             }
         }
 
@@ -87,7 +87,7 @@ namespace OCRXL
             bool flag = item.BruttoUnitPrice != null;
             if (flag)
             {
-                bool flag2 = (int)item.BruttoUnitPrice.Status == 1 || (int)item.TotalGross.Status == 1;
+                bool flag2 = (int)item.BruttoUnitPrice.Status == 1 || (int)item.Brutto.Status == 1;
                 if (flag2)
                 {
                     this.oDbS7o1vr2++;
@@ -98,7 +98,7 @@ namespace OCRXL
             {
                 return;
             }
-            bool flag4 = (int)item.NettoUnitPrice.Status == 1 || (int)item.TotalNet.Status == 1;
+            bool flag4 = (int)item.NettoUnitPrice.Status == 1 || (int)item.Netto.Status == 1;
             if (flag4)
             {
                 this.zfqSViPHKC++;
@@ -110,7 +110,7 @@ namespace OCRXL
             string result;
             if (shortGuid == 0)
             {
-                bool failed = UWUqH8qxch(string.Format("SELECT [BUF_ID] FROM(SELECT DISTINCT tresc as pole FROM cdn.DokumentyBufor WHERE buf_DokumentMigShortGUID = '{0}' {1}) q", shortGuid, (!this.sYnSarikQu) ? "AND buf_doktyp=6" : ""), out result, 0) != 0;
+                bool failed = ExecSQL_String(string.Format("SELECT [BUF_ID] FROM(SELECT DISTINCT tresc as pole FROM cdn.DokumentyBufor WHERE buf_DokumentMigShortGUID = '{0}' {1}) q", shortGuid, (!this._czyPSQL) ? "AND buf_doktyp=6" : ""), out result, 0) != 0;
                 if (failed)
                 {
                     result = "-1";
@@ -125,11 +125,11 @@ namespace OCRXL
                 invoice?.SellerContractor?.PostCode?.Replace("'", "''"),
                 invoice?.SellerContractor?.Tin?.Replace("'", "''"),
                 shortGuid,
-                (!this.sYnSarikQu) ? "AND buf_doktyp=6" : "",
+                (!this._czyPSQL) ? "AND buf_doktyp=6" : "",
                 documentType,
-                (!this.sYnSarikQu) ? "AND trn_typ='L' AND buf_doktyp=16" : ""
+                (!this._czyPSQL) ? "AND trn_typ='L' AND buf_doktyp=16" : ""
             };
-            bool flag = UWUqH8qxch(string.Format("SELECT [BUF_ID] FROM(SELECT DISTINCT tresc as pole FROM cdn.DokumentyBufor WHERE buf_DokumentMigShortGUID = '{5}' {6} UNION ALL SELECT DISTINCT trn_numerbeznumerow as pole FROM cdn.DokumentyBufor JOIN cdn.TransNag ON buf_DokumentMigShortGUID = cast(trn_guidmig AS VARCHAR (40)) WHERE buf_DokumentMigShortGUID = '{5}' {8}) q", args), out result, 0) == 0;
+            bool flag = ExecSQL_String(string.Format("SELECT [BUF_ID] FROM(SELECT DISTINCT tresc as pole FROM cdn.DokumentyBufor WHERE buf_DokumentMigShortGUID = '{5}' {6} UNION ALL SELECT DISTINCT trn_numerbeznumerow as pole FROM cdn.DokumentyBufor JOIN cdn.TransNag ON buf_DokumentMigShortGUID = cast(trn_guidmig AS VARCHAR (40)) WHERE buf_DokumentMigShortGUID = '{5}' {8}) q", args), out result, 0) == 0;
             if (!flag)
             {
                 result = "-1";
@@ -140,7 +140,7 @@ namespace OCRXL
         private string GetOriginalDocumentNumber(Invoice invoice, int shortGuid, int documentType, int documentId)
         {
             string result;
-            UWUqH8qxch($"SELECT TOP 1 pole FROM(SELECT DISTINCT tresc as pole FROM cdn.DokumentyBufor WHERE buf_DokumentMigShortGUID = '{shortGuid}' AND buf_doktyp={documentType} UNION ALL SELECT DISTINCT trn_numerbeznumerow as pole FROM cdn.DokumentyBufor JOIN cdn.TransNag ON buf_DokumentMigShortGUID = cast(trn_guidmig AS VARCHAR (40)) WHERE buf_DokumentMigShortGUID = '{shortGuid}' AND buf_doktyp=16) q where LEFT(pole, 2) = 'NA'", out result, 0);
+            ExecSQL_String($"SELECT TOP 1 pole FROM(SELECT DISTINCT tresc as pole FROM cdn.DokumentyBufor WHERE buf_DokumentMigShortGUID = '{shortGuid}' AND buf_doktyp={documentType} UNION ALL SELECT DISTINCT trn_numerbeznumerow as pole FROM cdn.DokumentyBufor JOIN cdn.TransNag ON buf_DokumentMigShortGUID = cast(trn_guidmig AS VARCHAR (40)) WHERE buf_DokumentMigShortGUID = '{shortGuid}' AND buf_doktyp=16) q where LEFT(pole, 2) = 'NA'", out result, 0);
             int num;
             int.TryParse(result, out num);
             bool flag = num > 0;
@@ -150,7 +150,7 @@ namespace OCRXL
             }
             else
             {
-                bool flag2 = UWUqH8qxch($"SELECT [BUF_ID] FROM(SELECT DISTINCT tresc as pole FROM cdn.DokumentyBufor WHERE buf_DokumentMigShortGUID = '{shortGuid}' AND buf_doktyp={documentType} UNION ALL SELECT DISTINCT trn_numerbeznumerow as pole FROM cdn.DokumentyBufor JOIN cdn.TransNag ON buf_DokumentMigShortGUID = cast(trn_guidmig AS VARCHAR (40)) WHERE buf_DokumentMigShortGUID = '{shortGuid}' AND buf_doktyp=16) q", out result, 0) != 0;
+                bool flag2 = ExecSQL_String($"SELECT [BUF_ID] FROM(SELECT DISTINCT tresc as pole FROM cdn.DokumentyBufor WHERE buf_DokumentMigShortGUID = '{shortGuid}' AND buf_doktyp={documentType} UNION ALL SELECT DISTINCT trn_numerbeznumerow as pole FROM cdn.DokumentyBufor JOIN cdn.TransNag ON buf_DokumentMigShortGUID = cast(trn_guidmig AS VARCHAR (40)) WHERE buf_DokumentMigShortGUID = '{shortGuid}' AND buf_doktyp=16) q", out result, 0) != 0;
                 if (flag2)
                 {
                     result = "NA1234";
@@ -178,14 +178,14 @@ namespace OCRXL
             {
                 return;
             }
-            this.ePKqefNjZx(3, string.Format(q9tqGNu0Ln("Wybrany dokument {0} nie zawiera dodatkowego identyfikatora."), documentNumber), "");
+            this.ObsluzBlad(3, string.Format(Tlumacz("Wybrany dokument {0} nie zawiera dodatkowego identyfikatora."), documentNumber), "");
         }
 
         private string GetVersionId(int shortGuid)
         {
             string text = string.Empty;
             string text2 = string.Empty;
-            bool flag = UWUqH8qxch($"SELECT TOP 1 tresc FROM cdn.DokumentyBufor WHERE buf_DokumentMigShortGUID = '{shortGuid}' AND buf_DokumentAkronim = '-4272'", out text, 0) == 0;
+            bool flag = ExecSQL_String($"SELECT TOP 1 tresc FROM cdn.DokumentyBufor WHERE buf_DokumentMigShortGUID = '{shortGuid}' AND buf_DokumentAkronim = '-4272'", out text, 0) == 0;
             if (!flag)
             {
                 text = string.Empty;
@@ -200,7 +200,7 @@ namespace OCRXL
         private void SetCurrency(XLDokumentNagInfo_20220 header, RecognizedElements elements)
         {
             header.Waluta = elements.GetCurrencySymbol();
-            header.KursL = Convert.ToInt32(elements.CurrencyExchange.Rate / new decimal(100) / new decimal(100));
+            header.KursL = Convert.ToInt32(elements.CurrencyExchange.Rate * new decimal(100) * new decimal(100));
             header.KursM = Convert.ToInt32(elements.GetExchangeUnit() * new decimal(100));
         }
 
@@ -222,7 +222,7 @@ namespace OCRXL
             bool flag3 = flag;
             if (flag3)
             {
-                this.ePKqefNjZx(3, q9tqGNu0Ln("Jedna lub więcej pozycji na dokumencie posiada wartości niepoprawne dla importu korygującego."), "");
+                this.ObsluzBlad(3, Tlumacz("Jedna lub więcej pozycji na dokumencie posiada wartości niepoprawne dla importu korygującego."), "");
             }
         }
 
@@ -233,15 +233,15 @@ namespace OCRXL
             {
                 return false;
             }
-            if (item.Quantity == null || item.Quantity.Value <= default(decimal))
+            if (item.Count == null || item.Count.Value <= default(decimal))
             {
                 return false;
             }
-            if (item.TotalNet != null && item.TotalNet.Value > default(decimal))
+            if (item.Netto != null && item.Netto.Value > default(decimal))
             {
                 return true;
             }
-            if (item.TotalGross != null && item.TotalGross.Value > default(decimal))
+            if (item.Brutto != null && item.Brutto.Value > default(decimal))
             {
                 return true;
             }
@@ -258,7 +258,7 @@ namespace OCRXL
             elementInfo.Wersja = 20220;
             elementInfo.TwrReq = 1;
             elementInfo.TwrTyp = 16;
-            bool flag2 = this.vNBSLbgSru;
+            bool flag2 = this._czyAvista;
             if (flag2)
             {
                 elementInfo.TwrNumer = 0;
@@ -266,7 +266,7 @@ namespace OCRXL
             }
             else
             {
-                this.E0gq76usBF(header, elementInfo, item);
+                this.UzupelnijDanePodstawowe(header, elementInfo, item);
                 SetItemProduct(elementInfo, item);
             }
             this.SetItemPrices(header, elementInfo, item);
@@ -274,10 +274,10 @@ namespace OCRXL
             IntPtr intPtr2 = Marshal.AllocHGlobal(0);
             Marshal.StructureToPtr(elementInfo, intPtr, false);
             int num = -1;
-            bool flag3 = this.nsQSXH3uMu != null;
+            bool flag3 = this._wnetrzeAPI != null;
             if (flag3)
             {
-                num = this.nsQSXH3uMu(this.f4lSADIMEm, FunkcjeAPI.DodajPozycje, intPtr, intPtr2, ref documentId);
+                num = this._wnetrzeAPI(this._idSesji, FunkcjeAPI.DodajPozycje, intPtr, intPtr2, ref documentId);
             }
             Marshal.PtrToStructure(intPtr, elementInfo);
             Marshal.FreeHGlobal(intPtr);
@@ -285,18 +285,18 @@ namespace OCRXL
             bool flag4 = num != 0;
             if (flag4)
             {
-                this.OlSqFKRdeX(4, num, FunkcjeAPI.DodajPozycje, "");
+                this.ObsluzBladAPI(4, num, FunkcjeAPI.DodajPozycje, "");
             }
         }
 
         private void SetItemPrices(XLDokumentNagInfo_20220 header, XLDokumentElemInfo_20220 element, ProductItem item)
         {
-            this.LbMqunPmnJ(element, item);
+            this.AddProductsRow(element, item);
             element.Optymalizuj = -1;
             element.Rownanie = 1;
             element.Waluta = header.Waluta;
-            nMQfbiREaDvlsYQfRUO(header, element, item);
-            this.CG1qVsVjLh(element, item);
+            SetIDNNB(header, element, item);
+            this.SetVATStatus(element, item);
         }
 
         private static void SetItemName(object element, object item)
@@ -306,10 +306,10 @@ namespace OCRXL
 
         private static void SetItemProduct(object element, object item)
         {
-            ((cdn_api.XLDokumentElemInfo_20220)element).TowarEAN = ((ProductItem)item).Ean;
-            ((cdn_api.XLDokumentElemInfo_20220)element).TowarKod = ((ProductItem)item).Code;
+            ((cdn_api.XLDokumentElemInfo_20220)element).TowarEAN = ((ProductItem)item).EAN;
+            ((cdn_api.XLDokumentElemInfo_20220)element).TowarKod = ((ProductItem)item).ProductCode;
             string text;
-            UWUqH8qxch($"SELECT TwrOpis FROM CDN.Towary where TwrNumer = {((cdn_api.XLDokumentElemInfo_20220)element).TwrNumer}", out text, 1);
+            ExecSQL_String($"SELECT TwrOpis FROM CDN.Towary where TwrNumer = {((cdn_api.XLDokumentElemInfo_20220)element).TwrNumer}", out text, 1);
             bool flag = text == "";
             if (flag)
             {

@@ -18,22 +18,22 @@ namespace OCRXL
                 {
                     // With no product number the unit is checked on its own, then with the suffix
                     // appended. The suffix is not appended twice.
-                    if (AgfqpCX3hl(product.Unit))
+                    if (WczytajSesjeAktywna(product.Unit))
                     {
                         xLDokumentElemInfo.JmZ = product.Unit;
                     }
-                    else if (!product.Unit.Contains(suffix) && AgfqpCX3hl(product.Unit + suffix))
+                    else if (!product.Unit.Contains(suffix) && WczytajSesjeAktywna(product.Unit + suffix))
                     {
                         xLDokumentElemInfo.JmZ = product.Unit + suffix;
                     }
                 }
                 else
                 {
-                    if (TDnqIj6aWo(product.Unit, xLDokumentElemInfo.TwrNumer))
+                    if (ModyfikujKursWaluty(product.Unit, xLDokumentElemInfo.TwrNumer))
                     {
                         xLDokumentElemInfo.JmZ = product.Unit;
                     }
-                    else if (zluqtDlx9g(product.Unit, xLDokumentElemInfo.TwrNumer))
+                    else if (ModyfikujKursNBP(product.Unit, xLDokumentElemInfo.TwrNumer))
                     {
                         xLDokumentElemInfo.JmZ = product.Unit;
                         // The unit was accepted only by the second check. Only its decimal format
@@ -42,11 +42,11 @@ namespace OCRXL
                     }
                     else if (!product.Unit.Contains(suffix))
                     {
-                        if (TDnqIj6aWo(product.Unit + suffix, xLDokumentElemInfo.TwrNumer))
+                        if (ModyfikujKursWaluty(product.Unit + suffix, xLDokumentElemInfo.TwrNumer))
                         {
                             xLDokumentElemInfo.JmZ = product.Unit + suffix;
                         }
-                        else if (zluqtDlx9g(product.Unit + suffix, xLDokumentElemInfo.TwrNumer))
+                        else if (ModyfikujKursNBP(product.Unit + suffix, xLDokumentElemInfo.TwrNumer))
                         {
                             xLDokumentElemInfo.JmZ = product.Unit + suffix;
                             unitFormatOnly = true;
@@ -78,17 +78,17 @@ namespace OCRXL
                     text = "";
                 }
                 string text2 = text;
-                ePKqefNjZx(3, string.Format(q9tqGNu0Ln(OCRXL.FieldAlias.GetValue(1999).ToString()), text2), "");
+                ObsluzBlad(3, string.Format(Tlumacz(OCRXL.FieldAlias.GetValue(1999).ToString()), text2), "");
                 if (xLDokumentElemInfo.TwrNumer == 0)
                 {
-                    xLDokumentElemInfo.JmZ = kngqgMLMPD(xLDokumentElemInfo.TwrNumer);
+                    xLDokumentElemInfo.JmZ = ZglosIDWielkoscDokumentu(xLDokumentElemInfo.TwrNumer);
                 }
             }
             // Ilosc is set here only when AddConverter did not already store a converted quantity.
             // Count.Value throws if the count is missing.
             if (string.IsNullOrEmpty(xLDokumentElemInfo.Ilosc))
             {
-                xLDokumentElemInfo.Ilosc = Math.Round(product.Count.Value, 4).ToString(ssYS23843w);
+                xLDokumentElemInfo.Ilosc = Math.Round(product.Count.Value, 4).ToString(_kulturaAngielska);
             }
             ConvertDecimalToProperFormat(xLDokumentElemInfo, product.Count.Value);
         }
@@ -99,7 +99,7 @@ namespace OCRXL
             // Single quotes are doubled so the unit can be embedded in a quoted literal in the
             // query text.
             string unit = xLDokumentElemInfo.JmZ == null ? null : xLDokumentElemInfo.JmZ.Replace("'", "''");
-            UWUqH8qxch(string.Format(OCRXL.FieldAlias.GetValue(1994).ToString(), xLDokumentElemInfo.TwrNumer, unit, sYnSarikQu ? OCRXL.FieldAlias.GetValue(1996) : OCRXL.FieldAlias.GetValue(1995), sYnSarikQu ? OCRXL.FieldAlias.GetValue(1993) : OCRXL.FieldAlias.GetValue(1992)), out str, 1);
+            ExecSQL_String(string.Format(OCRXL.FieldAlias.GetValue(1994).ToString(), xLDokumentElemInfo.TwrNumer, unit, _czyPSQL ? OCRXL.FieldAlias.GetValue(1996) : OCRXL.FieldAlias.GetValue(1995), _czyPSQL ? OCRXL.FieldAlias.GetValue(1993) : OCRXL.FieldAlias.GetValue(1992)), out str, 1);
             if (string.IsNullOrEmpty(str))
             {
                 return;
@@ -117,13 +117,13 @@ namespace OCRXL
             // Converts the OCR count into the matched unit as count * L / M, rounded to 4 places.
             // For example, count 3 with L = 12 and M = 1 gives 36.
             decimal newVal4 = Math.Round((decimal)product.Count * ((decimal)xLDokumentElemInfo.PrzeliczL / (decimal)xLDokumentElemInfo.PrzeliczM), 4);
-            xLDokumentElemInfo.Ilosc = newVal4.ToString(ssYS23843w);
+            xLDokumentElemInfo.Ilosc = newVal4.ToString(_kulturaAngielska);
         }
 
         private void SetUnitFormat(XLDokumentElemInfo_20220 xLDokumentElemInfo)
         {
             string str;
-            UWUqH8qxch(string.Format(OCRXL.FieldAlias.GetValue(2000).ToString(), xLDokumentElemInfo.TwrNumer), out str, 1);
+            ExecSQL_String(string.Format(OCRXL.FieldAlias.GetValue(2000).ToString(), xLDokumentElemInfo.TwrNumer), out str, 1);
             if (string.IsNullOrEmpty(str))
             {
                 return;
@@ -156,14 +156,14 @@ namespace OCRXL
 
         private static void SetIDNNB(object dok, object target, object value)
         {
-            // Documents whose NB equals the configured value get their id through SetIdDokNB. All
-            // others use SetIdDok.
+            // Documents whose NB equals the configured value get their id through SetProductsPriceByBrutto. All
+            // others use SetProductsPriceByNetto.
             if (object.Equals(((XLDokumentNagInfo_20220)dok).NB, OCRXL.FieldAlias.GetValue(4032).ToString()))
             {
-                SetIdDokNB(target, value);
+                SetProductsPriceByBrutto(target, value);
                 return;
             }
-            SetIdDok(target, value);
+            SetProductsPriceByNetto(target, value);
         }
 
         private static void SetProductsPriceByBrutto(object dokElem, object product)
@@ -174,22 +174,22 @@ namespace OCRXL
             // derived values. The first branch taken wins and returns.
             if (item.Brutto != null || (decimal)item.Brutto != 0m)
             {
-                elem.Wartosc = ((decimal)item.Brutto).ToString(ssYS23843w);
+                elem.Wartosc = ((decimal)item.Brutto).ToString(_kulturaAngielska);
                 return;
             }
             if (item.BruttoUnitPrice != null || (decimal)item.BruttoUnitPrice != 0m)
             {
-                elem.Cena = ((decimal)item.BruttoUnitPrice).ToString(ssYS23843w);
+                elem.Cena = ((decimal)item.BruttoUnitPrice).ToString(_kulturaAngielska);
                 return;
             }
             if (item.Netto != null || (decimal)item.Netto != 0m || elem.StawkaPod > 0)
             {
-                elem.Wartosc = DecimalPriceWithVAT((decimal)item.Netto, elem.StawkaPod).ToString(ssYS23843w);
+                elem.Wartosc = DecimalPriceWithVAT((decimal)item.Netto, elem.StawkaPod).ToString(_kulturaAngielska);
                 return;
             }
             if (item.NettoUnitPrice != null || (decimal)item.NettoUnitPrice != 0m || elem.StawkaPod > 0)
             {
-                elem.Cena = DecimalPriceWithVAT((decimal)item.NettoUnitPrice, elem.StawkaPod).ToString(ssYS23843w);
+                elem.Cena = DecimalPriceWithVAT((decimal)item.NettoUnitPrice, elem.StawkaPod).ToString(_kulturaAngielska);
             }
         }
 
@@ -202,23 +202,23 @@ namespace OCRXL
                 // WartoscOst = 1 accompanies a supplied total value. It is not set when only a
                 // unit price is used.
                 elem.WartoscOst = 1;
-                elem.Wartosc = ((decimal)item.Netto).ToString(ssYS23843w);
+                elem.Wartosc = ((decimal)item.Netto).ToString(_kulturaAngielska);
                 return;
             }
             if (item.NettoUnitPrice != null || (decimal)item.NettoUnitPrice > 0m)
             {
-                elem.Cena = ((decimal)item.NettoUnitPrice).ToString(ssYS23843w);
+                elem.Cena = ((decimal)item.NettoUnitPrice).ToString(_kulturaAngielska);
                 return;
             }
             if (item.Brutto != null || (decimal)item.Brutto > 0m || elem.StawkaPod > 0)
             {
                 elem.WartoscOst = 1;
-                elem.Wartosc = DecimalPriceWoVAT((decimal)item.Brutto, elem.StawkaPod).ToString(ssYS23843w);
+                elem.Wartosc = DecimalPriceWoVAT((decimal)item.Brutto, elem.StawkaPod).ToString(_kulturaAngielska);
                 return;
             }
             if (item.BruttoUnitPrice != null || item.BruttoUnitPrice.Value != 0m || elem.StawkaPod > 0)
             {
-                elem.Cena = DecimalPriceWoVAT((decimal)item.BruttoUnitPrice, elem.StawkaPod).ToString(ssYS23843w);
+                elem.Cena = DecimalPriceWoVAT((decimal)item.BruttoUnitPrice, elem.StawkaPod).ToString(_kulturaAngielska);
             }
         }
 
@@ -241,12 +241,12 @@ namespace OCRXL
                 return;
             }
             // A positive rate is taxable. A zero rate takes the status held in the class field.
-            VATStatus vATStatus2 = ((decimal)product.VatRate > 0m) ? VATStatus.Opodatkowana : bFAS84Lwi0;
-            xLDokumentElemInfo.FlagaVAT = OGnSMWSvRF[vATStatus2];
+            VATStatus vATStatus2 = ((decimal)product.VatRate > 0m) ? VATStatus.Opodatkowana : _stawkaUproszczoneRozAvista;
+            xLDokumentElemInfo.FlagaVAT = _slownikStawekVAT[vATStatus2];
             // StawkaPod holds the rate times 100 as an integer, so 23 becomes 2300 and 8.5 becomes
             // 850.
             xLDokumentElemInfo.StawkaPod = Convert.ToInt32((decimal)product.VatRate * 100m);
-            string vAT = e7wqQyAdp0((decimal)product.VatRate, vATStatus2);
+            string vAT = KodStawki((decimal)product.VatRate, vATStatus2);
             // When no VAT code resolves, the flag and rate stay set but Vat stays empty, and a
             // warning is logged for the item.
             if (string.IsNullOrEmpty(vAT))
@@ -262,11 +262,11 @@ namespace OCRXL
                     text = "";
                 }
                 string text2 = text;
-                ePKqefNjZx(3, string.Format(q9tqGNu0Ln(OCRXL.FieldAlias.GetValue(2029).ToString()), text2), "");
+                ObsluzBlad(3, string.Format(Tlumacz(OCRXL.FieldAlias.GetValue(2029).ToString()), text2), "");
                 return;
             }
             xLDokumentElemInfo.Vat = vAT;
-            xLDokumentElemInfo.FlagaVAT = OGnSMWSvRF[vATStatus2];
+            xLDokumentElemInfo.FlagaVAT = _slownikStawekVAT[vATStatus2];
             xLDokumentElemInfo.StawkaPod = Convert.ToInt32((decimal)product.VatRate * 100m);
         }
     }

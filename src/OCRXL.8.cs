@@ -41,7 +41,7 @@ namespace OCRXL
             }
             else if (string.IsNullOrWhiteSpace(v.EAN) && string.IsNullOrWhiteSpace(v.ProductCode))
             {
-                ZapiszLog(3, Tlumacz("Nie udało się rozpoznać towaru - pozycja nie ma nazwy, kodu ani EAN"), "");
+                ObsluzBlad(3, Tlumacz("Nie udało się rozpoznać towaru - pozycja nie ma nazwy, kodu ani EAN"), "");
                 return;
             }
             // Only when every lookup gave 0 is a new product attempted.
@@ -87,18 +87,18 @@ namespace OCRXL
         {
             int NrTowaru;
             string txt;
-            // Client code (Kh_Id = s) or shared code (Kh_Id NULL) both match. With sYnSarikQu set,
+            // Client code (Kh_Id = s) or shared code (Kh_Id NULL) both match. With _czyPSQL set,
             // the lowest Tw_Numer is not picked: DISTINCT with descending order comes back
             // instead.
             string zapytanie = string.Format("SELECT {0}{1}Tw_Numer FROM cdn.TwrKod WHERE Tw_Symbol = '{2}' AND (Kh_Id IS NULL OR Kh_Id = {3}){4}",
-                sYnSarikQu ? "" : "TOP 1 ",
-                sYnSarikQu ? "DISTINCT " : "",
+                _czyPSQL ? "" : "TOP 1 ",
+                _czyPSQL ? "DISTINCT " : "",
                 ZabezpieczTekst(o),
                 s,
-                sYnSarikQu ? " ORDER BY 1 DESC" : " ORDER BY 1");
-            // A non-zero result from UWUqH8qxch is treated as "no product": the text is forced to
+                _czyPSQL ? " ORDER BY 1 DESC" : " ORDER BY 1");
+            // A non-zero result from ExecSQL_String is treated as "no product": the text is forced to
             // "0" so the caller moves on to the next lookup instead of failing.
-            if (UWUqH8qxch(zapytanie, out txt, 0) != 0)
+            if (ExecSQL_String(zapytanie, out txt, 0) != 0)
                 txt = "0";
             // If TryParse fails, NrTowaru is 0, so unreadable text also counts as "not found".
             int.TryParse(txt, out NrTowaru);
@@ -109,11 +109,11 @@ namespace OCRXL
             int NrTowaru;
             string txt;
             string zapytanie = string.Format("SELECT {0}{1}Tw_Numer FROM cdn.TwrKod WHERE Tw_Symbol = '{2}'{3}",
-                sYnSarikQu ? "" : "TOP 1 ",
-                sYnSarikQu ? "DISTINCT " : "",
+                _czyPSQL ? "" : "TOP 1 ",
+                _czyPSQL ? "DISTINCT " : "",
                 ZabezpieczTekst(o),
-                sYnSarikQu ? " ORDER BY 1 DESC" : " ORDER BY 1");
-            if (UWUqH8qxch(zapytanie, out txt, 0) != 0)
+                _czyPSQL ? " ORDER BY 1 DESC" : " ORDER BY 1");
+            if (ExecSQL_String(zapytanie, out txt, 0) != 0)
                 txt = "0";
             int.TryParse(txt, out NrTowaru);
             return NrTowaru;
@@ -124,11 +124,11 @@ namespace OCRXL
             string txt;
             // The "<> ''" condition keeps products with an empty EAN from matching.
             string zapytanie = string.Format("SELECT {0}{1}Tw_Numer FROM cdn.TwrKod WHERE Tw_IdentNumer = '{2}' AND Tw_IdentNumer <> ''{3}",
-                sYnSarikQu ? "" : "TOP 1 ",
-                sYnSarikQu ? "DISTINCT " : "",
+                _czyPSQL ? "" : "TOP 1 ",
+                _czyPSQL ? "DISTINCT " : "",
                 ZabezpieczTekst(o),
-                sYnSarikQu ? " ORDER BY 1 DESC" : " ORDER BY 1");
-            if (UWUqH8qxch(zapytanie, out txt, 0) != 0)
+                _czyPSQL ? " ORDER BY 1 DESC" : " ORDER BY 1");
+            if (ExecSQL_String(zapytanie, out txt, 0) != 0)
                 txt = "0";
             int.TryParse(txt, out NrTowaru);
             return NrTowaru;
@@ -140,11 +140,11 @@ namespace OCRXL
             // The trailing % makes this a prefix match. A short name can therefore hit any product
             // whose name starts with it.
             string zapytanie = string.Format("SELECT {0}{1}TW_Numer FROM CDN.TwrTyp WHERE Tw_Nazwa LIKE '{2}%'{3}",
-                sYnSarikQu ? "" : "TOP 1 ",
-                sYnSarikQu ? "DISTINCT " : "",
+                _czyPSQL ? "" : "TOP 1 ",
+                _czyPSQL ? "DISTINCT " : "",
                 ZabezpieczTekst(o),
-                sYnSarikQu ? " ORDER BY 1 DESC" : " ORDER BY 1");
-            if (UWUqH8qxch(zapytanie, out txt, 0) != 0)
+                _czyPSQL ? " ORDER BY 1 DESC" : " ORDER BY 1");
+            if (ExecSQL_String(zapytanie, out txt, 0) != 0)
                 txt = "0";
             int.TryParse(txt, out NrTowaru);
             return NrTowaru;
@@ -154,12 +154,12 @@ namespace OCRXL
             int NrTowaru;
             string txt;
             string zapytanie = string.Format("SELECT {0}{1}TW_Numer FROM cdn.TwrZamiast WHERE TwZNazwa = '{2}' AND (TwZKntNumer IS NULL OR TwZKntNumer = {3}){4}",
-                sYnSarikQu ? "" : "TOP 1 ",
-                sYnSarikQu ? "DISTINCT " : "",
+                _czyPSQL ? "" : "TOP 1 ",
+                _czyPSQL ? "DISTINCT " : "",
                 ZabezpieczTekst(o),
                 s,
-                sYnSarikQu ? " ORDER BY 1 DESC" : " ORDER BY 1");
-            if (UWUqH8qxch(zapytanie, out txt, 0) != 0)
+                _czyPSQL ? " ORDER BY 1 DESC" : " ORDER BY 1");
+            if (ExecSQL_String(zapytanie, out txt, 0) != 0)
                 txt = "0";
             int.TryParse(txt, out NrTowaru);
             return NrTowaru;
@@ -174,14 +174,14 @@ namespace OCRXL
             // other value logs and returns 0.
             if (!AddUnrecognizedProduct.HasValue || AddUnrecognizedProduct.GetValueOrDefault() != 1)
             {
-                ZapiszLog(3, string.Format(Tlumacz("Dodawanie nierozpoznanych towarów jest wyłączone - nie dodano towaru {0}"), str), "");
+                ObsluzBlad(3, string.Format(Tlumacz("Dodawanie nierozpoznanych towarów jest wyłączone - nie dodano towaru {0}"), str), "");
                 return 0;
             }
             num = WpiszTowar(o);
             if (num == 0)
-                ZapiszLog(3, string.Format(Tlumacz("Nie udało sie dodać towaru {0} do tabeli"), str), "");
+                ObsluzBlad(3, string.Format(Tlumacz("Nie udało sie dodać towaru {0} do tabeli"), str), "");
             else
-                ZapiszLog(3, string.Format(Tlumacz("Udało się dodać towar {0} do tabeli"), str), "");
+                ObsluzBlad(3, string.Format(Tlumacz("Udało się dodać towar {0} do tabeli"), str), "");
             return num;
         }
         private int WpiszTowar(ProductItem o)
@@ -196,14 +196,14 @@ namespace OCRXL
             Marshal.StructureToPtr(xLDodajNowyTowar, ptrDodajNowyTowar, false);
             wartoscZFunkcji = -1;
             // With no API delegate, the result stays -1 and is logged as a failure.
-            if (nsQSXH3uMu != null)
-                wartoscZFunkcji = nsQSXH3uMu(f4lSADIMEm, FunkcjeAPI.NowyTowar, ptrDodajNowyTowar, ptrIloscElementow, ref IloscElementow);
+            if (_wnetrzeAPI != null)
+                wartoscZFunkcji = _wnetrzeAPI(_idSesji, FunkcjeAPI.NowyTowar, ptrDodajNowyTowar, ptrIloscElementow, ref IloscElementow);
             Marshal.PtrToStructure(ptrDodajNowyTowar, xLDodajNowyTowar);
             Marshal.FreeHGlobal(ptrDodajNowyTowar);
             Marshal.FreeHGlobal(ptrIloscElementow);
             if (wartoscZFunkcji != 0)
             {
-                ZapiszLogAPI(4, wartoscZFunkcji, FunkcjeAPI.NowyTowar, "");
+                ObsluzBladAPI(4, wartoscZFunkcji, FunkcjeAPI.NowyTowar, "");
                 // On failure handleTowaru is still 0, which callers read as "not created".
                 return handleTowaru;
             }
@@ -216,13 +216,13 @@ namespace OCRXL
             ptrIloscElementow = Marshal.AllocHGlobal(0);
             Marshal.StructureToPtr(praid, ptrZamkniecia, false);
             wartoscZFunkcji = -1;
-            if (nsQSXH3uMu != null)
-                wartoscZFunkcji = nsQSXH3uMu(f4lSADIMEm, FunkcjeAPI.ZamknijTowar, ptrZamkniecia, ptrIloscElementow, ref IloscElementow);
+            if (_wnetrzeAPI != null)
+                wartoscZFunkcji = _wnetrzeAPI(_idSesji, FunkcjeAPI.ZamknijTowar, ptrZamkniecia, ptrIloscElementow, ref IloscElementow);
             Marshal.PtrToStructure(ptrZamkniecia, praid);
             Marshal.FreeHGlobal(ptrZamkniecia);
             Marshal.FreeHGlobal(ptrIloscElementow);
             if (wartoscZFunkcji != 0)
-                ZapiszLogAPI(3, wartoscZFunkcji, FunkcjeAPI.ZamknijTowar, "");
+                ObsluzBladAPI(3, wartoscZFunkcji, FunkcjeAPI.ZamknijTowar, "");
             return handleTowaru;
         }
         private void PrzypiszWartosciTowaru(XLTowarInfo_20220 o, ProductItem s)
@@ -236,7 +236,7 @@ namespace OCRXL
             o.Kod = new string[3] { s.EAN, s.ProductCode, s.Name }.FirstOrDefault(x => !string.IsNullOrWhiteSpace(x)) ?? "";
             o.Nazwa = new string[3] { s.Name, s.EAN, s.ProductCode }.FirstOrDefault(x => !string.IsNullOrWhiteSpace(x)) ?? "";
             UstawJednostkeMiary(o, s);
-            UzupelnijDaneDodatkowe(o, s);
+            WstawTowarZPozycji(o, s);
             if (string.IsNullOrWhiteSpace(s.EAN))
                 return;
             // An EAN longer than 40 characters is dropped instead of being assigned.
@@ -248,14 +248,14 @@ namespace OCRXL
         {
             if (s.Unit == null)
                 return;
-            if (CzyIstniejeJednostka(s.Unit))
+            if (WczytajSesjeAktywna(s.Unit))
             {
                 o.Jm = s.Unit;
                 return;
             }
             // Some units exist only with a trailing dot, so "szt" falls back to "szt." when that
             // unit exists. If neither exists, Jm is left unset.
-            if (!s.Unit.EndsWith(".") && CzyIstniejeJednostka(s.Unit + "."))
+            if (!s.Unit.EndsWith(".") && WczytajSesjeAktywna(s.Unit + "."))
             {
                 o.Jm = s.Unit + ".";
             }

@@ -12,19 +12,19 @@ namespace OCRXL
             if (product.VatRate is null)
                 return;
 
-            // A positive rate is taxed. A zero rate falls back to the bFAS84Lwi0 status.
-            VATStatus VatStatus = product.VatRate > 0 ? VATStatus.Opodatkowana : bFAS84Lwi0;
+            // A positive rate is taxed. A zero rate falls back to the _stawkaUproszczoneRozAvista status.
+            VATStatus VatStatus = product.VatRate.Value > 0 ? VATStatus.Opodatkowana : _stawkaUproszczoneRozAvista;
 
             string? GrupaPod;
             // When no dictionary entry matches the rate and status, nothing is changed, so the
             // product never gets a partial tax setup.
-            if (string.IsNullOrWhiteSpace(GrupaPod = KodStawki(product.VatRate ?? 0, VatStatus)))
+            if (string.IsNullOrWhiteSpace(GrupaPod = KodStawki(product.VatRate.Value, VatStatus)))
                 return;
 
             towarInfo.GrupaPod = GrupaPod;
-            towarInfo.FlagaVat = OGnSMWSvRF[VatStatus];
-            towarInfo.StawkaPod = (product.VatRate ?? 0).ToString(ssYS23843w);
-            towarInfo.Zrodlowa = Zrodlowa(product.VatRate ?? 0, VatStatus);
+            towarInfo.FlagaVat = _slownikStawekVAT[VatStatus];
+            towarInfo.StawkaPod = (product.VatRate.Value).ToString(_kulturaAngielska);
+            towarInfo.Zrodlowa = Zrodlowa(product.VatRate.Value, VatStatus);
             // The sale-side fields copy the purchase-side ones, so both sides carry the same
             // group, flag, rate and source.
             towarInfo.GrupaPodSpr = towarInfo.GrupaPod;
@@ -37,10 +37,10 @@ namespace OCRXL
         {
             string s;
             // Single quotes are doubled so the name cannot end the SQL string literal early.
-            UWUqH8qxch(string.Format(
+            ExecSQL_String(string.Format(
                 MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(12188),
                 144, n?.Replace("'", "''"),
-                sYnSarikQu
+                _czyPSQL
                     ? MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(9496)
                     : MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(9490)), out s, 1);
             // True only when the query output equals one specific expected value. An empty or
@@ -52,16 +52,16 @@ namespace OCRXL
         {
             foreach (VatPosition VatPosition in pozycje)
             {
-                // A position is written only under vNBSLbgSru without Dv4SP81WAx, or when the
-                // document currency equals zmtSyxoyXI. Any other position is skipped silently.
-                if ((vNBSLbgSru && !Dv4SP81WAx) || dokumentnag.Waluta == zmtSyxoyXI)
+                // A position is written only under _czyAvista without _czyZPozycjami, or when the
+                // document currency equals DomyslnaWaluta. Any other position is skipped silently.
+                if ((_czyAvista && !_czyZPozycjami) || dokumentnag.Waluta == DomyslnaWaluta)
                 {
                     cdn_api.XLVatInfo_20220 xLVat = new()
                     {
                         Wersja = cdn_api.cdn_api.XL_APIVER
                     };
 
-                    if (vNBSLbgSru)
+                    if (_czyAvista)
                     {
                         WyznaczKwotyXlVat(dokumentnag, xLVat, VatPosition);
 
@@ -74,9 +74,9 @@ namespace OCRXL
                         {
                             switch (VatPosition.VatStatus)
                             {
-                                case VATStatus.Opodatkowana: xLVat.FlagaVat = 1; break;
-                                case VATStatus.NieOpodatkowana: xLVat.FlagaVat = 0; break;
-                                case VATStatus.ZW: xLVat.FlagaVat = 2; break;
+                                case (int)VATStatus.Opodatkowana: xLVat.FlagaVat = 1; break;
+                                case (int)VATStatus.Zwolniona: xLVat.FlagaVat = 0; break;
+                                case (int)VATStatus.NiePodlega: xLVat.FlagaVat = 2; break;
                                 default: break;
                             }
                         }
@@ -91,8 +91,8 @@ namespace OCRXL
 
                         // Mirrors the status choice in WstawTowarZPozycji, so product and register
                         // line get the same flag for a given rate.
-                        VATStatus VatStatus = VatPosition.VatRate > 0 ? VATStatus.Opodatkowana : bFAS84Lwi0;
-                        xLVat.FlagaVat = OGnSMWSvRF[VatStatus];
+                        VATStatus VatStatus = VatPosition.VatRate > 0 ? VATStatus.Opodatkowana : _stawkaUproszczoneRozAvista;
+                        xLVat.FlagaVat = _slownikStawekVAT[VatStatus];
                     }
                     // The rate goes to the API in hundredths, so 23 becomes 2300, and the lookup
                     // below divides by the same 100 to match VAT_Stawka. The int cast drops any
@@ -107,22 +107,22 @@ namespace OCRXL
                     int i;
                     // A non-zero return from the query means no matching line was read. The output
                     // is then cleared, so the code falls through to adding a new line, or skips
-                    // the position when vNBSLbgSru is false.
-                    if (UWUqH8qxch(string.Format(
+                    // the position when _czyAvista is false.
+                    if (ExecSQL_String(string.Format(
                           @"SELECT TOP 1 VaT_Zrodlowa, VAT_Wartosc, VAT_WartoscWal, VAT_KwotaVat, VAT_KwotaVatWal
                         FROM CDN.Vat
                         WHERE VaT_NrID = {0} AND VAT_Stawka = {1} AND VAT_FlagaVat = {2}
                             AND VaT_Excel2K {3}= 0
                             AND Vat_ZrodloKurs <> -2",
-                          IdDokumentu, xLVat.StawkaPod / p, xLVat.FlagaVat, sYnSarikQu ? "!" : "="
+                          IdDokumentu, xLVat.StawkaPod / p, xLVat.FlagaVat, _czyPSQL ? "!" : "="
                           ), out string s, 0)
                       != 0)
 
                         s = string.Empty;
 
                     // An existing register line for the same document, rate and flag is always
-                    // modified, never duplicated. A new line is added only when vNBSLbgSru is set.
-                    if (vNBSLbgSru || !string.IsNullOrEmpty(s))
+                    // modified, never duplicated. A new line is added only when _czyAvista is set.
+                    if (_czyAvista || !string.IsNullOrEmpty(s))
                     {
                         if (!string.IsNullOrEmpty(s))
                         {
@@ -140,7 +140,7 @@ namespace OCRXL
                             // of the recognized one. Otherwise ModifyVat is not called and no
                             // error is reported.
                             if (!string.IsNullOrEmpty(malyVatInfo.WartoscVat) &&
-                                Math.Abs(Convert.ToDecimal(malyVatInfo.WartoscVat, ssYS23843w) - VatPosition.Vat) <= 0.01M)
+                                Math.Abs(Convert.ToDecimal(malyVatInfo.WartoscVat, _kulturaAngielska) - VatPosition.Vat) <= 0.01M)
                             {
                                 if (dokumentnag.NB == MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(5544))
                                     malyVatInfo.Wartosc = VatPosition.total.ToString();
@@ -164,8 +164,8 @@ namespace OCRXL
                             // -1 stays as the result when no API delegate is available, so that
                             // case is still reported as a failure.
                             i = -1;
-                            if (!(nsQSXH3uMu is null) && check)
-                                i = nsQSXH3uMu(f4lSADIMEm, FunkcjeAPI.ModyfikujVat, BufVatInfo, malyBufVatInfo,
+                            if (!(_wnetrzeAPI is null) && check)
+                                i = _wnetrzeAPI(_idSesji, FunkcjeAPI.ModyfikujVat, BufVatInfo, malyBufVatInfo,
                                     ref NumerWpisuVAT);
                             Marshal.PtrToStructure(BufVatInfo, xLVat);
                             Marshal.PtrToStructure(malyBufVatInfo, malyVatInfo);
@@ -174,14 +174,14 @@ namespace OCRXL
                             if (i != 0 && check)
                                 ObsluzBladAPI(3, i, FunkcjeAPI.ModyfikujVat);
                         }
-                        else if (vNBSLbgSru)
+                        else if (_czyAvista)
                         {
                             IntPtr BufVatInfo = Marshal.AllocHGlobal(Marshal.SizeOf(xLVat));
                             IntPtr VatOut = Marshal.AllocHGlobal(0);
                             Marshal.StructureToPtr(xLVat, BufVatInfo, false);
                             i = -1;
-                            if (!(nsQSXH3uMu is null))
-                                i = nsQSXH3uMu(f4lSADIMEm, FunkcjeAPI.DodajVat, BufVatInfo, VatOut, ref NumerWpisuVAT);
+                            if (!(_wnetrzeAPI is null))
+                                i = _wnetrzeAPI(_idSesji, FunkcjeAPI.DodajVat, BufVatInfo, VatOut, ref NumerWpisuVAT);
                             Marshal.PtrToStructure(BufVatInfo, xLVat);
                             Marshal.FreeHGlobal(BufVatInfo);
                             Marshal.FreeHGlobal(VatOut);
@@ -200,7 +200,7 @@ namespace OCRXL
 
             // When the field differs from the document currency, no conversion is done and the
             // recognized amounts are written as they are.
-            if (zmtSyxoyXI != dokumentVAT.Waluta)
+            if (DomyslnaWaluta != dokumentVAT.Waluta)
             {
                 if (dokumentVAT.NB == "PLN")
                     xlvat.Wartosc = vatGroup.Subtotal.ToString();
@@ -258,7 +258,7 @@ namespace OCRXL
             i = -1;
             // -1 stays as the result when no API delegate is set, so the missing call is reported
             // as an error.
-            if (!(nsQSXH3uMu is null)) i = nsQSXH3uMu(f4lSADIMEm, FunkcjeAPI.DodajPlatnosc, BufPlatnoscInfo, X, ref NumerKartoteki);
+            if (!(_wnetrzeAPI is null)) i = _wnetrzeAPI(_idSesji, FunkcjeAPI.DodajPlatnosc, BufPlatnoscInfo, X, ref NumerKartoteki);
 
             Marshal.PtrToStructure(BufPlatnoscInfo, platnoscInfo);
 
@@ -271,10 +271,10 @@ namespace OCRXL
         private string UstalFormePlatnosci(string forma)
         {
             string s;
-            if (UWUqH8qxch(string.Format(
+            if (ExecSQL_String(string.Format(
                     MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(13852),
                     forma?.Replace("'", "''"),
-                    sYnSarikQu
+                    _czyPSQL
                         ? MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(9496)
                         : MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14074)), out s, 0) != 0)
                 s = MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(1776);
@@ -293,10 +293,10 @@ namespace OCRXL
         private bool ModyfikujKursWaluty(string nazwaWaluty, int KursID)
         {
             string s;
-            UWUqH8qxch(string.Format(
+            ExecSQL_String(string.Format(
                 MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(12418),
                 KursID, nazwaWaluty?.Replace("'", "''"),
-                sYnSarikQu
+                _czyPSQL
                     ? MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(9496)
                     : MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(9490)), out s, 1);
             return s == MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(5298);
@@ -305,10 +305,10 @@ namespace OCRXL
         private bool ModyfikujKursNBP(string tabela, int KursID)
         {
             string s;
-            UWUqH8qxch(string.Format(
+            ExecSQL_String(string.Format(
                 MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(12648),
                 KursID, tabela?.Replace("'", "''"),
-                sYnSarikQu
+                _czyPSQL
                     ? MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(9496)
                     : MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(9490)), out s, 1);
             return s == MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(5298);
@@ -317,7 +317,7 @@ namespace OCRXL
         private string ZglosIDWielkoscDokumentu(int idDokumentu)
         {
             string s;
-            UWUqH8qxch(string.Format(
+            ExecSQL_String(string.Format(
                 MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(12858),
                 idDokumentu), out s, 1);
             return s;
@@ -336,17 +336,17 @@ namespace OCRXL
         private string WyznaczSkroconaCechePozycji(decimal num, VATStatus VatStatus, VATElement E)
         {
             string s;
-            // The rate is formatted with ssYS23843w so its decimal separator matches the
+            // The rate is formatted with _kulturaAngielska so its decimal separator matches the
             // dictionary text. S2 is searched for a rate code and K2 for a source value.
-            UWUqH8qxch(string.Format(
+            ExecSQL_String(string.Format(
               @"SELECT SL_ID FROM CDN.Slowniki WHERE SL_TypID = {0} AND SL_{1} = '{2}' AND SL_Wartosc{4}=0 AND SL_FlVAT = {3}{5}{6}",
               624,
               E.Equals(VATElement.KodStawki) ? "S2" : "K2",
-              num.ToString(ssYS23843w),
-              OGnSMWSvRF[VatStatus],
-              sYnSarikQu ? "" : "<",
-              sYnSarikQu ? "" : "",
-              sYnSarikQu
+              num.ToString(_kulturaAngielska),
+              _slownikStawekVAT[VatStatus],
+              _czyPSQL ? "" : "<",
+              _czyPSQL ? "" : "",
+              _czyPSQL
                   ? MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(9496)
                   : MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(9490)
               ), out s, 1);
@@ -356,7 +356,7 @@ namespace OCRXL
         private int WczytajAktywnaFirme()
         {
             // Logs in with a fixed program identifier. The session number is written into
-            // A0GSEWgWXy.
+            // _idSesjiXL.
             cdn_api.XLLoginInfo_20220 LoginInfo = new cdn_api.XLLoginInfo_20220
             {
                 Wersja = cdn_api.cdn_api.XL_APIVER,
@@ -365,26 +365,26 @@ namespace OCRXL
 
                 Winieta = -1
             };
-            return cdn_api.cdn_api.XLLogin(LoginInfo, ref A0GSEWgWXy);
+            return cdn_api.cdn_api.XLLogin(LoginInfo, ref _idSesjiXL);
         }
 
         private void ObsluzBlad(int sesja, string mess, string param)
         {
             // The handler is copied to a local, so the null check and the call use the same
             // delegate even if the field changes in between.
-            XLCallbackKomunikaty msgHandler = PfVSBWwbQL;
+            XLCallbackKomunikaty msgHandler = _wnetrzeKomunikatow;
             if (msgHandler is null)
                 return;
-            msgHandler(f4lSADIMEm, sesja, mess, param);
+            msgHandler(_idSesji, sesja, mess, param);
         }
 
         private void ObsluzZalaczniki(string mode, string id, string param)
         {
             // Same local copy as in ObsluzBlad, for the same reason.
-            XLCallbackZalaczniki attachmentHandler = XhtSb8O2Ch;
+            XLCallbackZalaczniki attachmentHandler = _wnetrzeZalacznikow;
             if (attachmentHandler is null)
                 return;
-            attachmentHandler(f4lSADIMEm, mode, id, param);
+            attachmentHandler(_idSesji, mode, id, param);
         }
 
         private void ObsluzBladAPI(int sesja, int powrot, FunkcjeAPI funkcja, string param = "")

@@ -689,5 +689,13 @@ namespace OCRXL
         {
             
         }
+
+        /// <summary>
+        /// The amount as a decimal; a missing one reads as 0.
+        /// </summary>
+        public static explicit operator decimal(ValueAndStatus value)
+        {
+            return value?.Value ?? 0m;
+        }
     }
 }

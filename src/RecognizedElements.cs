@@ -58,5 +58,20 @@ namespace OCRXL
         //Data w zasadzie roku wystawienia faktury
         public bool IsDateInRange { get; set; }
         #endregion
+
+        public string GetCurrencySymbol()
+        {
+            return Currency;
+        }
+
+        /// <summary>
+        /// The number of currency units the rate is quoted for; 1 when the service gave none, as
+        /// the amounts are divided by it.
+        /// </summary>
+        public decimal GetExchangeUnit()
+        {
+            decimal jednostka = CurrencyExchange?.Multiplier ?? 0m;
+            return jednostka > 0m ? jednostka : 1m;
+        }
     }
 }

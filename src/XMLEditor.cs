@@ -1,6 +1,6 @@
-using Dalnerix.OCR.Model;
-using Dalnerix.OCR.Model.XML;
-using Dalnerix.OCR.Model.XML.ZK;
+using Comarch.OCR.Model;
+using Comarch.OCR.Model.XML;
+using Comarch.OCR.Model.XML.ZK;
 using System;
 using System.Collections.Generic;
 using System.IO;
