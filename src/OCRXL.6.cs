@@ -41,6 +41,7 @@ namespace OCRXL
                 {
                     return false;
                 }
+                date = date.AddMonths(1);
             }
             dateTime = DateTime.Now;
             return dateTime.Year == date.Year;

@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using cdn_api;
+using Xunit;
+
+namespace OCRXL.Tests
+{
+    /// <summary>
+    /// The rules of the import path that compute something, reached by reflection: after the OCR
+    /// service they run only behind the protected strings.
+    /// </summary>
+    public class RulesTests
+    {
+        [Fact]
+        public void Prices_AddAndRemoveVat_AndABruttoDocumentTakesTheGrossPriceBeforeTheNet()
+        {
+            Assert.Equal(100m, Erp.Wywolaj(null, "DecimalPriceWoVAT", 123m, 23m));
+            Assert.Equal(123m, Erp.Wywolaj(null, "DecimalPriceWithVAT", 100m, 23m));
+
+            XLDokumentElemInfo_20220 pozycja = new XLDokumentElemInfo_20220();
+            ProductItem towar = new ProductItem { BruttoUnitPrice = new ValueAndStatus { Value = 61.5m }, NettoUnitPrice = new ValueAndStatus { Value = 50m } };
+            Erp.Wywolaj(null, "SetProductsPriceByBrutto", pozycja, towar);
+
+            Assert.Equal(61.5m, decimal.Parse(pozycja.Cena));
+            Assert.Null(pozycja.Wartosc);
+        }
+
+        [Fact]
+        public void VatAmounts_InTheErpsCurrencyGoThroughTheRate_AndInAnotherStayAsRecognised()
+        {
+            OCRXL ocr = Erp.Wtyczka();
+            VatPosition vat = new VatPosition { VatRate = 23m, Subtotal = 1000m, Vat = 230m, total = 1230m };
+            XLDokumentNagInfo_20220 naglowek = new XLDokumentNagInfo_20220 { NB = "PLN" };
+            RecognizedElements elementy = new RecognizedElements { Currency = "PLN", CurrencyExchange = new CurrencyExchange { Rate = 4.25m } };
+            Erp.Wywolaj(ocr, "SetCurrency", naglowek, elementy);
+            XLVatInfo_20220 linia = new XLVatInfo_20220();
+
+            Erp.Wywolaj(ocr, "WyznaczKwotyXlVat", naglowek, linia, vat);
+
+            Assert.Equal(4250m, decimal.Parse(linia.Wartosc));
+            Assert.Equal(977.50m, decimal.Parse(linia.WartoscVat));
+
+            naglowek.Waluta = "EUR";
+            Erp.Wywolaj(ocr, "WyznaczKwotyXlVat", naglowek, linia, vat);
+
+            Assert.Equal(1000m, decimal.Parse(linia.Wartosc));
+            Assert.Equal(230m, decimal.Parse(linia.WartoscVat));
+        }
+
+        [Fact]
+        public void VatLines_WithAZeroRateTakeTheFlagOfTheirStatus()
+        {
+            Environment.SetEnvironmentVariable("CDN_BAZA", null);
+            OCRXL ocr = Erp.Wtyczka();
+            Erp.Ustaw(ocr, "_czyAvista", true);
+            List<VatPosition> pozycje = new[] { VATStatus.Opodatkowana, VATStatus.Zwolniona, VATStatus.NiePodlega }
+                .Select(s => new VatPosition { VatStatus = (int)s }).ToList();
+
+            Erp.Wywolaj(ocr, "UtworzWpisVat", pozycje, 1, 1, new XLDokumentNagInfo_20220 { Waluta = "EUR" });
+
+            Assert.Equal(new[] { 1, 0, 2 }, Erp.WywolaniaApi.Cast<XLVatInfo_20220>().Select(v => v.FlagaVat));
+        }
+
+        [Fact]
+        public void UnitDecimals_AreRaisedToTheCountsScale_NeverLowered()
+        {
+            OCRXL ocr = Erp.Wtyczka();
+            XLDokumentElemInfo_20220 pozycja = new XLDokumentElemInfo_20220 { JmFormat = -1 };
+            Erp.Wywolaj(ocr, "ConvertDecimalToProperFormat", pozycja, 2.125m);
+            Assert.Equal(0, pozycja.JmFormat);
+
+            pozycja.JmFormat = 2;
+            Erp.Wywolaj(ocr, "ConvertDecimalToProperFormat", pozycja, 2.125m);
+            Assert.Equal(3, pozycja.JmFormat);
+
+            Erp.Wywolaj(ocr, "ConvertDecimalToProperFormat", pozycja, 2.500m);
+            Assert.Equal(3, pozycja.JmFormat);
+        }
+
+        [Fact]
+        public void DocumentDate_CountsInTheCurrentAndThePreviousMonthOnly()
+        {
+            Func<DateTime, object> biezaca = data => Erp.Wywolaj(null, "IsCurrentOrPreviousMonth", data);
+
+            Assert.Equal(true, biezaca(DateTime.Now));
+            Assert.Equal(true, biezaca(DateTime.Now.AddMonths(-1)));
+            Assert.Equal(false, biezaca(DateTime.Now.AddMonths(-2)));
+            Assert.Equal(false, biezaca(DateTime.Now.AddYears(-1)));
+            Assert.Equal(false, biezaca(DateTime.Now.AddMonths(1)));
+        }
+    }
+}
