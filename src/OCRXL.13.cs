@@ -30,7 +30,7 @@ namespace OCRXL
         /// </summary>
         private static readonly string[] FieldAlias = new string[0];
 
-        // Items of a correction import whose gross and whose net amounts were recognised.
+        // Items of a correction import whose gross (first) and net (second) amounts have status 1.
         private int oDbS7o1vr2;
 
         private int zfqSViPHKC;
