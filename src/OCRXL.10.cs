@@ -178,9 +178,11 @@ namespace OCRXL
             }
             else
             {
-                // Image.FromFile keeps the file locked until the image is disposed, and this image
-                // is never disposed here.
-                text = (string)ucYq2pbPwmDTlyDQX4s(Comarch.OCR.Model.ImageManager.ExifRotate(System.Drawing.Image.FromFile(_sciezkaDoPlikuDokumentu)));
+                // Image.FromFile keeps the file locked until the image is disposed.
+                using (System.Drawing.Image image = System.Drawing.Image.FromFile(_sciezkaDoPlikuDokumentu))
+                {
+                    text = (string)ucYq2pbPwmDTlyDQX4s(Comarch.OCR.Model.ImageManager.ExifRotate(image));
+                }
             }
             ROOT rOOT = XMLEditor.AddBinaryData((string)lBIoalRF8Re33fGPCnY(ocrResponse), ocrRequest, text);
             xml = (string)CjGXIWbpj0L43QjipgB(rOOT, typeof(ROOT));

@@ -172,8 +172,11 @@ public partial class OCRXL : IOCRXL
 		{
 			return "";
 		}
-		return registryKey.GetSubKeyNames().Select((string x) => registryKey.OpenSubKey(x)).Select((RegistryKey x) => x.GetValue("InstallPath") as string)
-			.FirstOrDefault();
+		using (registryKey)
+		{
+			return registryKey.GetSubKeyNames().Select((string x) => registryKey.OpenSubKey(x)).Select((RegistryKey x) => { using (x) return x.GetValue("InstallPath") as string; })
+				.FirstOrDefault();
+		}
 	}
 
 	public void CzyZainstalowano(out int Wynik)
@@ -226,50 +229,56 @@ public partial class OCRXL : IOCRXL
 			ObsluzBladAPI(4, wynikXL, FunkcjeAPI.Inna, "Logowanie");
 			return;
 		}
-		foreach (Invoice item in listaFaktur)
+		try
 		{
-			if (item == null)
+			foreach (Invoice item in listaFaktur)
 			{
-				continue;
+				if (item == null)
+				{
+					continue;
+				}
+				// Corrections can't be imported together with their items, so they are logged and
+				// skipped.
+				if (czy_pozycje && item.RecognizedElements.IsCorrection)
+				{
+					ObsluzBlad(3, string.Format(Tlumacz("Korekta dla {0} z pozycjami nie obsługiwana przez OCR"), item.RecognizedElements?.DocumentNumber), "");
+					continue;
+				}
+				if (!string.IsNullOrEmpty(item?.RecognizedElements?.Currency))
+				{
+					_walutaId = ZWalutaId(item.RecognizedElements.Currency);
+				}
+				// _walutaId keeps its value from the previous invoice, so an invoice with no
+				// recognised currency reuses the last one found. Only a lookup that returns 0 (or an
+				// initial 0) skips the invoice.
+				if (_walutaId <= 0)
+				{
+					ObsluzBlad(3, string.Format(Tlumacz("Waluta {0} dla {1} nie istnieje w systemie"), item.RecognizedElements?.Currency, item.RecognizedElements?.DocumentNumber), "");
+					continue;
+				}
+				_ = ExecSQL_String("select XLG_Id from CDN.XLGary where XLG_Symbol like '#IMP_OCR%'", out _odpowiedz, 0);
+				int gidKontrahenta = ZDodajNowyKontrahent(item?.SellerContractor, item?.RecognizedElements?.PaymentForm);
+				if (gidKontrahenta != 0)
+				{
+					DodajKontrahenta(item?.SellerContractor, gidKontrahenta);
+				}
+				int numerNaglowkaBankowego = 0;
+				if (!string.IsNullOrEmpty(item?.RecognizedElements?.BankAccountNumber))
+				{
+					numerNaglowkaBankowego = O0U6vTKvj2(item?.RecognizedElements, gidKontrahenta);
+				}
+				// The last argument passes whether the batch holds more than one invoice.
+				NowyDokument(item, numerNaglowkaBankowego, listaFaktur.Count > 1, czy_pozycje);
 			}
-			// Corrections can't be imported together with their items, so they are logged and
-			// skipped.
-			if (czy_pozycje && item.RecognizedElements.IsCorrection)
-			{
-				ObsluzBlad(3, string.Format(Tlumacz("Korekta dla {0} z pozycjami nie obsługiwana przez OCR"), item.RecognizedElements?.DocumentNumber), "");
-				continue;
-			}
-			if (!string.IsNullOrEmpty(item?.RecognizedElements?.Currency))
-			{
-				_walutaId = ZWalutaId(item.RecognizedElements.Currency);
-			}
-			// _walutaId keeps its value from the previous invoice, so an invoice with no
-			// recognised currency reuses the last one found. Only a lookup that returns 0 (or an
-			// initial 0) skips the invoice.
-			if (_walutaId <= 0)
-			{
-				ObsluzBlad(3, string.Format(Tlumacz("Waluta {0} dla {1} nie istnieje w systemie"), item.RecognizedElements?.Currency, item.RecognizedElements?.DocumentNumber), "");
-				continue;
-			}
-			_ = ExecSQL_String("select XLG_Id from CDN.XLGary where XLG_Symbol like '#IMP_OCR%'", out _odpowiedz, 0);
-			int gidKontrahenta = ZDodajNowyKontrahent(item?.SellerContractor, item?.RecognizedElements?.PaymentForm);
-			if (gidKontrahenta != 0)
-			{
-				DodajKontrahenta(item?.SellerContractor, gidKontrahenta);
-			}
-			int numerNaglowkaBankowego = 0;
-			if (!string.IsNullOrEmpty(item?.RecognizedElements?.BankAccountNumber))
-			{
-				numerNaglowkaBankowego = O0U6vTKvj2(item?.RecognizedElements, gidKontrahenta);
-			}
-			// The last argument passes whether the batch holds more than one invoice.
-			NowyDokument(item, numerNaglowkaBankowego, listaFaktur.Count > 1, czy_pozycje);
 		}
-		// Logout runs once after the loop, even when single invoices were skipped.
-		wynikXL = cdn_api.cdn_api.XLLogout(_idSesjiXL);
-		if (wynikXL != 0)
+		finally
 		{
-			ObsluzBladAPI(4, wynikXL, FunkcjeAPI.Inna, "Wylogowanie");
+			// Logout runs once after the loop, even when single invoices were skipped or one failed.
+			wynikXL = cdn_api.cdn_api.XLLogout(_idSesjiXL);
+			if (wynikXL != 0)
+			{
+				ObsluzBladAPI(4, wynikXL, FunkcjeAPI.Inna, "Wylogowanie");
+			}
 		}
 	}
 
@@ -291,12 +300,12 @@ public partial class OCRXL : IOCRXL
 		{
 			return 0;
 		}
-		// Looks for an existing party by postcode under type 864 first, then 896. Any match is
+		// Looks for an existing party by tax number under type 864 first, then 896. Any match is
 		// returned as is and nothing new is created.
-		result = SprawdzKTag(kontrahent.PostCode, 864);
+		result = SprawdzKTag(kontrahent.Tin, 864);
 		if (result == 0)
 		{
-			result = SprawdzKTag(kontrahent.PostCode, 896);
+			result = SprawdzKTag(kontrahent.Tin, 896);
 		}
 		if (result != 0)
 		{

@@ -15,7 +15,8 @@ namespace OCRXL
 			if (count == 0)
 			{
 				ExecSQL_String(string.Format("{0F1D7FF9-D8D7-46C0-960E-97A6E325C9C6}", objectNumber, _czyPSQL ? "Â" : "¿"), out string value, 0);
-				string[] parts = value.Split(';');
+				string[] parts = (value ?? "").Split(';');
+				Array.Resize(ref parts, 3);
 				int.TryParse(parts[0], out int first);
 				int.TryParse(parts[1], out int second);
 				int.TryParse(parts[2], out int third);

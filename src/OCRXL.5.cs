@@ -98,8 +98,9 @@ namespace OCRXL
                     sQuery = FindBufferDocument(invoice, 896, dokInfo.KntNumer, nazwaSprzedawcy, adresSprzedawcy);
                 }
                 // FindBufferDocument returns "numer;typ"; the ";" characters are stripped from the name
-                // and street so they cannot add extra fields to this split.
-                string[] adres = sQuery.Split(new char[] { ';' });
+                // and street so they cannot add extra fields to this split. A missing part reads as 0.
+                string[] adres = (sQuery ?? "").Split(new char[] { ';' });
+                Array.Resize(ref adres, 2);
                 int.TryParse(adres[0], out dokInfo.AdrNumer);
                 int.TryParse(adres[1], out dokInfo.AdrTyp);
 

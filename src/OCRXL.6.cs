@@ -55,10 +55,10 @@ namespace OCRXL
             }
             string text;
             ExecSQL_String($"SELECT BUF_ID FROM [CDN].[DokumentyBufor] WHERE BUF_DokumentMigracja = 1 AND BUF_NumerOryginalny='{header.DokumentObcy.Replace("'", "''")}' AND BUF_KNTNumer={header.KntNumer} AND BUF_KNTTyp=1521 AND BUF_Typ=6", out text, 1);
-            bool flag = text == "";
+            bool flag = !string.IsNullOrEmpty(text);
             if (flag)
             {
-                this.ObsluzBlad(3, Tlumacz("Wybrany dokument {Document} został już wcześniej zaimportowany."), "");
+                this.ObsluzBlad(3, string.Format(Tlumacz("Wybrany dokument {0} został już wcześniej zaimportowany."), header.DokumentObcy), "");
             }
         }
 
@@ -88,7 +88,7 @@ namespace OCRXL
             bool flag = item.BruttoUnitPrice != null;
             if (flag)
             {
-                bool flag2 = (int)item.BruttoUnitPrice.Status == 1 || (int)item.Brutto.Status == 1;
+                bool flag2 = (int)item.BruttoUnitPrice.Status == 1 || item.Brutto?.Status == 1;
                 if (flag2)
                 {
                     this.oDbS7o1vr2++;
@@ -99,7 +99,7 @@ namespace OCRXL
             {
                 return;
             }
-            bool flag4 = (int)item.NettoUnitPrice.Status == 1 || (int)item.Netto.Status == 1;
+            bool flag4 = (int)item.NettoUnitPrice.Status == 1 || item.Netto?.Status == 1;
             if (flag4)
             {
                 this.zfqSViPHKC++;
@@ -111,7 +111,7 @@ namespace OCRXL
             string result;
             if (shortGuid == 0)
             {
-                bool failed = ExecSQL_String(string.Format("SELECT [BUF_ID] FROM(SELECT DISTINCT tresc as pole FROM cdn.DokumentyBufor WHERE buf_DokumentMigShortGUID = '{0}' {1}) q", shortGuid, (!this._czyPSQL) ? "AND buf_doktyp=6" : ""), out result, 0) != 0;
+                bool failed = ExecSQL_String(string.Format("SELECT pole FROM(SELECT DISTINCT tresc as pole FROM cdn.DokumentyBufor WHERE buf_DokumentMigShortGUID = '{0}' {1}) q", shortGuid, (!this._czyPSQL) ? "AND buf_doktyp=6" : ""), out result, 0) != 0;
                 if (failed)
                 {
                     result = "-1";
@@ -130,7 +130,7 @@ namespace OCRXL
                 documentType,
                 (!this._czyPSQL) ? "AND trn_typ='L' AND buf_doktyp=16" : ""
             };
-            bool flag = ExecSQL_String(string.Format("SELECT [BUF_ID] FROM(SELECT DISTINCT tresc as pole FROM cdn.DokumentyBufor WHERE buf_DokumentMigShortGUID = '{5}' {6} UNION ALL SELECT DISTINCT trn_numerbeznumerow as pole FROM cdn.DokumentyBufor JOIN cdn.TransNag ON buf_DokumentMigShortGUID = cast(trn_guidmig AS VARCHAR (40)) WHERE buf_DokumentMigShortGUID = '{5}' {8}) q", args), out result, 0) == 0;
+            bool flag = ExecSQL_String(string.Format("SELECT pole FROM(SELECT DISTINCT tresc as pole FROM cdn.DokumentyBufor WHERE buf_DokumentMigShortGUID = '{5}' {6} UNION ALL SELECT DISTINCT trn_numerbeznumerow as pole FROM cdn.DokumentyBufor JOIN cdn.TransNag ON buf_DokumentMigShortGUID = cast(trn_guidmig AS VARCHAR (40)) WHERE buf_DokumentMigShortGUID = '{5}' {8}) q", args), out result, 0) == 0;
             if (!flag)
             {
                 result = "-1";
@@ -143,7 +143,7 @@ namespace OCRXL
             string result;
             ExecSQL_String($"SELECT TOP 1 pole FROM(SELECT DISTINCT tresc as pole FROM cdn.DokumentyBufor WHERE buf_DokumentMigShortGUID = '{shortGuid}' AND buf_doktyp={documentType} UNION ALL SELECT DISTINCT trn_numerbeznumerow as pole FROM cdn.DokumentyBufor JOIN cdn.TransNag ON buf_DokumentMigShortGUID = cast(trn_guidmig AS VARCHAR (40)) WHERE buf_DokumentMigShortGUID = '{shortGuid}' AND buf_doktyp=16) q where LEFT(pole, 2) = 'NA'", out result, 0);
             int num;
-            int.TryParse(result, out num);
+            int.TryParse(result?.Length > 2 ? result.Substring(2) : result, out num);
             bool flag = num > 0;
             if (flag)
             {
@@ -151,7 +151,7 @@ namespace OCRXL
             }
             else
             {
-                bool flag2 = ExecSQL_String($"SELECT [BUF_ID] FROM(SELECT DISTINCT tresc as pole FROM cdn.DokumentyBufor WHERE buf_DokumentMigShortGUID = '{shortGuid}' AND buf_doktyp={documentType} UNION ALL SELECT DISTINCT trn_numerbeznumerow as pole FROM cdn.DokumentyBufor JOIN cdn.TransNag ON buf_DokumentMigShortGUID = cast(trn_guidmig AS VARCHAR (40)) WHERE buf_DokumentMigShortGUID = '{shortGuid}' AND buf_doktyp=16) q", out result, 0) != 0;
+                bool flag2 = ExecSQL_String($"SELECT pole FROM(SELECT DISTINCT tresc as pole FROM cdn.DokumentyBufor WHERE buf_DokumentMigShortGUID = '{shortGuid}' AND buf_doktyp={documentType} UNION ALL SELECT DISTINCT trn_numerbeznumerow as pole FROM cdn.DokumentyBufor JOIN cdn.TransNag ON buf_DokumentMigShortGUID = cast(trn_guidmig AS VARCHAR (40)) WHERE buf_DokumentMigShortGUID = '{shortGuid}' AND buf_doktyp=16) q", out result, 0) != 0;
                 if (flag2)
                 {
                     result = "NA1234";

@@ -171,25 +171,26 @@ namespace OCRXL
             XLDokumentElemInfo_20220 elem = (XLDokumentElemInfo_20220)dokElem;
             ProductItem item = (ProductItem)product;
             // The checks run in a fixed order, gross total first, then gross unit price, then
-            // derived values. The first branch taken wins and returns.
-            if (item.Brutto != null || (decimal)item.Brutto != 0m)
+            // derived values. The first branch taken wins and returns. StawkaPod holds the rate
+            // times 100, and the helpers take it as a percent.
+            if (item.Brutto != null && (decimal)item.Brutto != 0m)
             {
                 elem.Wartosc = ((decimal)item.Brutto).ToString(_kulturaAngielska);
                 return;
             }
-            if (item.BruttoUnitPrice != null || (decimal)item.BruttoUnitPrice != 0m)
+            if (item.BruttoUnitPrice != null && (decimal)item.BruttoUnitPrice != 0m)
             {
                 elem.Cena = ((decimal)item.BruttoUnitPrice).ToString(_kulturaAngielska);
                 return;
             }
-            if (item.Netto != null || (decimal)item.Netto != 0m || elem.StawkaPod > 0)
+            if (item.Netto != null && (decimal)item.Netto != 0m || elem.StawkaPod > 0)
             {
-                elem.Wartosc = DecimalPriceWithVAT((decimal)item.Netto, elem.StawkaPod).ToString(_kulturaAngielska);
+                elem.Wartosc = DecimalPriceWithVAT((decimal)item.Netto, elem.StawkaPod / 100m).ToString(_kulturaAngielska);
                 return;
             }
-            if (item.NettoUnitPrice != null || (decimal)item.NettoUnitPrice != 0m || elem.StawkaPod > 0)
+            if (item.NettoUnitPrice != null && (decimal)item.NettoUnitPrice != 0m || elem.StawkaPod > 0)
             {
-                elem.Cena = DecimalPriceWithVAT((decimal)item.NettoUnitPrice, elem.StawkaPod).ToString(_kulturaAngielska);
+                elem.Cena = DecimalPriceWithVAT((decimal)item.NettoUnitPrice, elem.StawkaPod / 100m).ToString(_kulturaAngielska);
             }
         }
 
@@ -197,7 +198,7 @@ namespace OCRXL
         {
             XLDokumentElemInfo_20220 elem = (XLDokumentElemInfo_20220)dokElem;
             ProductItem item = (ProductItem)product;
-            if (item.Netto != null || (decimal)item.Netto > 0m)
+            if (item.Netto != null && (decimal)item.Netto > 0m)
             {
                 // WartoscOst = 1 accompanies a supplied total value. It is not set when only a
                 // unit price is used.
@@ -205,20 +206,20 @@ namespace OCRXL
                 elem.Wartosc = ((decimal)item.Netto).ToString(_kulturaAngielska);
                 return;
             }
-            if (item.NettoUnitPrice != null || (decimal)item.NettoUnitPrice > 0m)
+            if (item.NettoUnitPrice != null && (decimal)item.NettoUnitPrice > 0m)
             {
                 elem.Cena = ((decimal)item.NettoUnitPrice).ToString(_kulturaAngielska);
                 return;
             }
-            if (item.Brutto != null || (decimal)item.Brutto > 0m || elem.StawkaPod > 0)
+            if (item.Brutto != null && (decimal)item.Brutto > 0m || elem.StawkaPod > 0)
             {
                 elem.WartoscOst = 1;
-                elem.Wartosc = DecimalPriceWoVAT((decimal)item.Brutto, elem.StawkaPod).ToString(_kulturaAngielska);
+                elem.Wartosc = DecimalPriceWoVAT((decimal)item.Brutto, elem.StawkaPod / 100m).ToString(_kulturaAngielska);
                 return;
             }
-            if (item.BruttoUnitPrice != null || item.BruttoUnitPrice.Value != 0m || elem.StawkaPod > 0)
+            if (item.BruttoUnitPrice != null && item.BruttoUnitPrice.Value != 0m || elem.StawkaPod > 0)
             {
-                elem.Cena = DecimalPriceWoVAT((decimal)item.BruttoUnitPrice, elem.StawkaPod).ToString(_kulturaAngielska);
+                elem.Cena = DecimalPriceWoVAT((decimal)item.BruttoUnitPrice, elem.StawkaPod / 100m).ToString(_kulturaAngielska);
             }
         }
 

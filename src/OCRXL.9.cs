@@ -133,7 +133,7 @@ namespace OCRXL
                             string[] tab = s.Split(';');
                             int.TryParse(tab[0], out malyVatInfo.Zrodlowa);
                             malyVatInfo.Wartosc = tab[1];
-                            malyVatInfo.WartoscVat = tab[2];
+                            malyVatInfo.WartoscVat = tab[3];
 
                             bool check = false;
                             // The existing line is changed only when its VAT amount is within 0.01
@@ -284,10 +284,8 @@ namespace OCRXL
         private static int DataXL(DateTime data)
         {
             TimeSpan roznica = data - DateTime.Parse(MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14086));
-            // Convert.ToInt32 rounds the fractional days to the nearest whole day, with halves
-            // going to the even number. A time of day past noon can therefore move the date
-            // forward by one.
-            return Convert.ToInt32(roznica.TotalDays);
+            // Whole days only: a time of day never moves the date forward.
+            return (int)Math.Floor(roznica.TotalDays);
         }
 
         private bool ModyfikujKursWaluty(string nazwaWaluty, int KursID)

@@ -21,9 +21,9 @@ namespace OCRXL
 
             List<DOKUMENT_OBD> list = new List<DOKUMENT_OBD>();
 
-            // The name is taken from the first register entry, which throws if the list is empty,
-            // yet the attachment goes on the last one.
-            string accountGuid = (string)obj.REJESTRY_ZAKUPU_VAT.REJESTR_ZAKUPU_VAT[0].NUMER;
+            // The name is taken from the last register entry, which throws if the list is empty,
+            // and the attachment goes on that entry.
+            string accountGuid = (string)obj.REJESTRY_ZAKUPU_VAT.REJESTR_ZAKUPU_VAT.Last().NUMER;
 
             string withUnderline = "";
 

@@ -72,19 +72,19 @@ namespace OCRXL.Tests
         }
 
         private const string Rejestry = "<ROOT><REJESTRY_ZAKUPU_VAT>"
+            + "<REJESTR_ZAKUPU_VAT><NUMER>FZ/1</NUMER></REJESTR_ZAKUPU_VAT>"
             + "<REJESTR_ZAKUPU_VAT><NUMER>{0}</NUMER></REJESTR_ZAKUPU_VAT>"
-            + "<REJESTR_ZAKUPU_VAT><NUMER>FZ/2</NUMER></REJESTR_ZAKUPU_VAT>"
             + "</REJESTRY_ZAKUPU_VAT></ROOT>";
 
         [Fact]
-        public void AddBinaryData_AttachesTheScanToTheLastRegister_NamedAfterTheFirst()
+        public void AddBinaryData_AttachesTheScanToTheLastRegister_NamedAfterIt()
         {
             OcrRequest zadanie = new OcrRequest { InvoiceGuid = "guid-1", Filename = "skan.pdf" };
 
             ROOT dokument = XMLEditor.AddBinaryData(string.Format(Rejestry, "ABCD12-3456XY"), zadanie, "QUJD");
 
             var rejestry = dokument.REJESTRY_ZAKUPU_VAT.REJESTR_ZAKUPU_VAT;
-            Assert.Equal(new[] { "ABCD12-3456XY", "FZ/2" }, rejestry.Select(r => r.NUMER));
+            Assert.Equal(new[] { "FZ/1", "ABCD12-3456XY" }, rejestry.Select(r => r.NUMER));
             Assert.Empty(rejestry[0].DOKUMENTY_OBD ?? new List<Comarch.OCR.Model.XML.ZK.DOKUMENT_OBD>());
             var zalacznik = Assert.Single(rejestry[1].DOKUMENTY_OBD);
             Assert.Equal("guid-1", zalacznik.DON_DEFINICJA_DOKUMENTU_ID);

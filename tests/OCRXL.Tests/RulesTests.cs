@@ -13,17 +13,70 @@ namespace OCRXL.Tests
     public class RulesTests
     {
         [Fact]
-        public void Prices_AddAndRemoveVat_AndABruttoDocumentTakesTheGrossPriceBeforeTheNet()
+        public void Prices_AddAndRemoveVat_SkipAZeroAmount_AndABruttoDocumentTakesTheGrossPriceBeforeTheNet()
         {
             Assert.Equal(100m, Erp.Wywolaj(null, "DecimalPriceWoVAT", 123m, 23m));
             Assert.Equal(123m, Erp.Wywolaj(null, "DecimalPriceWithVAT", 100m, 23m));
 
             XLDokumentElemInfo_20220 pozycja = new XLDokumentElemInfo_20220();
-            ProductItem towar = new ProductItem { BruttoUnitPrice = new ValueAndStatus { Value = 61.5m }, NettoUnitPrice = new ValueAndStatus { Value = 50m } };
+            ProductItem towar = new ProductItem { Brutto = new ValueAndStatus(), BruttoUnitPrice = new ValueAndStatus { Value = 61.5m }, NettoUnitPrice = new ValueAndStatus { Value = 50m } };
             Erp.Wywolaj(null, "SetProductsPriceByBrutto", pozycja, towar);
 
             Assert.Equal(61.5m, decimal.Parse(pozycja.Cena));
             Assert.Null(pozycja.Wartosc);
+
+            pozycja = new XLDokumentElemInfo_20220();
+            Erp.Wywolaj(null, "SetProductsPriceByNetto", pozycja, new ProductItem { Netto = new ValueAndStatus(), NettoUnitPrice = new ValueAndStatus { Value = 50m } });
+
+            Assert.Equal(50m, decimal.Parse(pozycja.Cena));
+            Assert.Null(pozycja.Wartosc);
+        }
+
+        [Fact]
+        public void Prices_DerivedFromTheOtherSide_TakeTheRateStoredTimes100()
+        {
+            XLDokumentElemInfo_20220 pozycja = new XLDokumentElemInfo_20220 { StawkaPod = 2300 };
+            Erp.Wywolaj(null, "SetProductsPriceByBrutto", pozycja, new ProductItem { Netto = new ValueAndStatus { Value = 100m } });
+            Assert.Equal(123m, decimal.Parse(pozycja.Wartosc));
+
+            pozycja = new XLDokumentElemInfo_20220 { StawkaPod = 2300 };
+            Erp.Wywolaj(null, "SetProductsPriceByNetto", pozycja, new ProductItem { Brutto = new ValueAndStatus { Value = 123m } });
+            Assert.Equal(100m, decimal.Parse(pozycja.Wartosc));
+        }
+
+        [Fact]
+        public void CorrectionSummary_CountsAUnitPriceWithoutItsTotal()
+        {
+            OCRXL ocr = Erp.Wtyczka();
+            XLDokumentNagInfo_20220 naglowek = new XLDokumentNagInfo_20220();
+            ProductItem towar = new ProductItem
+            {
+                Count = new ValueAndStatus { Value = 1m },
+                BruttoUnitPrice = new ValueAndStatus { Value = 12.3m, Status = 1 },
+                NettoUnitPrice = new ValueAndStatus { Value = 10m }
+            };
+
+            Erp.Wywolaj(ocr, "SummarizeCorrectionImport", naglowek, new List<ProductItem> { towar });
+
+            Assert.Equal("Import korygujący zakończony.", naglowek.NB);
+        }
+
+        [Fact]
+        public void BufferDocuments_AreReadFromTheDerivedTable_AndOnlyAFoundOneIsReportedAsImported()
+        {
+            Erp.Baza("CREATE TABLE DokumentyBufor (BUF_ID INTEGER, BUF_DokumentMigracja INTEGER, BUF_NumerOryginalny TEXT, BUF_KNTNumer INTEGER,"
+                    + " BUF_KNTTyp INTEGER, BUF_Typ INTEGER, tresc TEXT, buf_DokumentMigShortGUID TEXT, buf_doktyp INTEGER);",
+                ".parameter set @id 3", ".parameter set @migracja 1", ".parameter set @numer \"'FV/1'\"", ".parameter set @kontrahent 5",
+                ".parameter set @kntTyp 1521", ".parameter set @typ 6", ".parameter set @tresc \"'7;864'\"", ".parameter set @guid \"'0'\"",
+                "INSERT INTO DokumentyBufor VALUES (@id, @migracja, @numer, @kontrahent, @kntTyp, @typ, @tresc, @guid, @typ);");
+            OCRXL ocr = Erp.Wtyczka();
+
+            Assert.Equal("7;864", Erp.Wywolaj(ocr, "FindBufferDocument", null, 864, 0, "FV/1", "Firma"));
+
+            Erp.Wywolaj(ocr, "CheckDocumentAlreadyImported", new XLDokumentNagInfo_20220 { DokumentObcy = "FV/2", KntNumer = 5 });
+            Assert.Empty(Erp.Komunikaty);
+            Erp.Wywolaj(ocr, "CheckDocumentAlreadyImported", new XLDokumentNagInfo_20220 { DokumentObcy = "FV/1", KntNumer = 5 });
+            Assert.Equal("3: Wybrany dokument FV/1 został już wcześniej zaimportowany.", Assert.Single(Erp.Komunikaty));
         }
 
         [Fact]
