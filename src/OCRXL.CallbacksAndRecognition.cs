@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Net;
 using System.Net.Http;
@@ -49,14 +50,14 @@ namespace OCRXL
         /// </summary>
         private static string Tlumacz(object text)
         {
-            return Marshal.PtrToStringAuto(TlumaczPrzezXL(ENLowHRjVSRGkj5k3Iy(text)));
+            return Marshal.PtrToStringAuto(TlumaczPrzezXL(Marshal.StringToHGlobalAuto(text?.ToString())));
         }
 
         [ComVisible(false)]
         private int GetInvoices(ref List<Invoice> invoices)
         {
-            byte[] array = (byte[])btn55yRiyynLDOxCoMd(_sciezkaDoPlikuDokumentu);
-            string inputString = (string)Encrypt(_nrKlienta);
+            byte[] array = File.ReadAllBytes(_sciezkaDoPlikuDokumentu);
+            string inputString = Encrypt(_nrKlienta);
             using (WebRequestHandler webRequestHandler = new WebRequestHandler())
             {
                 // Accepts the server certificate only when chain and name validation report no
@@ -64,40 +65,40 @@ namespace OCRXL
                 webRequestHandler.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
                 using (HttpClient httpClient = new HttpClient(webRequestHandler))
                 {
-                    httpClient.BaseAddress = new Uri(fwqS4cWacJ);
+                    httpClient.BaseAddress = new Uri(_adresSerwera);
                     // The request target is relative, resolved against BaseAddress set just above.
-                    HttpRequestMessage requestMessage = new HttpRequestMessage((HttpMethod)evh56XRZyrvMYJ0qhg9(), MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14176));
+                    HttpRequestMessage requestMessage = new HttpRequestMessage(HttpMethod.Post, MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14176));
                     OcrRequest ocrRequest = new OcrRequest();
-                    c7selURyLlANbolYFaG(ocrRequest, MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14204));
+                    ocrRequest.Language = MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14204);
                     ocrRequest.Data = array;
                     ocrRequest.ClientNumber = inputString;
-                    wvt3eLRGk2RdeDTdIB6(ocrRequest, 1);
+                    ocrRequest.RecognitionLanguageOption = 1;
                     // A fresh GUID per call, so two requests for the same file carry different
                     // invoice identifiers.
                     ocrRequest.InvoiceGuid = Guid.NewGuid().ToString();
-                    IEfYFARQLyOBo94yVcA(ocrRequest, qKItQSldplwS9Rfv5iO(_sciezkaDoPlikuDokumentu));
-                    fnXFlgRVSltRKH51B6b(ocrRequest, 3);
-                    Ol4i6DRejPE1hfsAeGP(ocrRequest, 2);
+                    ocrRequest.Filename = Path.GetFileName(_sciezkaDoPlikuDokumentu);
+                    ocrRequest.Source = 3;
+                    ocrRequest.ExportFormat = 2;
                     ocrRequest.ReturnData = 1;
                     ocrRequest.BarCodeRecognition = 0;
-                    CWQmmBRrq3bJpSBMg01(ocrRequest, 0);
-                    ObsluzBlad(2, (string)O6ktu3lfMdyt5x9G3Bh(Tlumacz(MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14212)), qKItQSldplwS9Rfv5iO(_sciezkaDoPlikuDokumentu)), "");
-                    string json = (string)ycDWpqR5nwJm7pTZWOn(ocrRequest);
-                    requestMessage.Content = new StringContent(json, _kodowaniePolskie, (string)MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14294));
+                    ocrRequest.OneInvoiceFile = 0;
+                    ObsluzBlad(2, string.Format(Tlumacz(MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14212)), Path.GetFileName(_sciezkaDoPlikuDokumentu)), "");
+                    string json = JsonConvert.SerializeObject(ocrRequest);
+                    requestMessage.Content = new StringContent(json, _kodowaniePolskie, MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14294));
                     // The client timeout is 60 seconds. GetXml waits up to 3,600,000 ms, which is
                     // one hour, on the same service.
-                    t89BplRLNdd5fSh7FdF(httpClient, IblpCqRSvwy1dUrj3WK(60d));
+                    httpClient.Timeout = TimeSpan.FromSeconds(60d);
                     // Blocks on .Result. If the host calls this from a thread with a
                     // synchronization context that the continuation needs, the call can deadlock.
                     // A failed request surfaces as AggregateException.
-                    OcrResponse ocrResponse = JsonConvert.DeserializeObject<OcrResponse>(((HttpContent)Gq03ZORcwwN5awbiMY7(httpClient.SendAsync(requestMessage).Result)).ReadAsStringAsync().Result);
+                    OcrResponse ocrResponse = JsonConvert.DeserializeObject<OcrResponse>(httpClient.SendAsync(requestMessage).Result.Content.ReadAsStringAsync().Result);
                     // Returns 1 without touching invoices when the service reports a status other
                     // than 1 or 2. The caller keeps whatever list it passed in.
                     if (!CheckResponse(ocrResponse))
                     {
                         return 1;
                     }
-                    ExportFormat2Response exportFormat2Response = JsonConvert.DeserializeObject<ExportFormat2Response>((string)lBIoalRF8Re33fGPCnY(ocrResponse));
+                    ExportFormat2Response exportFormat2Response = JsonConvert.DeserializeObject<ExportFormat2Response>(ocrResponse.ExportString);
                     invoices = exportFormat2Response.Invoices;
                 }
             }
@@ -109,64 +110,64 @@ namespace OCRXL
         {
             // Status 1 and 2 count as success, and status 2 is reported at level 4 rather than 2.
             // Any other value is treated as failure.
-            int status = UDFRgsb7BdnmYxhca24(response);
+            int status = response.Status;
             if (status == 1)
             {
                 // The bracketed part is added only when the extra response field is non-empty.
                 // Otherwise an empty string is passed in its place.
-                ObsluzBlad(2, (string)AE5uhpR31N3cgcII47B(Tlumacz(MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14330)), JuBLQvbaqu6TaHgyKZp(response), Bm1f0IblZ1T8Pa3RKjO(response), DjyUB4lrH5DM0jcqw50(f1BH81bRlox27XwrIZg(response)) ? "" : WWFmIlloPXPJe3KhVuk(MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(3384), f1BH81bRlox27XwrIZg(response), MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(3390))), "");
+                ObsluzBlad(2, string.Format(Tlumacz(MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14330)), response.Message, response.Code, string.IsNullOrEmpty(response.AdditionalMessage) ? "" : string.Concat(MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(3384), response.AdditionalMessage, MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(3390))), "");
                 return true;
             }
             if (status == 2)
             {
-                ObsluzBlad(4, string.Format((string)Tlumacz(MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14354)), (object)response.Message, Bm1f0IblZ1T8Pa3RKjO(response), (object)(DjyUB4lrH5DM0jcqw50(f1BH81bRlox27XwrIZg(response)) ? "" : string.Concat((string)MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(3384), (string)f1BH81bRlox27XwrIZg(response), (string)MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(3390)))), "");
+                ObsluzBlad(4, string.Format(Tlumacz(MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14354)), response.Message, response.Code, string.IsNullOrEmpty(response.AdditionalMessage) ? "" : string.Concat(MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(3384), response.AdditionalMessage, MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(3390))), "");
                 return true;
             }
-            ObsluzBlad(4, (string)AE5uhpR31N3cgcII47B(Tlumacz(MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14464)), JuBLQvbaqu6TaHgyKZp(response), Bm1f0IblZ1T8Pa3RKjO(response), DjyUB4lrH5DM0jcqw50(f1BH81bRlox27XwrIZg(response)) ? "" : WWFmIlloPXPJe3KhVuk(MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(3384), f1BH81bRlox27XwrIZg(response), MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(3390))), "");
+            ObsluzBlad(4, string.Format(Tlumacz(MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14464)), response.Message, response.Code, string.IsNullOrEmpty(response.AdditionalMessage) ? "" : string.Concat(MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(3384), response.AdditionalMessage, MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(3390))), "");
             return false;
         }
 
         [ComVisible(false)]
         private int GetXml(out string xml)
         {
-            byte[] array = (byte[])btn55yRiyynLDOxCoMd(_sciezkaDoPlikuDokumentu);
-            string inputString = (string)Encrypt(_nrKlienta);
+            byte[] array = File.ReadAllBytes(_sciezkaDoPlikuDokumentu);
+            string inputString = Encrypt(_nrKlienta);
             OcrRequest ocrRequest = new OcrRequest();
-            c7selURyLlANbolYFaG(ocrRequest, MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14204));
-            GTP6XybbCwSgHlvdeFu(ocrRequest, array);
-            H7oA2obJLcdqhnw9DdS(ocrRequest, inputString);
-            wvt3eLRGk2RdeDTdIB6(ocrRequest, 1);
-            QIX8VIb8X5RAF1CoGo8(ocrRequest, ajYAp9bEf1qZBUZysUZ().ToString());
-            IEfYFARQLyOBo94yVcA(ocrRequest, System.IO.Path.GetFileName(_sciezkaDoPlikuDokumentu));
-            fnXFlgRVSltRKH51B6b(ocrRequest, 3);
-            ObsluzBlad(2, (string)O6ktu3lfMdyt5x9G3Bh(Tlumacz(MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14212)), (string)qKItQSldplwS9Rfv5iO(_sciezkaDoPlikuDokumentu)), "");
-            string json = (string)ycDWpqR5nwJm7pTZWOn(ocrRequest);
-            HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create((string)pkJvOolwwbZmxf21Jd1(fwqS4cWacJ, MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14176)));
+            ocrRequest.Language = MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14204);
+            ocrRequest.Data = array;
+            ocrRequest.ClientNumber = inputString;
+            ocrRequest.RecognitionLanguageOption = 1;
+            ocrRequest.InvoiceGuid = Guid.NewGuid().ToString();
+            ocrRequest.Filename = System.IO.Path.GetFileName(_sciezkaDoPlikuDokumentu);
+            ocrRequest.Source = 3;
+            ObsluzBlad(2, string.Format(Tlumacz(MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14212)), Path.GetFileName(_sciezkaDoPlikuDokumentu)), "");
+            string json = JsonConvert.SerializeObject(ocrRequest);
+            HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(string.Concat(_adresSerwera, MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14176)));
             httpWebRequest.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
-            a3WkAsbANxDmDeRmkeG(httpWebRequest, MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14558));
-            Bn7KdNb1L7bAmQdN4KD(httpWebRequest, (string)MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14294));
-            f8MUDcbu1SNpLupDruv(httpWebRequest, 3600000);
+            httpWebRequest.Method = MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14558);
+            httpWebRequest.ContentType = MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14294);
+            httpWebRequest.Timeout = 3600000;
             // The request body is written synchronously through the awaited stream. Disposing the
             // writer closes the stream before GetResponse is called.
             using (StreamWriter streamWriter = new StreamWriter(httpWebRequest.GetRequestStreamAsync().GetAwaiter().GetResult(), _kodowaniePolskie))
             {
-                UAwntfbMntQcxqWyC2w(streamWriter, json);
-                zgpbmUbwWLIevpHlbsu(streamWriter);
+                streamWriter.Write(json);
+                streamWriter.Flush();
             }
             // GetResponse throws WebException on HTTP error codes, so CheckResponse only sees
             // responses that arrived with a success status.
             HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
             string result;
-            using (StreamReader streamReader = new StreamReader((Stream)R4tk0qb940xQl9jgmjP(httpWebResponse), _kodowaniePolskie))
+            using (StreamReader streamReader = new StreamReader(httpWebResponse.GetResponseStream(), _kodowaniePolskie))
             {
-                result = (string)TKmTrbbWAOxHX5aKulk(streamReader);
+                result = streamReader.ReadToEnd();
             }
             OcrResponse ocrResponse = JsonConvert.DeserializeObject<OcrResponse>(result);
             if (!CheckResponse(ocrResponse))
             {
                 // On failure, xml holds the message followed by UriToDownload between the two
                 // marker strings, not an XML document.
-                xml = (string)O9kM1MbgNgX5qxFAdEK(JuBLQvbaqu6TaHgyKZp(ocrResponse), MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(3384), ocrResponse.UriToDownload, MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(3390));
+                xml = string.Concat(ocrResponse.Message, MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(3384), ocrResponse.UriToDownload, MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(3390));
                 return 1;
             }
             string text;
@@ -181,30 +182,30 @@ namespace OCRXL
                 // Image.FromFile keeps the file locked until the image is disposed.
                 using (System.Drawing.Image image = System.Drawing.Image.FromFile(_sciezkaDoPlikuDokumentu))
                 {
-                    text = (string)ucYq2pbPwmDTlyDQX4s(Comarch.OCR.Model.ImageManager.ExifRotate(image));
+                    text = System.Convert.ToBase64String(ToBytes(Comarch.OCR.Model.ImageManager.ExifRotate(image)));
                 }
             }
-            ROOT rOOT = XMLEditor.AddBinaryData((string)lBIoalRF8Re33fGPCnY(ocrResponse), ocrRequest, text);
-            xml = (string)CjGXIWbpj0L43QjipgB(rOOT, typeof(ROOT));
+            ROOT rOOT = XMLEditor.AddBinaryData(ocrResponse.ExportString, ocrRequest, text);
+            xml = SerializujDoXml(rOOT, typeof(ROOT));
             // Writes the resulting XML out to a location built from two fields.
-            xGtq3QbCpJ6DD8SfUHE(xml, E5UiUVl90TDLLU4FXDn(_katalogWynikowy, _plikWynikowy));
+            File.WriteAllText(Path.Combine(_katalogWynikowy, _plikWynikowy), xml);
             return 0;
         }
 
         [ComVisible(false)]
-        private static byte[] ToBytes(object value)
+        private static byte[] ToBytes(System.Drawing.Image image)
         {
             using (MemoryStream memoryStream = new MemoryStream())
             {
-                Ym8nV6b2caKZ8IlVnuq(value, memoryStream, oZhU0kbdTtcJQPeZj2F());
-                return (byte[])JpCh0RbfFIcqgQVmoby(memoryStream);
+                image.Save(memoryStream, ImageFormat.Jpeg);
+                return memoryStream.ToArray();
             }
         }
 
         [ComVisible(false)]
-        private static string Encrypt(object text)
+        private static string Encrypt(string text)
         {
-            string keyXml = (string)J3owmxbqhKj9anZFR2N();
+            string keyXml = KluczPublicznySerwera();
             using (RSACryptoServiceProvider rSACryptoServiceProvider = new RSACryptoServiceProvider())
             {
                 using (RNGCryptoServiceProvider rNGCryptoServiceProvider = new RNGCryptoServiceProvider())
@@ -213,16 +214,16 @@ namespace OCRXL
                     // 0 with the ASCII text. The text must fit in 53 bytes or the copy throws, and
                     // any bytes after the text stay random.
                     byte[] array = new byte[53];
-                    byte[] bytes = Encoding.ASCII.GetBytes((string)O6ktu3lfMdyt5x9G3Bh(MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14570), text));
-                    wsExF9bTl8mxWNaBGcd(rNGCryptoServiceProvider, array);
-                    x8FonjbxZy1qH0V67AC(bytes, array, 0);
+                    byte[] bytes = Encoding.ASCII.GetBytes(string.Format(MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14570), text));
+                    rNGCryptoServiceProvider.GetBytes(array);
+                    bytes.CopyTo(array, 0);
                     rSACryptoServiceProvider.FromXmlString(keyXml);
                     // Encrypts with OAEP padding. Random padding makes each output differ even for
                     // the same input text.
-                    text = ucYq2pbPwmDTlyDQX4s(TsTraebtMHhfLUktoHg(rSACryptoServiceProvider, array, true));
+                    text = Convert.ToBase64String(rSACryptoServiceProvider.Encrypt(array, true));
                 }
             }
-            return (string)text;
+            return text;
         }
     }
 }

@@ -17,7 +17,7 @@ namespace OCRXL
         [ComVisible(false)]
         private static string GetInfo()
         {
-            WebRequest webRequest = (HttpWebRequest)WebRequest.Create(fwqS4cWacJ + Util.GetNotificationsDetailsMethodName);
+            WebRequest webRequest = (HttpWebRequest)WebRequest.Create(_adresSerwera + Util.GetNotificationsDetailsMethodName);
             webRequest.Method = "POST";
             // Timeout is in milliseconds, so 3600000 lets the call block for up to one hour.
             webRequest.Timeout = 3600000;
@@ -38,7 +38,7 @@ namespace OCRXL
             using (HttpClient client = new HttpClient(webRequestHandler))
             {
 
-                client.BaseAddress = new Uri(fwqS4cWacJ);
+                client.BaseAddress = new Uri(_adresSerwera);
                 PackageResponse response = PostRequest(Encrypt(_nrKlienta), client);
                 if (string.IsNullOrWhiteSpace((response.ErrorMessage)))
                 {

@@ -1,6 +1,7 @@
 using cdn_api;
 using Comarch.OCR.Model;
 using System;
+using System.Diagnostics;
 using System.Runtime.InteropServices;
 
 namespace OCRXL
@@ -9,7 +10,7 @@ namespace OCRXL
 	{
 		private void o896k2p8mp(int objectNumber, string text)
 		{
-			int processId = NcfkUJlikZCZCxnWsPU(HdB3NUljvGqfucx0ANH());
+			int processId = Process.GetCurrentProcess().Id;
 			ExecSQL_String(string.Format("{888D19A2-2D0E-4011-8F1E-0DFE0D1FE264}", objectNumber, processId), out string countText, 0);
 			int.TryParse(countText, out int count);
 			if (count == 0)
@@ -45,20 +46,20 @@ namespace OCRXL
 			XLNowyRachunekInfo_20220 accountInfo = new XLNowyRachunekInfo_20220();
 			accountInfo.Wersja = 20220;
 			accountInfo.Tryb = 2;
-			accountInfo.NrRachunku = (string)OV1vcIlOK2NLZ8ylvXX(elements);
+			accountInfo.NrRachunku = elements.BankAccountNumber;
 			accountInfo.ObiTyp = 32;
 			accountInfo.ObiNumer = objectNumber;
 			accountInfo.Domyslny = 0;
-			if (string.IsNullOrEmpty((string)oj6DqKlhkJVUsh8fft9(elements)))
+			if (string.IsNullOrEmpty(elements.Currency))
 			{
 				accountInfo.Waluta = DomyslnaWaluta;
 			}
 			else
 			{
-				accountInfo.Waluta = (string)oj6DqKlhkJVUsh8fft9(elements);
+				accountInfo.Waluta = elements.Currency;
 			}
 			IntPtr infoPtr = Marshal.AllocHGlobal(Marshal.SizeOf(accountInfo));
-			IntPtr cookie = MNnPVHlvU1QSFx5EfsO(0);
+			IntPtr cookie = Marshal.AllocHGlobal(0);
 			Marshal.StructureToPtr(accountInfo, infoPtr, fDeleteOld: false);
 			int status = -1;
 			if (_wnetrzeAPI != null)
@@ -70,7 +71,7 @@ namespace OCRXL
 			Marshal.FreeHGlobal(cookie);
 			if (status == 0)
 			{
-				ObsluzBlad(2, (string)Tlumacz("{54DAA4C6-CD3B-489F-9864-B8E3DCFA001F}"), "");
+				ObsluzBlad(2, Tlumacz("{54DAA4C6-CD3B-489F-9864-B8E3DCFA001F}"), "");
 				return accountInfo.Id;
 			}
 			if (status == 9)
