@@ -60,7 +60,7 @@ namespace Comarch.OCR.Model
 
     public static class Util
     {
-        public const string Foodar = "api/Package/Check";
+        public const string CheckPackageMethodName = "api/Package/Check";
         public const string GetNotificationsDetailsMethodName = "api/Notifications/Details";
         public const string SuccesfullLicenseVerification = "Weryfikacja pakietu: {0}";
         public const string LicenseStatusInfo = "Pakiet {0}. {1}";

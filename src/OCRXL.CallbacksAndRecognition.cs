@@ -23,23 +23,23 @@ namespace OCRXL
         /// </summary>
         public void UstawCallbackDlaKomunikatow(int _SelfAddr, int _ProcAddr, out int Wynik)
         {
-            // All three callback setters write the same _SelfAddr field, so the value from the
-            // last setter called is the one used.
-            _idSesji = _SelfAddr;
+            // All three callback setters write _SelfAddr to the same _adresERP field, so the value
+            // from the last setter called is the one used.
+            _adresERP = _SelfAddr;
             _wnetrzeKomunikatow = (XLCallbackKomunikaty)Marshal.GetDelegateForFunctionPointer(new IntPtr(_ProcAddr), typeof(XLCallbackKomunikaty));
             Wynik = 0;
         }
 
         public void UstawCallbackDlaZalacznikow(int _SelfAddr, int _ProcAddr, out int Wynik)
         {
-            _idSesji = _SelfAddr;
+            _adresERP = _SelfAddr;
             _wnetrzeZalacznikow = (XLCallbackZalaczniki)Marshal.GetDelegateForFunctionPointer(new IntPtr(_ProcAddr), typeof(XLCallbackZalaczniki));
             Wynik = 0;
         }
 
         public void UstawCallbackDlaAPI(int _SelfAddr, int _ProcAddr, out int Wynik)
         {
-            _idSesji = _SelfAddr;
+            _adresERP = _SelfAddr;
             _wnetrzeAPI = (XLCallbackAPI)Marshal.GetDelegateForFunctionPointer(new IntPtr(_ProcAddr), typeof(XLCallbackAPI));
             Wynik = 0;
         }
@@ -57,7 +57,7 @@ namespace OCRXL
         private int GetInvoices(ref List<Invoice> invoices)
         {
             byte[] array = File.ReadAllBytes(_sciezkaDoPlikuDokumentu);
-            string inputString = Encrypt(_nrKlienta);
+            string clientNumber = Encrypt(_nrKlienta);
             using (WebRequestHandler webRequestHandler = new WebRequestHandler())
             {
                 // Accepts the server certificate only when chain and name validation report no
@@ -71,7 +71,7 @@ namespace OCRXL
                     OcrRequest ocrRequest = new OcrRequest();
                     ocrRequest.Language = MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14204);
                     ocrRequest.Data = array;
-                    ocrRequest.ClientNumber = inputString;
+                    ocrRequest.ClientNumber = clientNumber;
                     ocrRequest.RecognitionLanguageOption = 1;
                     // A fresh GUID per call, so two requests for the same file carry different
                     // invoice identifiers.
@@ -131,11 +131,11 @@ namespace OCRXL
         private int GetXml(out string xml)
         {
             byte[] array = File.ReadAllBytes(_sciezkaDoPlikuDokumentu);
-            string inputString = Encrypt(_nrKlienta);
+            string clientNumber = Encrypt(_nrKlienta);
             OcrRequest ocrRequest = new OcrRequest();
             ocrRequest.Language = MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14204);
             ocrRequest.Data = array;
-            ocrRequest.ClientNumber = inputString;
+            ocrRequest.ClientNumber = clientNumber;
             ocrRequest.RecognitionLanguageOption = 1;
             ocrRequest.InvoiceGuid = Guid.NewGuid().ToString();
             ocrRequest.Filename = System.IO.Path.GetFileName(_sciezkaDoPlikuDokumentu);
@@ -185,8 +185,8 @@ namespace OCRXL
                     text = System.Convert.ToBase64String(ToBytes(Comarch.OCR.Model.ImageManager.ExifRotate(image)));
                 }
             }
-            ROOT rOOT = XMLEditor.AddBinaryData(ocrResponse.ExportString, ocrRequest, text);
-            xml = SerializujDoXml(rOOT, typeof(ROOT));
+            ROOT root = XMLEditor.AddBinaryData(ocrResponse.ExportString, ocrRequest, text);
+            xml = SerializujDoXml(root, typeof(ROOT));
             // Writes the resulting XML out to a location built from two fields.
             File.WriteAllText(Path.Combine(_katalogWynikowy, _plikWynikowy), xml);
             return 0;
@@ -206,21 +206,21 @@ namespace OCRXL
         private static string Encrypt(string text)
         {
             string keyXml = KluczPublicznySerwera();
-            using (RSACryptoServiceProvider rSACryptoServiceProvider = new RSACryptoServiceProvider())
+            using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider())
             {
-                using (RNGCryptoServiceProvider rNGCryptoServiceProvider = new RNGCryptoServiceProvider())
+                using (RNGCryptoServiceProvider rng = new RNGCryptoServiceProvider())
                 {
                     // The 53-byte buffer is filled with random bytes, then overwritten from index
                     // 0 with the ASCII text. The text must fit in 53 bytes or the copy throws, and
                     // any bytes after the text stay random.
                     byte[] array = new byte[53];
                     byte[] bytes = Encoding.ASCII.GetBytes(string.Format(MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(14570), text));
-                    rNGCryptoServiceProvider.GetBytes(array);
+                    rng.GetBytes(array);
                     bytes.CopyTo(array, 0);
-                    rSACryptoServiceProvider.FromXmlString(keyXml);
+                    rsa.FromXmlString(keyXml);
                     // Encrypts with OAEP padding. Random padding makes each output differ even for
                     // the same input text.
-                    text = Convert.ToBase64String(rSACryptoServiceProvider.Encrypt(array, true));
+                    text = Convert.ToBase64String(rsa.Encrypt(array, true));
                 }
             }
             return text;

@@ -8,19 +8,19 @@ namespace OCRXL
 {
   public partial class OCRXL : IOCRXL
   {
-    private Int32 SprawdzKTag(String o, Int32 s)
+    private Int32 ZnajdzKontrahenta(String nip, Int32 typ)
     {
         String strres;
         Int32 res;
 
-        if (String.IsNullOrEmpty(o))
+        if (String.IsNullOrEmpty(nip))
             return 0;
 
         String strsql = String.Format("[ZAPYTANIE_OPCJI] {0} {1} {2} {3}",
-            EscapujSqlTekst(o),
+            EscapujSqlTekst(nip),
             _czyPSQL ? "" : "[FRAGMENT_A]",
             _czyPSQL ? "[FRAGMENT_B]" : "",
-            s);
+            typ);
 
         // When the query fails, the error marker does not parse, so TryParse leaves 0 and the
         // method returns 0, the same as no match.
@@ -31,38 +31,38 @@ namespace OCRXL
     }
 
     #region Kontrahenci
-    int DodajKontrahenta(Contractor o, int num)
+    int DodajKontrahenta(Contractor kontrahent, int kntNumer)
     {
       String NazwaKontrahenta, KontrahentNazwa1, KontrahentNazwa2, KontrahentNazwa3, KontrahentUlica;
       String UlicaPodzielona1, UlicaPodzielona2;
       String NumerDomu, NumerLokalu;
       int sprzedawca;
-      int hInsERT;
+      int uchwyt;
       int _wywolajAPI;
 
-	  if (o == null)
+	  if (kontrahent == null)
         return 0;
 
-      NazwaKontrahenta = o.CompanyName?.Replace(" ", "");
+      NazwaKontrahenta = kontrahent.CompanyName?.Replace(" ", "");
       NumerDomu = "";
-      if (!String.IsNullOrEmpty(o.StreetNumber))
-        NumerDomu = " " + o.StreetNumber;
+      if (!String.IsNullOrEmpty(kontrahent.StreetNumber))
+        NumerDomu = " " + kontrahent.StreetNumber;
       NumerLokalu = "";
-      if (!String.IsNullOrEmpty(o.ApartmentsNumber))
-        NumerLokalu = "[SEPARATOR_LOKALU]" + o.ApartmentsNumber;
+      if (!String.IsNullOrEmpty(kontrahent.ApartmentsNumber))
+        NumerLokalu = "[SEPARATOR_LOKALU]" + kontrahent.ApartmentsNumber;
       // Unlike the address sent to the API, the house number here has no leading space, so the key
       // matches the space-stripped stored street.
-      KontrahentUlica = String.Concat(o.Street, o.StreetNumber, NumerLokalu).Replace(" ", "");
+      KontrahentUlica = String.Concat(kontrahent.Street, kontrahent.StreetNumber, NumerLokalu).Replace(" ", "");
 
       // The match key drops every space from both name and street, so "Main St 5" and "MainSt5"
       // compare equal. Address type 864 is tried first and 896 only when that finds nothing.
-      sprzedawca = ZnajdzAdresKontrahenta(o, 864, num, NazwaKontrahenta, KontrahentUlica);
+      sprzedawca = ZnajdzAdresKontrahenta(kontrahent, 864, kntNumer, NazwaKontrahenta, KontrahentUlica);
       if (sprzedawca == 0)
-        sprzedawca = ZnajdzAdresKontrahenta(o, 896, num, NazwaKontrahenta, KontrahentUlica);
+        sprzedawca = ZnajdzAdresKontrahenta(kontrahent, 896, kntNumer, NazwaKontrahenta, KontrahentUlica);
 
       if (sprzedawca == 0)
       {
-		hInsERT = 0;
+		uchwyt = 0;
 
 		XLAdresInfo_20220 Adres;
 		IntPtr KluczADR, Bufor;
@@ -70,17 +70,17 @@ namespace OCRXL
 		Adres = new XLAdresInfo_20220();
 		Adres.Wersja = 20220;
 		Adres.Tryb = 2;
-		Adres.NipE = o?.Tin;
+		Adres.NipE = kontrahent?.Tin;
 		Adres.KntTyp = 32;	//kontrahent
-		Adres.KntNumer = num;
-		Adres.Wojewodztwo = o?.Voivodeship?.ToLower();          
-		Adres.Miasto = o?.City;
-		Adres.KodP = o?.PostCode;		
-		SplitUlica(String.Concat(o.Street, NumerDomu, NumerLokalu), out UlicaPodzielona1, out UlicaPodzielona2);
+		Adres.KntNumer = kntNumer;
+		Adres.Wojewodztwo = kontrahent?.Voivodeship?.ToLower();          
+		Adres.Miasto = kontrahent?.City;
+		Adres.KodP = kontrahent?.PostCode;		
+		SplitUlica(String.Concat(kontrahent.Street, NumerDomu, NumerLokalu), out UlicaPodzielona1, out UlicaPodzielona2);
 		Adres.Ulica = UlicaPodzielona1;
 		Adres.Adres = UlicaPodzielona2;
 
-		SplitNazwa(o.CompanyName, out KontrahentNazwa1, out KontrahentNazwa2, out KontrahentNazwa3);				
+		SplitNazwa(kontrahent.CompanyName, out KontrahentNazwa1, out KontrahentNazwa2, out KontrahentNazwa3);				
 		Adres.Nazwa1 = KontrahentNazwa1;
 		Adres.Nazwa2 = KontrahentNazwa2;
 		Adres.Nazwa3 = KontrahentNazwa3;
@@ -93,7 +93,7 @@ namespace OCRXL
 		Marshal.StructureToPtr(Adres, KluczADR, false);
 		_wywolajAPI = -1;
 		if (_wnetrzeAPI != null)
-		   _wywolajAPI = _wnetrzeAPI(_idSesji, FunkcjeAPI.NowyAdres, KluczADR, Bufor, ref hInsERT);
+		   _wywolajAPI = _wnetrzeAPI(_adresERP, FunkcjeAPI.NowyAdres, KluczADR, Bufor, ref uchwyt);
 
 		// The API writes its result back into the unmanaged copy, so it must be read back before
 		// the memory is freed, or GIDNumer stays unset.
@@ -122,7 +122,7 @@ namespace OCRXL
 		   Marshal.StructureToPtr(ZamknijAdres, KlAdresu, false);
 		   _wywolajAPI = -1;
 		   if (_wnetrzeAPI != null)
-		      _wywolajAPI = _wnetrzeAPI(_idSesji, FunkcjeAPI.ZamknijAdres, KlAdresu, Bufor, ref hInsERT);
+		      _wywolajAPI = _wnetrzeAPI(_adresERP, FunkcjeAPI.ZamknijAdres, KlAdresu, Bufor, ref uchwyt);
 
 		   Marshal.PtrToStructure(KlAdresu, ZamknijAdres);
 		   Marshal.FreeHGlobal(KlAdresu);
@@ -134,20 +134,20 @@ namespace OCRXL
       }
 
       // This runs even when no address was found or created, so it may get 0.
-      if (o.ActiveVatTaxpayer)
-        o896k2p8mp(sprzedawca, o?.Tin);
+      if (kontrahent.ActiveVatTaxpayer)
+        OznaczCzynnegoPodatnikaVat(sprzedawca, kontrahent?.Tin);
 		return sprzedawca;
 	}
 
-    int ZnajdzAdresKontrahenta(Contractor o, int typAdresu, int num, string nazwa, string adres)
+    int ZnajdzAdresKontrahenta(Contractor kontrahent, int typAdresu, int kntNumer, string nazwa, string adres)
     {
       String strres, strsql;
       int res;
 
-      if (String.IsNullOrEmpty(o.CompanyName))
+      if (String.IsNullOrEmpty(kontrahent.CompanyName))
       {
         strsql = String.Format("[ZAPYTANIE_ADRESU_PO_NIP] {0} {1} {2} {3} {4}",
-          EscapujSqlTekst(o?.Tin),
+          EscapujSqlTekst(kontrahent?.Tin),
           _czyPSQL ? "" : "[FRAGMENT_C]",
           typAdresu,
           _czyPSQL ? "" : "[FRAGMENT_A]",
@@ -156,13 +156,13 @@ namespace OCRXL
       else
       {
         strsql = String.Format("[ZAPYTANIE_ADRESU] {0} {1} {2} {3} {4} {5} {6} {7} {8} {9} {10}",
-          EscapujSqlTekst(o?.Tin),
+          EscapujSqlTekst(kontrahent?.Tin),
           EscapujSqlTekst(nazwa),
           EscapujSqlTekst(adres),
-          EscapujSqlTekst(o?.City),
-          EscapujSqlTekst(o?.PostCode),
+          EscapujSqlTekst(kontrahent?.City),
+          EscapujSqlTekst(kontrahent?.PostCode),
           _czyPSQL ? "" : "[FRAGMENT_C]",
-          num,
+          kntNumer,
           typAdresu,
           _czyPSQL ? "[FRAGMENT_E]" : "[FRAGMENT_D]",
           _czyPSQL ? "" : "[FRAGMENT_A]",

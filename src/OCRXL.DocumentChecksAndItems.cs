@@ -22,7 +22,7 @@ namespace OCRXL
             result = -1;
             if (_wnetrzeAPI != null)
             {
-                result = _wnetrzeAPI.Invoke(_idSesji, FunkcjeAPI.ZamknijDokument, ptrSzamkuj, ptr, ref documentId);
+                result = _wnetrzeAPI.Invoke(_adresERP, FunkcjeAPI.ZamknijDokument, ptrSzamkuj, ptr, ref documentId);
             }
 
             Marshal.PtrToStructure(ptrSzamkuj, closeInfo);
@@ -72,7 +72,7 @@ namespace OCRXL
                     this.CountItemStatuses(header, current);
                 }
             }
-            bool flag2 = this.oDbS7o1vr2 > this.zfqSViPHKC;
+            bool flag2 = this._liczbaPozycjiBrutto > this._liczbaPozycjiNetto;
             if (flag2)
             {
                 header.NB = "Import korygujący zakończony.";
@@ -91,7 +91,7 @@ namespace OCRXL
                 bool flag2 = (int)item.BruttoUnitPrice.Status == 1 || item.Brutto?.Status == 1;
                 if (flag2)
                 {
-                    this.oDbS7o1vr2++;
+                    this._liczbaPozycjiBrutto++;
                 }
             }
             bool flag3 = item.NettoUnitPrice == null;
@@ -102,7 +102,7 @@ namespace OCRXL
             bool flag4 = (int)item.NettoUnitPrice.Status == 1 || item.Netto?.Status == 1;
             if (flag4)
             {
-                this.zfqSViPHKC++;
+                this._liczbaPozycjiNetto++;
             }
         }
 
@@ -278,7 +278,7 @@ namespace OCRXL
             bool flag3 = this._wnetrzeAPI != null;
             if (flag3)
             {
-                num = this._wnetrzeAPI(this._idSesji, FunkcjeAPI.DodajPozycje, intPtr, intPtr2, ref documentId);
+                num = this._wnetrzeAPI(this._adresERP, FunkcjeAPI.DodajPozycje, intPtr, intPtr2, ref documentId);
             }
             Marshal.PtrToStructure(intPtr, elementInfo);
             Marshal.FreeHGlobal(intPtr);

@@ -18,22 +18,22 @@ namespace OCRXL
                 {
                     // With no product number the unit is checked on its own, then with the suffix
                     // appended. The suffix is not appended twice.
-                    if (WczytajSesjeAktywna(product.Unit))
+                    if (CzyIstniejeJednostka(product.Unit))
                     {
                         xLDokumentElemInfo.JmZ = product.Unit;
                     }
-                    else if (!product.Unit.Contains(suffix) && WczytajSesjeAktywna(product.Unit + suffix))
+                    else if (!product.Unit.Contains(suffix) && CzyIstniejeJednostka(product.Unit + suffix))
                     {
                         xLDokumentElemInfo.JmZ = product.Unit + suffix;
                     }
                 }
                 else
                 {
-                    if (ModyfikujKursWaluty(product.Unit, xLDokumentElemInfo.TwrNumer))
+                    if (CzyJednostkaPomocniczaTowaru(product.Unit, xLDokumentElemInfo.TwrNumer))
                     {
                         xLDokumentElemInfo.JmZ = product.Unit;
                     }
-                    else if (ModyfikujKursNBP(product.Unit, xLDokumentElemInfo.TwrNumer))
+                    else if (CzyJednostkaPodstawowaTowaru(product.Unit, xLDokumentElemInfo.TwrNumer))
                     {
                         xLDokumentElemInfo.JmZ = product.Unit;
                         // The unit was accepted only by the second check. Only its decimal format
@@ -42,11 +42,11 @@ namespace OCRXL
                     }
                     else if (!product.Unit.Contains(suffix))
                     {
-                        if (ModyfikujKursWaluty(product.Unit + suffix, xLDokumentElemInfo.TwrNumer))
+                        if (CzyJednostkaPomocniczaTowaru(product.Unit + suffix, xLDokumentElemInfo.TwrNumer))
                         {
                             xLDokumentElemInfo.JmZ = product.Unit + suffix;
                         }
-                        else if (ModyfikujKursNBP(product.Unit + suffix, xLDokumentElemInfo.TwrNumer))
+                        else if (CzyJednostkaPodstawowaTowaru(product.Unit + suffix, xLDokumentElemInfo.TwrNumer))
                         {
                             xLDokumentElemInfo.JmZ = product.Unit + suffix;
                             unitFormatOnly = true;
@@ -81,7 +81,7 @@ namespace OCRXL
                 ObsluzBlad(3, string.Format(Tlumacz(OCRXL.FieldAlias.GetValue(1999).ToString()), text2), "");
                 if (xLDokumentElemInfo.TwrNumer == 0)
                 {
-                    xLDokumentElemInfo.JmZ = ZglosIDWielkoscDokumentu(xLDokumentElemInfo.TwrNumer);
+                    xLDokumentElemInfo.JmZ = JednostkaDomyslna(xLDokumentElemInfo.TwrNumer);
                 }
             }
             // Ilosc is set here only when AddConverter did not already store a converted quantity.
@@ -116,8 +116,8 @@ namespace OCRXL
             xLDokumentElemInfo.TypJm = Convert.ToInt32(values[3]);
             // Converts the OCR count into the matched unit as count * L / M, rounded to 4 places.
             // For example, count 3 with L = 12 and M = 1 gives 36.
-            decimal newVal4 = Math.Round((decimal)product.Count * ((decimal)xLDokumentElemInfo.PrzeliczL / (decimal)xLDokumentElemInfo.PrzeliczM), 4);
-            xLDokumentElemInfo.Ilosc = newVal4.ToString(_kulturaAngielska);
+            decimal ilosc = Math.Round((decimal)product.Count * ((decimal)xLDokumentElemInfo.PrzeliczL / (decimal)xLDokumentElemInfo.PrzeliczM), 4);
+            xLDokumentElemInfo.Ilosc = ilosc.ToString(_kulturaAngielska);
         }
 
         private void SetUnitFormat(XLDokumentElemInfo_20220 xLDokumentElemInfo)
@@ -242,15 +242,15 @@ namespace OCRXL
                 return;
             }
             // A positive rate is taxable. A zero rate takes the status held in the class field.
-            VATStatus vATStatus2 = ((decimal)product.VatRate > 0m) ? VATStatus.Opodatkowana : _stawkaUproszczoneRozAvista;
-            xLDokumentElemInfo.FlagaVAT = _slownikStawekVAT[vATStatus2];
+            VATStatus vatStatus = ((decimal)product.VatRate > 0m) ? VATStatus.Opodatkowana : _stawkaUproszczoneRozAvista;
+            xLDokumentElemInfo.FlagaVAT = _slownikStawekVAT[vatStatus];
             // StawkaPod holds the rate times 100 as an integer, so 23 becomes 2300 and 8.5 becomes
             // 850.
             xLDokumentElemInfo.StawkaPod = Convert.ToInt32((decimal)product.VatRate * 100m);
-            string vAT = KodStawki((decimal)product.VatRate, vATStatus2);
+            string kodVat = KodStawki((decimal)product.VatRate, vatStatus);
             // When no VAT code resolves, the flag and rate stay set but Vat stays empty, and a
             // warning is logged for the item.
-            if (string.IsNullOrEmpty(vAT))
+            if (string.IsNullOrEmpty(kodVat))
             {
                 string text;
                 if ((text = Enumerable.FirstOrDefault<string>(new string[]
@@ -266,8 +266,8 @@ namespace OCRXL
                 ObsluzBlad(3, string.Format(Tlumacz(OCRXL.FieldAlias.GetValue(2029).ToString()), text2), "");
                 return;
             }
-            xLDokumentElemInfo.Vat = vAT;
-            xLDokumentElemInfo.FlagaVAT = _slownikStawekVAT[vATStatus2];
+            xLDokumentElemInfo.Vat = kodVat;
+            xLDokumentElemInfo.FlagaVAT = _slownikStawekVAT[vatStatus];
             xLDokumentElemInfo.StawkaPod = Convert.ToInt32((decimal)product.VatRate * 100m);
         }
     }

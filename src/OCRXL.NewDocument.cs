@@ -13,7 +13,7 @@ namespace OCRXL
         /// </summary>
         /// <param name="invoice">Dane ze skanowania faktury</param>
         /// <returns>Zwraca ID faktury w XL</returns>
-        private int NowyDokument(Invoice invoice, int katalogBazy, bool bez_potwierdzenia, bool wer)
+        private int NowyDokument(Invoice invoice, int idRachunku, bool bez_potwierdzenia, bool czyZPozycjami)
         {
             // Stays -1 unless the API call runs, so a missing _wnetrzeAPI delegate is reported below
             // as an API error rather than taken as success.
@@ -69,10 +69,10 @@ namespace OCRXL
 
                 // Looks up the seller by TIN under type 864 first and then 896; 0 means no match
                 // in either.
-                int kntNumer = SprawdzKTag(invoice?.SellerContractor?.Tin, 864);
+                int kntNumer = ZnajdzKontrahenta(invoice?.SellerContractor?.Tin, 864);
                 if (kntNumer == 0)
                 {
-                    kntNumer = SprawdzKTag(invoice?.SellerContractor?.Tin, 896);
+                    kntNumer = ZnajdzKontrahenta(invoice?.SellerContractor?.Tin, 896);
                 }
                 dokInfo.KntNumer = kntNumer;
                 dokInfo.KntTyp = 32;
@@ -135,7 +135,7 @@ namespace OCRXL
 
                 // Classifiers and product items are added only in item mode; VAT lines and
                 // payments are always added.
-                if (wer)
+                if (czyZPozycjami)
                 {
                     SummarizeCorrectionImport(dokInfo, invoice.ProductItems);
                 }
@@ -147,7 +147,7 @@ namespace OCRXL
                 wynik = -1;
                 if (_wnetrzeAPI != null)
                 {
-                    wynik = _wnetrzeAPI.Invoke(_idSesji, FunkcjeAPI.NowyDokument, lpData, lpWynik, ref hLibMessage);
+                    wynik = _wnetrzeAPI.Invoke(_adresERP, FunkcjeAPI.NowyDokument, lpData, lpWynik, ref hLibMessage);
                 }
 
                 // Copies the structure back from unmanaged memory, because the API fills in the
@@ -173,7 +173,7 @@ namespace OCRXL
             // Errors while adding lines are only logged, so the document is still closed below.
             try
             {
-                if (wer)
+                if (czyZPozycjami)
                 {
                     VatPosition znajdz = invoice.VatPositions.FirstOrDefault(x => x.VatStatus == x.VatStatus);
                     if (znajdz != null)
@@ -194,7 +194,7 @@ namespace OCRXL
             {
                 // Closing with mode 1 saves the document; its number is read only after a
                 // successful close.
-                CloseDocument(ref hLibMessage, 1, dokInfo, katalogBazy, out wynik);
+                CloseDocument(ref hLibMessage, 1, dokInfo, idRachunku, out wynik);
                 if (wynik == 0)
                 {
                     cdn_api.XLNumerDokumentuInfo_20220 numDok = new cdn_api.XLNumerDokumentuInfo_20220();
@@ -239,7 +239,7 @@ namespace OCRXL
                     ObsluzBlad(4, Tlumacz("Nie udało się zamknąć dokumentu"), "");
                     // After a failed save, the document is closed again with mode -1, and any
                     // error from that call is reported as well.
-                    CloseDocument(ref hLibMessage, -1, dokInfo, katalogBazy, out wynik);
+                    CloseDocument(ref hLibMessage, -1, dokInfo, idRachunku, out wynik);
                     if (wynik != 0)
                     {
                         ObsluzBladAPI(3, wynik, FunkcjeAPI.ZamknijDokument, "");

@@ -66,19 +66,19 @@ namespace OCRXL
 
         private static PackageResponse PostRequest(Object request, HttpClient client)
         {
-            using (HttpRequestMessage message = new HttpRequestMessage(HttpMethod.Post, Util.Foodar))
+            using (HttpRequestMessage message = new HttpRequestMessage(HttpMethod.Post, Util.CheckPackageMethodName))
             {
 
-                PackageRequest lr = new PackageRequest();
-                lr.ClientNumber = (string)request;
-                lr.Source = 3;
-                string req = JsonConvert.SerializeObject(lr);
+                PackageRequest packageRequest = new PackageRequest();
+                packageRequest.ClientNumber = (string)request;
+                packageRequest.Source = 3;
+                string req = JsonConvert.SerializeObject(packageRequest);
                 message.Content = new StringContent(req, _kodowaniePolskie, "application/json");
 
                 // Blocking on Result waits synchronously for the response; a non-success status is
                 // not checked, so an error body goes straight to deserialization.
-                HttpResponseMessage reponseMessage = client.SendAsync(message).Result;
-                string response = reponseMessage.Content.ReadAsStringAsync().Result;
+                HttpResponseMessage responseMessage = client.SendAsync(message).Result;
+                string response = responseMessage.Content.ReadAsStringAsync().Result;
                 PackageResponse c = JsonConvert.DeserializeObject<PackageResponse>(response);
                 return c;
 
@@ -92,11 +92,11 @@ namespace OCRXL
             {
                 // The setting is read from the database once and cached; a null result is not
                 // cached, so an empty setting is re-queried on every access.
-                if (!_vremencaXLGTowaryUsugiId.HasValue)
+                if (!_dodawajKartyTowarow.HasValue)
                 {
-                    _vremencaXLGTowaryUsugiId = SprawdzNumerKonfiguracji(KonfigNumer.DodawajKartyTowarow);
+                    _dodawajKartyTowarow = SprawdzNumerKonfiguracji(KonfigNumer.DodawajKartyTowarow);
                 }
-                return _vremencaXLGTowaryUsugiId;
+                return _dodawajKartyTowarow;
             }
         }
 
@@ -104,11 +104,11 @@ namespace OCRXL
         {
             get
             {
-                if (!_vremencaXLPTowaryUsugiId.HasValue)
+                if (!_numerGrupyTowarow.HasValue)
                 {
-                    _vremencaXLPTowaryUsugiId = SprawdzNumerKonfiguracji(KonfigNumer.NumerGrupyTowarow);
+                    _numerGrupyTowarow = SprawdzNumerKonfiguracji(KonfigNumer.NumerGrupyTowarow);
                 }
-                return _vremencaXLPTowaryUsugiId;
+                return _numerGrupyTowarow;
             }
         }
 
@@ -128,11 +128,11 @@ namespace OCRXL
             {
                 return null;
             }
-            int reseult;
-            int.TryParse(configNumber, out reseult);
+            int result;
+            int.TryParse(configNumber, out result);
             // A non-numeric value yields 0 rather than null, so callers cannot tell "0" from
             // unparsable text; only an empty or whitespace value yields null.
-            return reseult;
+            return result;
         }
     }
 }

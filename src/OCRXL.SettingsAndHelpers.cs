@@ -23,9 +23,9 @@ namespace OCRXL
         private static readonly string[] FieldAlias = new string[0];
 
         // Items of a correction import whose gross (first) and net (second) amounts have status 1.
-        private int oDbS7o1vr2;
+        private int _liczbaPozycjiBrutto;
 
-        private int zfqSViPHKC;
+        private int _liczbaPozycjiNetto;
 
         static OCRXL()
         {

@@ -8,7 +8,7 @@ namespace OCRXL
 {
 	public partial class OCRXL : IOCRXL
 	{
-		private void o896k2p8mp(int objectNumber, string text)
+		private void OznaczCzynnegoPodatnikaVat(int objectNumber, string text)
 		{
 			int processId = Process.GetCurrentProcess().Id;
 			ExecSQL_String(string.Format("{888D19A2-2D0E-4011-8F1E-0DFE0D1FE264}", objectNumber, processId), out string countText, 0);
@@ -40,7 +40,7 @@ namespace OCRXL
 			}
 		}
 
-		private int O0U6vTKvj2(RecognizedElements elements, int objectNumber)
+		private int DodajRachunekBankowy(RecognizedElements elements, int objectNumber)
 		{
 			int reference = 0;
 			XLNowyRachunekInfo_20220 accountInfo = new XLNowyRachunekInfo_20220();
@@ -64,7 +64,7 @@ namespace OCRXL
 			int status = -1;
 			if (_wnetrzeAPI != null)
 			{
-				status = _wnetrzeAPI(_idSesji, FunkcjeAPI.NowyRachunek, infoPtr, cookie, ref reference);
+				status = _wnetrzeAPI(_adresERP, FunkcjeAPI.NowyRachunek, infoPtr, cookie, ref reference);
 			}
 			Marshal.PtrToStructure(infoPtr, accountInfo);
 			Marshal.FreeHGlobal(infoPtr);

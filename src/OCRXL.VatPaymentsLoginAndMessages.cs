@@ -33,13 +33,13 @@ namespace OCRXL
             towarInfo.ZrodlowaSpr = towarInfo.Zrodlowa;
         }
 
-        private bool WczytajSesjeAktywna(string n)
+        private bool CzyIstniejeJednostka(string jednostka)
         {
             string s;
             // Single quotes are doubled so the name cannot end the SQL string literal early.
             ExecSQL_String(string.Format(
                 MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(12188),
-                144, n?.Replace("'", "''"),
+                144, jednostka?.Replace("'", "''"),
                 _czyPSQL
                     ? MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(9496)
                     : MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(9490)), out s, 1);
@@ -165,7 +165,7 @@ namespace OCRXL
                             // case is still reported as a failure.
                             i = -1;
                             if (!(_wnetrzeAPI is null) && check)
-                                i = _wnetrzeAPI(_idSesji, FunkcjeAPI.ModyfikujVat, BufVatInfo, malyBufVatInfo,
+                                i = _wnetrzeAPI(_adresERP, FunkcjeAPI.ModyfikujVat, BufVatInfo, malyBufVatInfo,
                                     ref NumerWpisuVAT);
                             Marshal.PtrToStructure(BufVatInfo, xLVat);
                             Marshal.PtrToStructure(malyBufVatInfo, malyVatInfo);
@@ -181,7 +181,7 @@ namespace OCRXL
                             Marshal.StructureToPtr(xLVat, BufVatInfo, false);
                             i = -1;
                             if (!(_wnetrzeAPI is null))
-                                i = _wnetrzeAPI(_idSesji, FunkcjeAPI.DodajVat, BufVatInfo, VatOut, ref NumerWpisuVAT);
+                                i = _wnetrzeAPI(_adresERP, FunkcjeAPI.DodajVat, BufVatInfo, VatOut, ref NumerWpisuVAT);
                             Marshal.PtrToStructure(BufVatInfo, xLVat);
                             Marshal.FreeHGlobal(BufVatInfo);
                             Marshal.FreeHGlobal(VatOut);
@@ -258,7 +258,7 @@ namespace OCRXL
             i = -1;
             // -1 stays as the result when no API delegate is set, so the missing call is reported
             // as an error.
-            if (!(_wnetrzeAPI is null)) i = _wnetrzeAPI(_idSesji, FunkcjeAPI.DodajPlatnosc, BufPlatnoscInfo, X, ref NumerKartoteki);
+            if (!(_wnetrzeAPI is null)) i = _wnetrzeAPI(_adresERP, FunkcjeAPI.DodajPlatnosc, BufPlatnoscInfo, X, ref NumerKartoteki);
 
             Marshal.PtrToStructure(BufPlatnoscInfo, platnoscInfo);
 
@@ -288,36 +288,36 @@ namespace OCRXL
             return (int)Math.Floor(roznica.TotalDays);
         }
 
-        private bool ModyfikujKursWaluty(string nazwaWaluty, int KursID)
+        private bool CzyJednostkaPomocniczaTowaru(string jednostka, int numerTowaru)
         {
             string s;
             ExecSQL_String(string.Format(
                 MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(12418),
-                KursID, nazwaWaluty?.Replace("'", "''"),
+                numerTowaru, jednostka?.Replace("'", "''"),
                 _czyPSQL
                     ? MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(9496)
                     : MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(9490)), out s, 1);
             return s == MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(5298);
         }
 
-        private bool ModyfikujKursNBP(string tabela, int KursID)
+        private bool CzyJednostkaPodstawowaTowaru(string jednostka, int numerTowaru)
         {
             string s;
             ExecSQL_String(string.Format(
                 MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(12648),
-                KursID, tabela?.Replace("'", "''"),
+                numerTowaru, jednostka?.Replace("'", "''"),
                 _czyPSQL
                     ? MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(9496)
                     : MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(9490)), out s, 1);
             return s == MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(5298);
         }
 
-        private string ZglosIDWielkoscDokumentu(int idDokumentu)
+        private string JednostkaDomyslna(int numerTowaru)
         {
             string s;
             ExecSQL_String(string.Format(
                 MMLTtiKJ4db6nbPf4U.v4ooYLr6dpL80YoYaR.gKCr5Z5vRf(12858),
-                idDokumentu), out s, 1);
+                numerTowaru), out s, 1);
             return s;
         }
 
@@ -351,7 +351,7 @@ namespace OCRXL
             return s;
         }
 
-        private int WczytajAktywnaFirme()
+        private int Zaloguj()
         {
             // Logs in with a fixed program identifier. The session number is written into
             // _idSesjiXL.
@@ -366,35 +366,36 @@ namespace OCRXL
             return cdn_api.cdn_api.XLLogin(LoginInfo, ref _idSesjiXL);
         }
 
-        private void ObsluzBlad(int sesja, string mess, string param)
+        private void ObsluzBlad(int status, string tresc, string gid)
         {
             // The handler is copied to a local, so the null check and the call use the same
             // delegate even if the field changes in between.
             XLCallbackKomunikaty msgHandler = _wnetrzeKomunikatow;
             if (msgHandler is null)
                 return;
-            msgHandler(_idSesji, sesja, mess, param);
+            msgHandler(_adresERP, status, tresc, gid);
         }
 
-        private void ObsluzZalaczniki(string mode, string id, string param)
+        private void ObsluzZalaczniki(string sciezkaPliku, string nazwaPliku, string gid)
         {
             // Same local copy as in ObsluzBlad, for the same reason.
             XLCallbackZalaczniki attachmentHandler = _wnetrzeZalacznikow;
             if (attachmentHandler is null)
                 return;
-            attachmentHandler(_idSesji, mode, id, param);
+            attachmentHandler(_adresERP, sciezkaPliku, nazwaPliku, gid);
         }
 
-        private void ObsluzBladAPI(int sesja, int powrot, FunkcjeAPI funkcja, string param = "")
+        private void ObsluzBladAPI(int status, int powrot, FunkcjeAPI funkcja, string opis = "")
         {
             cdn_api.XLKomunikatInfo_20220 komunikat = new() { Wersja = cdn_api.cdn_api.XL_APIVER, Funkcja = (int)funkcja, Blad = powrot };
-            // For Inna the API description lookup is skipped and the caller's param is shown. If
-            // the lookup fails, the message falls back to the return code and the function name.
+            // For Inna the API description lookup is skipped and the caller's description (opis) is
+            // shown. If the lookup fails, the message falls back to the return code and the function
+            // name.
             if (funkcja != FunkcjeAPI.Inna && cdn_api.cdn_api.XLOpisBledu(komunikat) == 0)
-                ObsluzBlad(sesja, komunikat.OpisBledu, "");
+                ObsluzBlad(status, komunikat.OpisBledu, "");
             else
-                ObsluzBlad(sesja, string.Format(" ... ({0}) .OK ({1}).", powrot,
-                    funkcja.Equals(FunkcjeAPI.Inna) ? param : Enum.GetName(typeof(FunkcjeAPI), funkcja)), "");
+                ObsluzBlad(status, string.Format(" ... ({0}) .OK ({1}).", powrot,
+                    funkcja.Equals(FunkcjeAPI.Inna) ? opis : Enum.GetName(typeof(FunkcjeAPI), funkcja)), "");
         }
     }
 }

@@ -52,7 +52,7 @@ public partial class OCRXL : IOCRXL
 
 	private XLCallbackAPI _wnetrzeAPI;
 
-	private int _idSesji;
+	private int _adresERP;
 
 	private int _idSesjiXL;
 
@@ -74,9 +74,9 @@ public partial class OCRXL : IOCRXL
 
 	private Dictionary<VATStatus, int> _slownikStawekVAT;
 
-	private int? _vremencaXLGTowaryUsugiId;
+	private int? _dodawajKartyTowarow;
 
-	private int? _vremencaXLPTowaryUsugiId;
+	private int? _numerGrupyTowarow;
 
 	[DllImport("cdn_tool.dll", CharSet = CharSet.Ansi)]
 	private static extern int ExecSQL_String([MarshalAs(UnmanagedType.BStr)] string PZapytanie, [MarshalAs(UnmanagedType.BStr)] out string PWynik, byte Desc);
@@ -117,22 +117,22 @@ public partial class OCRXL : IOCRXL
 	private Assembly ZWyszukajSciezkeDoBibliotek(object o, ResolveEventArgs s)
 	{
 		Assembly result = null;
-		string text3 = "";
-		string text = "";
-		string text2 = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+		string sciezka = "";
+		string nazwa = "";
+		string katalog = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 		// The name up to the first comma is the simple assembly name. Resource satellite requests
 		// are blanked so they never match and fall back to the default lookup.
 		if (s.Name.IndexOf(",") < 0)
 		{
-			text = s.Name;
+			nazwa = s.Name;
 		}
 		else
 		{
-			text = s.Name.Substring(0, s.Name.IndexOf(","));
+			nazwa = s.Name.Substring(0, s.Name.IndexOf(","));
 		}
-		if (text.Contains(".resources"))
+		if (nazwa.Contains(".resources"))
 		{
-			text = "";
+			nazwa = "";
 		}
 		AssemblyName[] referencedAssemblies = Assembly.GetExecutingAssembly().GetReferencedAssemblies();
 		int num = 0;
@@ -141,9 +141,9 @@ public partial class OCRXL : IOCRXL
 			AssemblyName assemblyName = referencedAssemblies[num];
 			// Only assemblies this one references are loaded, and they are loaded from this
 			// assembly's own folder. Returning null lets the runtime continue its normal search.
-			if (assemblyName.FullName.Substring(0, assemblyName.FullName.IndexOf(",")) == text)
+			if (assemblyName.FullName.Substring(0, assemblyName.FullName.IndexOf(",")) == nazwa)
 			{
-				text3 = Path.Combine(text2, text + ".dll");
+				sciezka = Path.Combine(katalog, nazwa + ".dll");
 				break;
 			}
 			checked
@@ -151,9 +151,9 @@ public partial class OCRXL : IOCRXL
 				num++;
 			}
 		}
-		if (text3 != "")
+		if (sciezka != "")
 		{
-			result = Assembly.LoadFrom(text3);
+			result = Assembly.LoadFrom(sciezka);
 		}
 		return result;
 	}
@@ -223,7 +223,7 @@ public partial class OCRXL : IOCRXL
 
 	private void ObrobDane(List<Invoice> listaFaktur, bool czy_pozycje)
 	{
-		int wynikXL = WczytajAktywnaFirme();
+		int wynikXL = Zaloguj();
 		if (wynikXL != 0)
 		{
 			ObsluzBladAPI(4, wynikXL, FunkcjeAPI.Inna, "Logowanie");
@@ -265,7 +265,7 @@ public partial class OCRXL : IOCRXL
 				int numerNaglowkaBankowego = 0;
 				if (!string.IsNullOrEmpty(item?.RecognizedElements?.BankAccountNumber))
 				{
-					numerNaglowkaBankowego = O0U6vTKvj2(item?.RecognizedElements, gidKontrahenta);
+					numerNaglowkaBankowego = DodajRachunekBankowy(item?.RecognizedElements, gidKontrahenta);
 				}
 				// The last argument passes whether the batch holds more than one invoice.
 				NowyDokument(item, numerNaglowkaBankowego, listaFaktur.Count > 1, czy_pozycje);
@@ -294,18 +294,18 @@ public partial class OCRXL : IOCRXL
 	private int ZDodajNowyKontrahent(Contractor kontrahent, string formaPlatnosci)
 	{
 		int result = 0;
-		int num2 = 0;
-		int num3 = 0;
+		int wynik = 0;
+		int uchwyt = 0;
 		if (kontrahent == null)
 		{
 			return 0;
 		}
 		// Looks for an existing party by tax number under type 864 first, then 896. Any match is
 		// returned as is and nothing new is created.
-		result = SprawdzKTag(kontrahent.Tin, 864);
+		result = ZnajdzKontrahenta(kontrahent.Tin, 864);
 		if (result == 0)
 		{
-			result = SprawdzKTag(kontrahent.Tin, 896);
+			result = ZnajdzKontrahenta(kontrahent.Tin, 896);
 		}
 		if (result != 0)
 		{
@@ -316,7 +316,7 @@ public partial class OCRXL : IOCRXL
 		{
 			return result;
 		}
-		num3 = 0;
+		uchwyt = 0;
 		XLKontrahentInfo_20220 xLKontrahentInfo_ = new XLKontrahentInfo_20220();
 		xLKontrahentInfo_.Wersja = 20220;
 		xLKontrahentInfo_.NipE = kontrahent.Tin;
@@ -325,21 +325,21 @@ public partial class OCRXL : IOCRXL
 		xLKontrahentInfo_.Akronim = xLKontrahentInfo_.NipE;
 		xLKontrahentInfo_.KodP = kontrahent.PostCode;
 		xLKontrahentInfo_.Miasto = kontrahent.City;
-		string text = "";
+		string kodPocztowy = "";
 		if (!string.IsNullOrWhiteSpace(kontrahent.PostCode))
 		{
-			text = ", " + kontrahent.PostCode;
+			kodPocztowy = ", " + kontrahent.PostCode;
 		}
-		string text2 = "";
+		string miasto = "";
 		if (!string.IsNullOrWhiteSpace(kontrahent.City))
 		{
-			text2 = ", " + kontrahent.City;
+			miasto = ", " + kontrahent.City;
 		}
 		string adres = string.Concat(kontrahent.Street, " ", kontrahent.StreetNumber);
 		// When a postcode is known, ", postcode" in the full address is swapped for ", city"
 		// before the street and house number are split out. Example: "Street 5, 00-001" becomes
 		// "Street 5, Warsaw".
-		SplitUlica(string.IsNullOrEmpty(text) ? adres : adres.Replace(text, text2), out var Ulica, out var Nr_Domu);
+		SplitUlica(string.IsNullOrEmpty(kodPocztowy) ? adres : adres.Replace(kodPocztowy, miasto), out var Ulica, out var Nr_Domu);
 		xLKontrahentInfo_.Ulica = Ulica;
 		xLKontrahentInfo_.Adres = Nr_Domu;
 		SplitNazwa(kontrahent.CompanyName, out var Nazwa, out var Nazwa_1, out var Nazwa_2);
@@ -357,19 +357,19 @@ public partial class OCRXL : IOCRXL
 		IntPtr intPtr = Marshal.AllocHGlobal(Marshal.SizeOf(xLKontrahentInfo_));
 		IntPtr intPtr2 = Marshal.AllocHGlobal(0);
 		Marshal.StructureToPtr(xLKontrahentInfo_, intPtr, fDeleteOld: false);
-		num2 = -1;
+		wynik = -1;
 		if (_wnetrzeAPI != null)
 		{
-			num2 = _wnetrzeAPI(_idSesji, FunkcjeAPI.NowyKontrahent, intPtr, intPtr2, ref num3);
+			wynik = _wnetrzeAPI(_adresERP, FunkcjeAPI.NowyKontrahent, intPtr, intPtr2, ref uchwyt);
 		}
 		// The API writes back into the unmanaged copy, so it is read back before the memory is
 		// freed; GIDNumer is taken from this refreshed structure.
 		Marshal.PtrToStructure(intPtr, xLKontrahentInfo_);
 		Marshal.FreeHGlobal(intPtr);
 		Marshal.FreeHGlobal(intPtr2);
-		if (num2 != 0)
+		if (wynik != 0)
 		{
-			ObsluzBladAPI(3, num2, FunkcjeAPI.NowyKontrahent, "");
+			ObsluzBladAPI(3, wynik, FunkcjeAPI.NowyKontrahent, "");
 			return result;
 		}
 		result = xLKontrahentInfo_.GIDNumer;
@@ -382,21 +382,21 @@ public partial class OCRXL : IOCRXL
 		intPtr = Marshal.AllocHGlobal(Marshal.SizeOf(xLZamkniecieKontrahentaInfo_));
 		intPtr2 = Marshal.AllocHGlobal(0);
 		Marshal.StructureToPtr(xLZamkniecieKontrahentaInfo_, intPtr, fDeleteOld: false);
-		num2 = -1;
+		wynik = -1;
 		if (_wnetrzeAPI != null)
 		{
-			num2 = _wnetrzeAPI(_idSesji, FunkcjeAPI.ZamknijKontrahent, intPtr, intPtr2, ref num3);
+			wynik = _wnetrzeAPI(_adresERP, FunkcjeAPI.ZamknijKontrahent, intPtr, intPtr2, ref uchwyt);
 		}
 		Marshal.PtrToStructure(intPtr, xLZamkniecieKontrahentaInfo_);
 		Marshal.FreeHGlobal(intPtr);
 		Marshal.FreeHGlobal(intPtr2);
-		if (num2 == 0)
+		if (wynik == 0)
 		{
 			string nip = xLKontrahentInfo_.NipE?.Replace("-", "");
 			ObsluzBlad(3, Tlumacz("Dodano kontrahenta ") + nip, "");
 			return result;
 		}
-		ObsluzBladAPI(3, num2, FunkcjeAPI.ZamknijKontrahent, "");
+		ObsluzBladAPI(3, wynik, FunkcjeAPI.ZamknijKontrahent, "");
 		return result;
 	}
 }
