@@ -68,7 +68,7 @@ namespace OCRXL
 		IntPtr KluczADR, Bufor;
 		int DlugoscStruktur;
 		Adres = new XLAdresInfo_20220();
-		Adres.Wersja = 20220;
+		Adres.Wersja = cdn_api.cdn_api.XL_APIVER;
 		Adres.Tryb = 2;
 		Adres.NipE = kontrahent?.Tin;
 		Adres.KntTyp = 32;	//kontrahent
@@ -115,7 +115,7 @@ namespace OCRXL
 		   IntPtr KlAdresu;
 
 		   ZamknijAdres = new XLZamkniecieAdresuInfo_20220();
-		   ZamknijAdres.Wersja = 20220;
+		   ZamknijAdres.Wersja = cdn_api.cdn_api.XL_APIVER;
 		   DlugoscStruktur = Marshal.SizeOf(ZamknijAdres);
 		   KlAdresu = Marshal.AllocHGlobal(DlugoscStruktur);
 		   Bufor = Marshal.AllocHGlobal(0);

@@ -11,7 +11,7 @@ namespace OCRXL
         private void CloseDocument(ref int documentId, int mode, XLDokumentNagInfo_20220 header, int registerId, out int result)
         {
             cdn_api.XLZamkniecieDokumentuInfo_20220 closeInfo = new cdn_api.XLZamkniecieDokumentuInfo_20220();
-            closeInfo.Wersja = 20220;
+            closeInfo.Wersja = cdn_api.cdn_api.XL_APIVER;
             closeInfo.Tryb = mode;
             bool hasRegister = registerId != 0;
             if (hasRegister) { closeInfo.RkbID = registerId; }
@@ -256,7 +256,7 @@ namespace OCRXL
         private void AddItem(XLDokumentNagInfo_20220 header, ProductItem item, int documentId)
         {
             cdn_api.XLDokumentElemInfo_20220 elementInfo = new cdn_api.XLDokumentElemInfo_20220();
-            elementInfo.Wersja = 20220;
+            elementInfo.Wersja = cdn_api.cdn_api.XL_APIVER;
             elementInfo.TwrReq = 1;
             elementInfo.TwrTyp = 16;
             bool flag2 = this._czyAvista;

@@ -24,7 +24,7 @@ namespace OCRXL
 
             try
             {
-                dokInfo.Wersja = 20220;
+                dokInfo.Wersja = cdn_api.cdn_api.XL_APIVER;
                 dokInfo.Tryb = 2;
                 dokInfo.Typ = 1521;
                 if (_czyAvista)
@@ -198,7 +198,7 @@ namespace OCRXL
                 if (wynik == 0)
                 {
                     cdn_api.XLNumerDokumentuInfo_20220 numDok = new cdn_api.XLNumerDokumentuInfo_20220();
-                    numDok.Wersja = 20220;
+                    numDok.Wersja = cdn_api.cdn_api.XL_APIVER;
                     numDok.GIDTyp = dokInfo.GIDTyp;
                     numDok.GIDNumer = dokInfo.GIDNumer;
                     numDok.GIDLp = dokInfo.GIDLp;

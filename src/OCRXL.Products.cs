@@ -211,7 +211,7 @@ namespace OCRXL
             // new number is still returned.
             handleTowaru = xLDodajNowyTowar.GIDNumer;
             XLZamkniecieTowaruInfo_20220 praid = new XLZamkniecieTowaruInfo_20220();
-            praid.Wersja = 20220;
+            praid.Wersja = cdn_api.cdn_api.XL_APIVER;
             ptrZamkniecia = Marshal.AllocHGlobal(Marshal.SizeOf(praid));
             ptrIloscElementow = Marshal.AllocHGlobal(0);
             Marshal.StructureToPtr(praid, ptrZamkniecia, false);
@@ -227,7 +227,7 @@ namespace OCRXL
         }
         private void PrzypiszWartosciTowaru(XLTowarInfo_20220 towarInfo, ProductItem towar)
         {
-            towarInfo.Wersja = 20220;
+            towarInfo.Wersja = cdn_api.cdn_api.XL_APIVER;
             towarInfo.TwGTyp = -16;
             // .Value throws if the group setting is null, so creation needs that group configured.
             towarInfo.TwGNumer = NumberGrpWhichToAddUnrecognizedProduct.Value;

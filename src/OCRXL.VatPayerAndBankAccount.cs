@@ -44,7 +44,7 @@ namespace OCRXL
 		{
 			int reference = 0;
 			XLNowyRachunekInfo_20220 accountInfo = new XLNowyRachunekInfo_20220();
-			accountInfo.Wersja = 20220;
+			accountInfo.Wersja = cdn_api.cdn_api.XL_APIVER;
 			accountInfo.Tryb = 2;
 			accountInfo.NrRachunku = elements.BankAccountNumber;
 			accountInfo.ObiTyp = 32;

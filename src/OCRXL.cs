@@ -318,7 +318,7 @@ public partial class OCRXL : IOCRXL
 		}
 		uchwyt = 0;
 		XLKontrahentInfo_20220 xLKontrahentInfo_ = new XLKontrahentInfo_20220();
-		xLKontrahentInfo_.Wersja = 20220;
+		xLKontrahentInfo_.Wersja = cdn_api.cdn_api.XL_APIVER;
 		xLKontrahentInfo_.NipE = kontrahent.Tin;
 		// The acronym is set to the tax number, so two suppliers with the same number share one
 		// acronym.
@@ -376,7 +376,7 @@ public partial class OCRXL : IOCRXL
 		// The new supplier card is closed right away. If closing fails, the GID is still returned
 		// and the error is only logged.
 		XLZamkniecieKontrahentaInfo_20220 xLZamkniecieKontrahentaInfo_ = new XLZamkniecieKontrahentaInfo_20220();
-		xLZamkniecieKontrahentaInfo_.Wersja = 20220;
+		xLZamkniecieKontrahentaInfo_.Wersja = cdn_api.cdn_api.XL_APIVER;
 		xLZamkniecieKontrahentaInfo_.GidTyp = 32;
 		xLZamkniecieKontrahentaInfo_.GidNumer = xLKontrahentInfo_.GIDNumer;
 		intPtr = Marshal.AllocHGlobal(Marshal.SizeOf(xLZamkniecieKontrahentaInfo_));
