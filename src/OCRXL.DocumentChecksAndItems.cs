@@ -55,8 +55,7 @@ namespace OCRXL
             }
             string text;
             ExecSQL_String($"SELECT BUF_ID FROM [CDN].[DokumentyBufor] WHERE BUF_DokumentMigracja = 1 AND BUF_NumerOryginalny='{header.DokumentObcy.Replace("'", "''")}' AND BUF_KNTNumer={header.KntNumer} AND BUF_KNTTyp=1521 AND BUF_Typ=6", out text, 1);
-            bool flag = !string.IsNullOrEmpty(text);
-            if (flag)
+            if (!string.IsNullOrEmpty(text))
             {
                 this.ObsluzBlad(3, string.Format(Tlumacz("Wybrany dokument {0} został już wcześniej zaimportowany."), header.DokumentObcy), "");
             }
@@ -66,14 +65,12 @@ namespace OCRXL
         {
             foreach (ProductItem current in items)
             {
-                bool flag = this.IsItemValid(current);
-                if (flag)
+                if (this.IsItemValid(current))
                 {
                     this.CountItemStatuses(header, current);
                 }
             }
-            bool flag2 = this._liczbaPozycjiBrutto > this._liczbaPozycjiNetto;
-            if (flag2)
+            if (this._liczbaPozycjiBrutto > this._liczbaPozycjiNetto)
             {
                 header.NB = "Import korygujący zakończony.";
             }
@@ -85,22 +82,18 @@ namespace OCRXL
 
         private void CountItemStatuses(XLDokumentNagInfo_20220 header, ProductItem item)
         {
-            bool flag = item.BruttoUnitPrice != null;
-            if (flag)
+            if (item.BruttoUnitPrice != null)
             {
-                bool flag2 = (int)item.BruttoUnitPrice.Status == 1 || item.Brutto?.Status == 1;
-                if (flag2)
+                if (item.BruttoUnitPrice.Status == 1 || item.Brutto?.Status == 1)
                 {
                     this._liczbaPozycjiBrutto++;
                 }
             }
-            bool flag3 = item.NettoUnitPrice == null;
-            if (flag3)
+            if (item.NettoUnitPrice == null)
             {
                 return;
             }
-            bool flag4 = (int)item.NettoUnitPrice.Status == 1 || item.Netto?.Status == 1;
-            if (flag4)
+            if (item.NettoUnitPrice.Status == 1 || item.Netto?.Status == 1)
             {
                 this._liczbaPozycjiNetto++;
             }
@@ -130,8 +123,8 @@ namespace OCRXL
                 documentType,
                 (!this._czyPSQL) ? "AND trn_typ='L' AND buf_doktyp=16" : ""
             };
-            bool flag = ExecSQL_String(string.Format("SELECT pole FROM(SELECT DISTINCT tresc as pole FROM cdn.DokumentyBufor WHERE buf_DokumentMigShortGUID = '{5}' {6} UNION ALL SELECT DISTINCT trn_numerbeznumerow as pole FROM cdn.DokumentyBufor JOIN cdn.TransNag ON buf_DokumentMigShortGUID = cast(trn_guidmig AS VARCHAR (40)) WHERE buf_DokumentMigShortGUID = '{5}' {8}) q", args), out result, 0) == 0;
-            if (!flag)
+            bool succeeded = ExecSQL_String(string.Format("SELECT pole FROM(SELECT DISTINCT tresc as pole FROM cdn.DokumentyBufor WHERE buf_DokumentMigShortGUID = '{5}' {6} UNION ALL SELECT DISTINCT trn_numerbeznumerow as pole FROM cdn.DokumentyBufor JOIN cdn.TransNag ON buf_DokumentMigShortGUID = cast(trn_guidmig AS VARCHAR (40)) WHERE buf_DokumentMigShortGUID = '{5}' {8}) q", args), out result, 0) == 0;
+            if (!succeeded)
             {
                 result = "-1";
             }
@@ -144,15 +137,14 @@ namespace OCRXL
             ExecSQL_String($"SELECT TOP 1 pole FROM(SELECT DISTINCT tresc as pole FROM cdn.DokumentyBufor WHERE buf_DokumentMigShortGUID = '{shortGuid}' AND buf_doktyp={documentType} UNION ALL SELECT DISTINCT trn_numerbeznumerow as pole FROM cdn.DokumentyBufor JOIN cdn.TransNag ON buf_DokumentMigShortGUID = cast(trn_guidmig AS VARCHAR (40)) WHERE buf_DokumentMigShortGUID = '{shortGuid}' AND buf_doktyp=16) q where LEFT(pole, 2) = 'NA'", out result, 0);
             int num;
             int.TryParse(result?.Length > 2 ? result.Substring(2) : result, out num);
-            bool flag = num > 0;
-            if (flag)
+            if (num > 0)
             {
                 result = documentId.ToString();
             }
             else
             {
-                bool flag2 = ExecSQL_String($"SELECT pole FROM(SELECT DISTINCT tresc as pole FROM cdn.DokumentyBufor WHERE buf_DokumentMigShortGUID = '{shortGuid}' AND buf_doktyp={documentType} UNION ALL SELECT DISTINCT trn_numerbeznumerow as pole FROM cdn.DokumentyBufor JOIN cdn.TransNag ON buf_DokumentMigShortGUID = cast(trn_guidmig AS VARCHAR (40)) WHERE buf_DokumentMigShortGUID = '{shortGuid}' AND buf_doktyp=16) q", out result, 0) != 0;
-                if (flag2)
+                bool failed = ExecSQL_String($"SELECT pole FROM(SELECT DISTINCT tresc as pole FROM cdn.DokumentyBufor WHERE buf_DokumentMigShortGUID = '{shortGuid}' AND buf_doktyp={documentType} UNION ALL SELECT DISTINCT trn_numerbeznumerow as pole FROM cdn.DokumentyBufor JOIN cdn.TransNag ON buf_DokumentMigShortGUID = cast(trn_guidmig AS VARCHAR (40)) WHERE buf_DokumentMigShortGUID = '{shortGuid}' AND buf_doktyp=16) q", out result, 0) != 0;
+                if (failed)
                 {
                     result = "NA1234";
                 }
@@ -163,19 +155,16 @@ namespace OCRXL
         private void CheckVersionId(int shortGuid, string versionId, string documentNumber)
         {
             string text = this.GetVersionId(shortGuid);
-            bool flag = string.Equals(text, versionId) && text != "";
-            if (flag)
+            if (string.Equals(text, versionId) && text != "")
             {
                 return;
             }
             text = this.GetVersionId(1);
-            bool flag2 = string.Equals(text, versionId) && text != "";
-            if (flag2)
+            if (string.Equals(text, versionId) && text != "")
             {
                 return;
             }
-            bool flag3 = string.IsNullOrEmpty(versionId);
-            if (flag3)
+            if (string.IsNullOrEmpty(versionId))
             {
                 return;
             }
@@ -186,8 +175,8 @@ namespace OCRXL
         {
             string text = string.Empty;
             string text2 = string.Empty;
-            bool flag = ExecSQL_String($"SELECT TOP 1 tresc FROM cdn.DokumentyBufor WHERE buf_DokumentMigShortGUID = '{shortGuid}' AND buf_DokumentAkronim = '-4272'", out text, 0) == 0;
-            if (!flag)
+            bool succeeded = ExecSQL_String($"SELECT TOP 1 tresc FROM cdn.DokumentyBufor WHERE buf_DokumentMigShortGUID = '{shortGuid}' AND buf_DokumentAkronim = '-4272'", out text, 0) == 0;
+            if (!succeeded)
             {
                 text = string.Empty;
             }
@@ -207,21 +196,19 @@ namespace OCRXL
 
         private void AddItems(XLDokumentNagInfo_20220 header, List<ProductItem> items, int documentId)
         {
-            bool flag = false;
+            bool invalidFound = false;
             foreach (ProductItem current in items)
             {
-                bool flag2 = this.IsItemValid(current);
-                if (flag2)
+                if (this.IsItemValid(current))
                 {
                     this.AddItem(header, current, documentId);
                 }
                 else
                 {
-                    flag = true;
+                    invalidFound = true;
                 }
             }
-            bool flag3 = flag;
-            if (flag3)
+            if (invalidFound)
             {
                 this.ObsluzBlad(3, Tlumacz("Jedna lub więcej pozycji na dokumencie posiada wartości niepoprawne dla importu korygującego."), "");
             }
@@ -229,8 +216,7 @@ namespace OCRXL
 
         private bool IsItemValid(ProductItem item)
         {
-            bool flag = item == null;
-            if (flag)
+            if (item == null)
             {
                 return false;
             }
@@ -259,8 +245,7 @@ namespace OCRXL
             elementInfo.Wersja = cdn_api.cdn_api.XL_APIVER;
             elementInfo.TwrReq = 1;
             elementInfo.TwrTyp = 16;
-            bool flag2 = this._czyAvista;
-            if (flag2)
+            if (this._czyAvista)
             {
                 elementInfo.TwrNumer = 0;
                 SetItemName(elementInfo, item);
@@ -275,16 +260,14 @@ namespace OCRXL
             IntPtr intPtr2 = Marshal.AllocHGlobal(0);
             Marshal.StructureToPtr(elementInfo, intPtr, false);
             int num = -1;
-            bool flag3 = this._wnetrzeAPI != null;
-            if (flag3)
+            if (this._wnetrzeAPI != null)
             {
                 num = this._wnetrzeAPI(this._adresERP, FunkcjeAPI.DodajPozycje, intPtr, intPtr2, ref documentId);
             }
             Marshal.PtrToStructure(intPtr, elementInfo);
             Marshal.FreeHGlobal(intPtr);
             Marshal.FreeHGlobal(intPtr2);
-            bool flag4 = num != 0;
-            if (flag4)
+            if (num != 0)
             {
                 this.ObsluzBladAPI(4, num, FunkcjeAPI.DodajPozycje, "");
             }
@@ -300,21 +283,20 @@ namespace OCRXL
             this.SetVATStatus(element, item);
         }
 
-        private static void SetItemName(object element, object item)
+        private static void SetItemName(XLDokumentElemInfo_20220 element, ProductItem item)
         {
-            ((cdn_api.XLDokumentElemInfo_20220)element).TowarNazwa = ((ProductItem)item).Name;
+            element.TowarNazwa = item.Name;
         }
 
-        private static void SetItemProduct(object element, object item)
+        private static void SetItemProduct(XLDokumentElemInfo_20220 element, ProductItem item)
         {
-            ((cdn_api.XLDokumentElemInfo_20220)element).TowarEAN = ((ProductItem)item).EAN;
-            ((cdn_api.XLDokumentElemInfo_20220)element).TowarKod = ((ProductItem)item).ProductCode;
+            element.TowarEAN = item.EAN;
+            element.TowarKod = item.ProductCode;
             string text;
-            ExecSQL_String($"SELECT TwrOpis FROM CDN.Towary where TwrNumer = {((cdn_api.XLDokumentElemInfo_20220)element).TwrNumer}", out text, 1);
-            bool flag = text == "";
-            if (flag)
+            ExecSQL_String($"SELECT TwrOpis FROM CDN.Towary where TwrNumer = {element.TwrNumer}", out text, 1);
+            if (text == "")
             {
-                ((cdn_api.XLDokumentElemInfo_20220)element).TowarNazwa = ((ProductItem)item).Name;
+                element.TowarNazwa = item.Name;
             }
         }
     }
