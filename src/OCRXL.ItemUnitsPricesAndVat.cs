@@ -67,18 +67,13 @@ namespace OCRXL
             // number.
             if (string.IsNullOrWhiteSpace(xLDokumentElemInfo.JmZ))
             {
-                string text;
-                if ((text = Enumerable.FirstOrDefault<string>(new string[]
+                string text = Enumerable.FirstOrDefault<string>(new string[]
                 {
                         product.Name,
                         product.ProductCode,
                         product.EAN
-                }, t => !string.IsNullOrWhiteSpace(t))) == null)
-                {
-                    text = "";
-                }
-                string text2 = text;
-                ObsluzBlad(3, string.Format(Tlumacz(OCRXL.FieldAlias.GetValue(1999).ToString()), text2), "");
+                }, t => !string.IsNullOrWhiteSpace(t)) ?? "";
+                ObsluzBlad(3, string.Format(Tlumacz(OCRXL.FieldAlias.GetValue(1999).ToString()), text), "");
                 if (xLDokumentElemInfo.TwrNumer == 0)
                 {
                     xLDokumentElemInfo.JmZ = JednostkaDomyslna(xLDokumentElemInfo.TwrNumer);
@@ -154,11 +149,11 @@ namespace OCRXL
             }
         }
 
-        private static void SetIDNNB(object dok, object target, object value)
+        private static void SetIDNNB(XLDokumentNagInfo_20220 dok, XLDokumentElemInfo_20220 target, ProductItem value)
         {
             // Documents whose NB equals the configured value get their id through SetProductsPriceByBrutto. All
             // others use SetProductsPriceByNetto.
-            if (object.Equals(((XLDokumentNagInfo_20220)dok).NB, OCRXL.FieldAlias.GetValue(4032).ToString()))
+            if (object.Equals(dok.NB, OCRXL.FieldAlias.GetValue(4032).ToString()))
             {
                 SetProductsPriceByBrutto(target, value);
                 return;
@@ -166,10 +161,8 @@ namespace OCRXL
             SetProductsPriceByNetto(target, value);
         }
 
-        private static void SetProductsPriceByBrutto(object dokElem, object product)
+        private static void SetProductsPriceByBrutto(XLDokumentElemInfo_20220 elem, ProductItem item)
         {
-            XLDokumentElemInfo_20220 elem = (XLDokumentElemInfo_20220)dokElem;
-            ProductItem item = (ProductItem)product;
             // The checks run in a fixed order, gross total first, then gross unit price, then
             // derived values. The first branch taken wins and returns. StawkaPod holds the rate
             // times 100, and the helpers take it as a percent.
@@ -194,10 +187,8 @@ namespace OCRXL
             }
         }
 
-        private static void SetProductsPriceByNetto(object dokElem, object product)
+        private static void SetProductsPriceByNetto(XLDokumentElemInfo_20220 elem, ProductItem item)
         {
-            XLDokumentElemInfo_20220 elem = (XLDokumentElemInfo_20220)dokElem;
-            ProductItem item = (ProductItem)product;
             if (item.Netto != null && (decimal)item.Netto > 0m)
             {
                 // WartoscOst = 1 accompanies a supplied total value. It is not set when only a
@@ -252,18 +243,13 @@ namespace OCRXL
             // warning is logged for the item.
             if (string.IsNullOrEmpty(kodVat))
             {
-                string text;
-                if ((text = Enumerable.FirstOrDefault<string>(new string[]
+                string text = Enumerable.FirstOrDefault<string>(new string[]
                 {
                         product.Name,
                         product.ProductCode,
                         product.EAN
-                }, t => !string.IsNullOrWhiteSpace(t))) == null)
-                {
-                    text = "";
-                }
-                string text2 = text;
-                ObsluzBlad(3, string.Format(Tlumacz(OCRXL.FieldAlias.GetValue(2029).ToString()), text2), "");
+                }, t => !string.IsNullOrWhiteSpace(t)) ?? "";
+                ObsluzBlad(3, string.Format(Tlumacz(OCRXL.FieldAlias.GetValue(2029).ToString()), text), "");
                 return;
             }
             xLDokumentElemInfo.Vat = kodVat;

@@ -44,13 +44,13 @@ namespace OCRXL
                 {
                     if (writeResults)
                     {
-                        ObsluzBlad(2, string.Format((string)Tlumacz(Util.SuccesfullLicenseVerification), response.ToString()), String.Empty);
+                        ObsluzBlad(2, string.Format(Tlumacz(Util.SuccesfullLicenseVerification), response.ToString()), String.Empty);
                     }
                     else
                     {
                         // Without writeResults, the log states whether the package is active
                         // alongside the package details.
-                        ObsluzBlad(2, string.Format((string)Tlumacz(Util.LicenseStatusInfo), response.IsActivePackage ? Util.ActivePackage : Util.InactivePackage, response.ToString()), String.Empty);
+                        ObsluzBlad(2, string.Format(Tlumacz(Util.LicenseStatusInfo), response.IsActivePackage ? Util.ActivePackage : Util.InactivePackage, response.ToString()), String.Empty);
                     }
                     return 0;
                 }
@@ -58,19 +58,19 @@ namespace OCRXL
                 {
                     // A non-empty ErrorMessage means verification failed; it is logged with level
                     // 4 and the method returns 1, while success logs level 2 and returns 0.
-                    ObsluzBlad(4, String.Format((string)Tlumacz(Util.SuccesfullLicenseVerification), response.ErrorMessage), String.Empty);
+                    ObsluzBlad(4, String.Format(Tlumacz(Util.SuccesfullLicenseVerification), response.ErrorMessage), String.Empty);
                     return 1;
                 }
             }
         }
 
-        private static PackageResponse PostRequest(Object request, HttpClient client)
+        private static PackageResponse PostRequest(string clientNumber, HttpClient client)
         {
             using (HttpRequestMessage message = new HttpRequestMessage(HttpMethod.Post, Util.CheckPackageMethodName))
             {
 
                 PackageRequest packageRequest = new PackageRequest();
-                packageRequest.ClientNumber = (string)request;
+                packageRequest.ClientNumber = clientNumber;
                 packageRequest.Source = 3;
                 string req = JsonConvert.SerializeObject(packageRequest);
                 message.Content = new StringContent(req, _kodowaniePolskie, "application/json");
@@ -79,8 +79,7 @@ namespace OCRXL
                 // not checked, so an error body goes straight to deserialization.
                 HttpResponseMessage responseMessage = client.SendAsync(message).Result;
                 string response = responseMessage.Content.ReadAsStringAsync().Result;
-                PackageResponse c = JsonConvert.DeserializeObject<PackageResponse>(response);
-                return c;
+                return JsonConvert.DeserializeObject<PackageResponse>(response);
 
             }
 

@@ -17,13 +17,13 @@ namespace OCRXL
     {
         public static ROOT AddBinaryData(string document, OcrRequest ocrInfo, string customBase64 = null)
         {
-            ROOT obj = (ROOT)DataProcessor.DocumentFromString(document);
+            ROOT obj = DataProcessor.DocumentFromString(document);
 
             List<DOKUMENT_OBD> list = new List<DOKUMENT_OBD>();
 
             // The name is taken from the last register entry, which throws if the list is empty,
             // and the attachment goes on that entry.
-            string accountGuid = (string)obj.REJESTRY_ZAKUPU_VAT.REJESTR_ZAKUPU_VAT.Last().NUMER;
+            string accountGuid = obj.REJESTRY_ZAKUPU_VAT.REJESTR_ZAKUPU_VAT.Last().NUMER;
 
             string withUnderline = "";
 
