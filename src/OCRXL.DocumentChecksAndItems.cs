@@ -35,15 +35,12 @@ namespace OCRXL
             DateTime dateTime = DateTime.Now;
             if (dateTime.Month != date.Month)
             {
-                dateTime = DateTime.Now;
-                int month = dateTime.Month;
-                if (month != date.AddMonths(1).Month)
+                if (dateTime.Month != date.AddMonths(1).Month)
                 {
                     return false;
                 }
                 date = date.AddMonths(1);
             }
-            dateTime = DateTime.Now;
             return dateTime.Year == date.Year;
         }
 
